@@ -1,0 +1,8 @@
+namespace Calrerix.Controls.Design
+{
+    public interface IDesignPagingControl
+    {
+        void OnPageAdded(int pageIndex);
+        void OnPageRemoved(int pageIndex);
+    }
+}

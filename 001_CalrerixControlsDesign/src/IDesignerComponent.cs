@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace Calrerix.Controls.Design
+{
+    public interface IDesignerComponent
+    {
+        FrameworkElement VirtualParent { get; }
+        void InitComponent(FrameworkElement virtualParent, IParentTabDocument tabDoc);
+    }
+}

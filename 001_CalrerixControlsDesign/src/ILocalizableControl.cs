@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Calrerix.Controls.Design
+{
+    public interface ILocalizableControl
+    {
+        Dictionary<string, string> GetLocalizableProperties();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calrerix.Controls.Design
+{
+    public interface IParentTabDocument
+    {
+        bool IsDocumentModified { get; }
+        void SetDocumentIsModified();
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Calrerix.Studio.Core.Code
+{
+	[Flags]
+	public enum CodeGenOptions
+	{
+		None = 0,
+		Private = 1,
+		Static = 2,
+		RemoveSLns = 4
+	}
+}

@@ -1,0 +1,11 @@
+namespace Calrerix.Studio.Core.Controls
+{
+	public enum DragAdornerPlace
+	{
+		None,
+		Above,
+		Over,
+		Under
+	}
+
+}

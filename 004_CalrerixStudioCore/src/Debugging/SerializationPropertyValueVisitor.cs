@@ -1,0 +1,8 @@
+using Calrerix.Studio.Core.Controls;
+
+namespace Calrerix.Studio.Core.Debugging
+{
+    public class SerializationPropertyValueVisitor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calrerix.Studio.Core.Designers
+{
+	public enum DropDirection
+	{
+		Horizontal,
+		Vertical,
+		Diagonal
+	}
+}

@@ -1,0 +1,14 @@
+namespace Calrerix.Studio.Core.Designers
+{
+	public enum LabelPlacement
+	{
+		Infront,
+		Above
+	}
+
+	public enum LabelPlacementDiv
+	{
+		Before,
+		After
+	}
+}

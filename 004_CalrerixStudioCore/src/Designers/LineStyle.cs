@@ -1,0 +1,11 @@
+namespace Calrerix.Studio.Core.Designers
+{
+	public enum LineStyle
+	{
+		Dash,
+		DashDot,
+		DashDotDot,
+		Dot,
+		Solid
+	}
+}

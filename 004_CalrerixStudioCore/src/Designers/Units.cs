@@ -1,0 +1,10 @@
+namespace Calrerix.Studio.Core.Designers
+{
+	public enum Units
+	{
+		Points,
+		Pixels,
+		Mm,
+		Inches
+	}
+}

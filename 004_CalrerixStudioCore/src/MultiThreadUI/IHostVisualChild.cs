@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Calrerix.Studio.Core.MultiThreadUI
+{
+	public interface IHostVisualChild
+	{
+		void SetSize(Size? parentSize);
+	}
+}

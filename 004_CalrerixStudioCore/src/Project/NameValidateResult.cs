@@ -1,0 +1,9 @@
+namespace Calrerix.Studio.Core.Project
+{
+	public enum NameValidateResult
+	{
+		OK,
+		Exists,
+		Invalid
+	}
+}

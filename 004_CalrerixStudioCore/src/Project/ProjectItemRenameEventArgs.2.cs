@@ -1,0 +1,4 @@
+namespace Calrerix.Studio.Core.Project
+{
+	public delegate void ProjectItemRenameEventHandler(object sender, ProjectItemRenameEventArgs e);
+}

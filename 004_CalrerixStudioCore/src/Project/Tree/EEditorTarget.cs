@@ -1,0 +1,8 @@
+namespace Calrerix.Studio.Core.Project.Tree
+{
+	public enum EEditorTarget
+	{
+		Self,
+		Parent
+	}
+}

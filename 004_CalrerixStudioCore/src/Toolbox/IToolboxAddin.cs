@@ -1,0 +1,8 @@
+namespace Calrerix.Studio.Core.Toolbox
+{
+	public interface IToolboxAddin
+	{
+		void Initialize(IStudioSandbox sandBox);
+		ToolboxDefinitionRelations GetToolboxInfos();
+	}
+}

@@ -1,0 +1,4 @@
+namespace Calrerix.Studio.Core.UndoRedo
+{
+	public delegate void UndoRedoActionHandler(UndoRedoData data);
+}

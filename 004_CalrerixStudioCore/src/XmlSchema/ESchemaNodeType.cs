@@ -1,0 +1,11 @@
+using System;
+
+namespace Calrerix.Studio.Core.XmlSchema
+{
+	public enum ESchemaNodeType
+	{
+		Document,
+		Element,
+		Attribute
+	}
+}

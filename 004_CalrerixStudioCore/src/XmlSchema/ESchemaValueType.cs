@@ -1,0 +1,11 @@
+namespace Calrerix.Studio.Core.XmlSchema
+{
+	public enum ESchemaValueType
+	{
+		None,
+		Property,
+		XPath,
+		CustomXPath,
+		Content
+	}
+}

@@ -1,0 +1,4 @@
+namespace Calrerix.Studio.Core.XmlSchema
+{
+	public delegate void SchemaMapChangedEventHandler(object sender, SchemaMapChangedEventArgs e);
+}

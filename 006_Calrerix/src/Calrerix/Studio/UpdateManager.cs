@@ -47,7 +47,7 @@ namespace Calrerix.Studio
                     ExecuteArgsAfterInstall = "Update",
                     ExcludeVersion = false,
                     CleanTargetFolder = true,
-                    Mode = UpdaterMode.Default,
+                    Mode = UpdaterMode.GUI,
                     TargetFolder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName,
                     ForceRewrite = true,
                     PackageId = DESIGNER_PKG_NAME,

@@ -14,6 +14,10 @@ namespace Calrerix.Controls.Design
         Silverlight4,
         Wpf4_5 = Wpf4x,
         Wpf4_6 = Wpf4x,    /* WPF 4.5/4.6 have the same framework API */
-        Wpf4x = 2
+        Wpf4x = 2,
+        WPF = Wpf4x,
+        Silverlight = Silverlight4,
+        Any = 3,
+        Vb = 4
     }
 }

@@ -7,6 +7,7 @@ namespace Calrerix.Studio.Core
 		Second = 2,
 		Third = 3,
 		Fourth = 4,
-		Fifth = 5
+		Fifth = 5,
+		UserSpecific = 6
 	}
 }

@@ -69,11 +69,11 @@ namespace Calrerix.Studio.Core.Code
             code.Insert(lastTokenInDefinitionLine, Environment.NewLine);
             return new Range(lastTokenInDefinitionLine + 2* Environment.NewLine.Length, inserted - Environment.NewLine.Length);
         }
-        public static void AddFieldToClasses(StringBuilder code,Type fieldType, string fieldName, CodeGenOptions options = CodeGenOptions.Nothing)
+        public static void AddFieldToClasses(StringBuilder code,Type fieldType, string fieldName, CodeGenOptions options = CodeGenOptions.None)
         {
             AddFieldToClasses(code, fieldType.FullName, fieldName, options);
         }
-        public static void AddFieldToClasses(StringBuilder code, string fieldType, string fieldName, CodeGenOptions options = CodeGenOptions.Nothing)
+        public static void AddFieldToClasses(StringBuilder code, string fieldType, string fieldName, CodeGenOptions options = CodeGenOptions.None)
         {
             SyntaxNode root = CSharpSyntaxTree.ParseText(code.ToString()).GetRoot();
             StringBuilder decl = new StringBuilder();

@@ -588,7 +588,7 @@ namespace Calrerix.Studio.Core.Code
         {
           if (token.IsKind(SyntaxKind.TypeParameter))
           {
-            _root = node.ReplaceToken(token, default) as CompilationUnitSyntax;
+            _root = node.ReplaceToken(token, default(SyntaxToken)) as CompilationUnitSyntax;
           }
         }
         ReplaceStaticTypeCore(typeNameOld, typeNameNew, node);

@@ -8,6 +8,8 @@ namespace Calrerix.Studio.Core.Code
 		None = 0,
 		Private = 1,
 		Static = 2,
-		RemoveSLns = 4
+		RemoveSLns = 4,
+		SilverlightCompat = 8,
+		ReturnResult = 16
 	}
 }

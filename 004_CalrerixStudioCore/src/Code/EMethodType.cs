@@ -8,6 +8,7 @@ namespace Calrerix.Studio.Core.Code
 		None = 0,
 		Instance = 1,
 		Static = 2,
-		Constructor = 4
+		Constructor = 4,
+		Void = Instance | Static
 	}
 }

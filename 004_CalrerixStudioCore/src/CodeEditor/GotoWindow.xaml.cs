@@ -1,4 +1,4 @@
-using Calrerix.Studio.Core.Validation;
+using Calrerix.Studio.Core.CodeEditor.Validation;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;

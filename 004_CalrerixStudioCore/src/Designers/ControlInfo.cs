@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Calrerix.Controls.Design;
-using Calrerix.Studio.Core.Document;
 
 namespace Calrerix.Studio.Core.Designers
 {

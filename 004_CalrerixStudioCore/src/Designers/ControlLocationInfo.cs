@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Calrerix.Controls.Design;
-using Calrerix.Studio.Core.Document;
 using Calrerix.Studio.Core.XmlSchema;
 
 namespace Calrerix.Studio.Core.Designers

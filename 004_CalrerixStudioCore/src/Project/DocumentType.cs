@@ -219,12 +219,12 @@ namespace Calrerix.Studio.Core.Project
             xNM.AddNamespace("pif", "http://www.calrerix-consulting.com/Studio/ProjectDefinition/1.00");
 
 			// The name is read first so the GUID error message below can include it.
-			_Name = XPath.GetAttr(xParent, "Name");
+			_Name = XUtil.GetAttr(xParent, "Name");
 			try
 			{
 				// Any exception while reading or parsing the GUID attribute is replaced by a
 				// ProjectDefValueException that names the document type.
-				_Guid = new Guid(XPath.GetAttr(xParent, "GUID"));
+				_Guid = new Guid(XUtil.GetAttr(xParent, "GUID"));
 			}
 			catch
 			{
@@ -258,18 +258,18 @@ namespace Calrerix.Studio.Core.Project
 			xNode = xParent.SelectSingleNode("pif:File", xNM);
 			if (null != xNode)
 			{
-				_fileExtension = XPath.GetAttr(xNode, "Extension");
-				_fileFilter = XPath.GetAttr(xNode, "Filter");
+				_fileExtension = XUtil.GetAttr(xNode, "Extension");
+				_fileFilter = XUtil.GetAttr(xNode, "Filter");
 			}
 
 			// Description is dereferenced right away, so a definition is expected to contain it.
 			// Trim removes the whitespace and indentation around the XML text.
-			xNode = XPath.GetNode(xParent, "pif:Description", xNM);
+			xNode = XUtil.GetNode(xParent, "pif:Description", xNM);
             _Description = xNode.InnerText.Trim();
 
-            xNode = XPath.GetNode(xParent, "pif:Icon", xNM);
-            string iconName = XPath.GetAttr(xNode, "Name");
-            string sourcePath = XPath.GetAttr(xNode, "Path");
+            xNode = XUtil.GetNode(xParent, "pif:Icon", xNM);
+            string iconName = XUtil.GetAttr(xNode, "Name");
+            string sourcePath = XUtil.GetAttr(xNode, "Path");
             // An Icon element with an empty Path leaves the current icon unchanged instead of
             // clearing it.
             if (!string.IsNullOrEmpty(sourcePath))
@@ -278,8 +278,8 @@ namespace Calrerix.Studio.Core.Project
 			// swallowed. _ttTemplate keeps its earlier value, and the type still loads.
 			try
 			{
-				xNode = XPath.GetNode(xParent, "pif:ToolTip", xNM);
-				sourcePath = XPath.GetAttr(xNode, "Path");
+				xNode = XUtil.GetNode(xParent, "pif:ToolTip", xNM);
+				sourcePath = XUtil.GetAttr(xNode, "Path");
 				if (!string.IsNullOrEmpty(sourcePath))
 				{
 					XmlDocument doc = ResHelper.LoadXml(sourcePath);
@@ -295,7 +295,7 @@ namespace Calrerix.Studio.Core.Project
 			xNode = xParent.SelectSingleNode("pif:Editor", xNM);
 			if (!ReferenceEquals(xNode, null))
 			{
-				XmlNode xnType = XPath.GetNode(xNode, "pif:Type", xNM);
+				XmlNode xnType = XUtil.GetNode(xNode, "pif:Type", xNM);
 				try
 				{
 					// Any failure to resolve the trimmed type name is rethrown as
@@ -311,7 +311,7 @@ namespace Calrerix.Studio.Core.Project
 
 				// Toolbars are resolved only after EditorType is set, because EditorType is passed
 				// as the typeInAssembly argument. ExtractEditorTools rejects a null there.
-				xnType = XPath.GetNode(xNode, "pif:Tools", xNM);
+				xnType = XUtil.GetNode(xNode, "pif:Tools", xNM);
 				if (null != xnType)
 					_editorTools = ExtractEditorTools(EditorType, xnType);
 			}

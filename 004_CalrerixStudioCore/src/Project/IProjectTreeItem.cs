@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Designers;
 using Calrerix.Studio.Core.XmlSchema;
-using Calrerix.Studio.Core.IO;
 
 namespace Calrerix.Studio.Core.Project
 {

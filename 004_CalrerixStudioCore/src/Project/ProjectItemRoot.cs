@@ -188,7 +188,7 @@ namespace Calrerix.Studio.Core.Project
             // Version and GUID are read after the tree, and a missing or malformed value throws
             // from the Version or Guid constructor.
             _Version = new Version(XUtil.GetAttr(xNode, "Version"));
-            _Guid = new Guid(XPath.GetAttr(xNode, "GUID"));
+            _Guid = new Guid(XUtil.GetAttr(xNode, "GUID"));
         }
 
         /// <summary>

@@ -246,8 +246,8 @@ namespace Calrerix.Studio.Core.Toolbox
                     Version newVer = TypeHelper.GetVersionFromQualified(type);
                     type = XmlHelper.GetXPathValue(xExisting, XPath.Type, xNM);
 
-                    // replace only if we advance the control version
-                    if (TypeHelper.GetVersionFromQualified(type) < newVer)
+                    // replace only if we advance the control version (no Version counts as the lowest)
+                    if ((TypeHelper.GetVersionFromQualified(type) ?? new Version()) < newVer)
                     {
                         PluginsManager.Log("Replacing control: \"{0}\"", type);
                         XmlElement xEl = (XmlElement)xGrpTo.OwnerDocument.ImportNode(xCtrlSrc, true);

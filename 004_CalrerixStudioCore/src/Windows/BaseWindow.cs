@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Interop;
-using Calrerix.Controls.Design.Windows;
 namespace Calrerix.Studio.Core.Windows
 {
 	#pragma warning disable 618

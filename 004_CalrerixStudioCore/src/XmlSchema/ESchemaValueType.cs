@@ -6,6 +6,9 @@ namespace Calrerix.Studio.Core.XmlSchema
 		Property,
 		XPath,
 		CustomXPath,
-		Content
+		Content,
+		Grid,
+		FixedValue,
+		DynamicValue
 	}
 }

@@ -52,17 +52,17 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
         {
             _images = new Dictionary<CodeCompletionDataKind, ImageSource>()
             {
-                [CodeCompletionDataKind.Class] = ImageCache.Load(IMAGEPATH_CLASS),
-                [CodeCompletionDataKind.Enum] = ImageCache.Load(IMAGEPATH_ENUM),
-                [CodeCompletionDataKind.Field] = ImageCache.Load(IMAGEPATH_FIELD),
-                [CodeCompletionDataKind.Interface] = ImageCache.Load(IMAGEPATH_IFACE),
-                [CodeCompletionDataKind.Method] = ImageCache.Load(IMAGEPATH_METHOD),
+                [CodeCompletionDataKind.Class] = ImageCache.Load(IMAGEPATH_CLASS, null),
+                [CodeCompletionDataKind.Enum] = ImageCache.Load(IMAGEPATH_ENUM, null),
+                [CodeCompletionDataKind.Field] = ImageCache.Load(IMAGEPATH_FIELD, null),
+                [CodeCompletionDataKind.Interface] = ImageCache.Load(IMAGEPATH_IFACE, null),
+                [CodeCompletionDataKind.Method] = ImageCache.Load(IMAGEPATH_METHOD, null),
                 [CodeCompletionDataKind.Constructor] = null,
-                [CodeCompletionDataKind.Property] = ImageCache.Load(IMAGEPATH_PROP),
-                [CodeCompletionDataKind.Struct] = ImageCache.Load(IMAGEPATH_STRUCT),
-                [CodeCompletionDataKind.Event] = ImageCache.Load(IMAGEPATH_EVENT),
-                [CodeCompletionDataKind.Delegate] = ImageCache.Load(IMAGEPATH_DELEGATE),
-                [CodeCompletionDataKind.Constant] = ImageCache.Load(IMAGEPATH_CONST),
+                [CodeCompletionDataKind.Property] = ImageCache.Load(IMAGEPATH_PROP, null),
+                [CodeCompletionDataKind.Struct] = ImageCache.Load(IMAGEPATH_STRUCT, null),
+                [CodeCompletionDataKind.Event] = ImageCache.Load(IMAGEPATH_EVENT, null),
+                [CodeCompletionDataKind.Delegate] = ImageCache.Load(IMAGEPATH_DELEGATE, null),
+                [CodeCompletionDataKind.Constant] = ImageCache.Load(IMAGEPATH_CONST, null),
             };
         }
 

@@ -76,29 +76,27 @@ namespace Calrerix.Forms.Silverlight.Render
             Init();
         }
 
-        public void GetFormsExplorerTreeAsync(
+        public System.Threading.Tasks.Task<string> GetFormsExplorerTreeAsync(
             bool lastVersionsOnly,
             bool includeTemplates,
             bool includeDeleted,
             object userState)
         {
-            RuntimeService.GetFormsExplorerTreeAsync(
+            return RuntimeService.GetFormsExplorerTreeAsync(
                 Convert.ToString(lastVersionsOnly), Convert.ToString(includeTemplates), Convert.ToString(includeDeleted),
-                _creds.UserName, _creds.Password,
-                userState);
+                _creds.UserName, _creds.Password);
         }
 
-        public void GetFormsExplorerTreeExAsync(
+        public System.Threading.Tasks.Task<string> GetFormsExplorerTreeExAsync(
             bool lastVersionsOnly,
             bool includeTemplates,
             bool includeDeleted,
             bool baseViewsOnly,
             object userState)
         {
-            RuntimeService.GetFormsExplorerTreeExAsync(
+            return RuntimeService.GetFormsExplorerTreeExAsync(
                 Convert.ToString(lastVersionsOnly), Convert.ToString(includeTemplates), Convert.ToString(includeDeleted), Convert.ToString(baseViewsOnly),
-                _creds.UserName, _creds.Password,
-                userState);
+                _creds.UserName, _creds.Password);
         }
 
         void Init()

@@ -17,7 +17,7 @@ namespace Calrerix.Forms.Render.FormServer.Services
 
         public Task<CompileResult> CompileAsync(SourceCodeInfo[] sourceCodes, string[] conditionalCompileSymbols, string targetFramework = null, CancellationToken cancellationToken = default)
         {
-            var req = new Models.CompileRequest()
+            var req = new CompileRequest()
             {
                 SourceCodes = sourceCodes,
                 ConditionalCompileSymbols = conditionalCompileSymbols

@@ -3,7 +3,6 @@ using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider; 
 using System.Windows.Controls;
 using System.Collections.Generic;
-using Calrerix.Studio.Desktop;
 using Calrerix.Controls.Design;
 using System.Windows.Media.Animation;
 
@@ -11,7 +10,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 {
 	public static class ContainerExtensions
 	{
-		public static IEnumerable<FrameworkElement> EnumerateElements(this IDesignControlsContainer root, bool activeOnly, bool initContainers, object tagExclude = null)
+		public static IEnumerable<FrameworkElement> EnumerateElements(this IDesignControlsContainer root, bool activeOnly = false, bool initContainers = false, object tagExclude = null)
 		{
 			if (tagExclude == null || !Equals(((FrameworkElement)root).Tag, tagExclude))
 			{
@@ -61,7 +60,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 			}
 		}
 
-		public static IEnumerable<FrameworkElement> EnumerateElements(this Panel root, bool activeOnly, bool initContainers, object tagExclude = null)
+		public static IEnumerable<FrameworkElement> EnumerateElements(this Panel root, bool activeOnly = false, bool initContainers = false, object tagExclude = null)
 		{
 			foreach (FrameworkElement ctrl in root.Children)
 				if (tagExclude == null || !Equals(ctrl.Tag, tagExclude))

@@ -1,5 +1,4 @@
 using System;
-using Calrerix.Studio.Core.Data;
 
 namespace Calrerix.Forms.Silverlight.Controls
 {

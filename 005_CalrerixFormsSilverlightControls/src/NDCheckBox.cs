@@ -1,5 +1,4 @@
 using Calrerix.Controls.Design;
-using Calrerix.Studio.Core.ImageDB;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -224,7 +224,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 							_csc = new CancellationTokenSource();
 							server.GetRuntimeLibraryNamesAsync(_csc.Token).ContinueWith(t => {
 								if(t.IsCanceled || t.IsFaulted)
-									throw new Exception("Failed to obtain runtime libraries list!", t.Exception ?? new TimeoutException());
+									throw new Exception("Failed to obtain runtime libraries list!", (Exception)t.Exception ?? new TimeoutException());
 								var tasks = new Task[t.Result.Length];
 								for(int i=0; i<t.Result.Length; i++)
 								{

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using Calrerix.Studio.Core;
-using Calrerix.Studio.Core.Data;
 
 namespace Calrerix.Forms.Silverlight.Controls
 {

@@ -1,4 +1,3 @@
-using Calrerix.Forms.Render.Converters;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using Calrerix.Controls.Design;
 using Calrerix.Forms.Silverlight.Controls.Properties;
 using Calrerix.Studio.Core;
-using Calrerix.Studio.Proxy.Shared;
 using Microsoft.Win32;
 using System.Xml.Linq;
 using System.ComponentModel;
@@ -20,7 +19,7 @@ namespace Calrerix.Forms.Silverlight.Controls
     /// <summary>
     /// Interaction logic for NDSignerDesign.xaml
     /// </summary>
-    public partial class NDSignerDesign : UserControl, IDesignCustomControl, INameScope
+    public partial class NDSignerDesign : UserControl, IDesignCustomControl, IDesignerComponent, IMinimizableCustomControl, INameScope
     {
         public NDSignerDesign()
         {

@@ -1,5 +1,4 @@
 using Calrerix.Controls.Design;
-using ICSharpCode.AvalonEdit;
 using Microsoft.CodeAnalysis.CSharp;
 using Calrerix.Forms.Silverlight.Controls.Properties;
 using Calrerix.Forms.Silverlight.Render;
@@ -18,7 +17,7 @@ using System.Xml.Serialization;
 
 namespace Calrerix.Forms.Silverlight.Controls
 {
-    public partial class NDCodeDesign : UserControl, IDesignCustomControl, INameScope
+    public partial class NDCodeDesign : UserControl, IDesignCustomControl, IDesignerComponent, ICodeProvider, INameScope
     {
         private Dictionary<string, object> _nameScope = new Dictionary<string, object>();
         private const int mDesignHeight = 165;
@@ -447,7 +446,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 
         public FrameworkElement CreateSerializedObject()
         {
-            var code = new NDCode();
+            var code = new Calrerix.Forms.Silverlight.Render.NDCode();
 
             foreach (NDEventHandlerDesign hd in this.lbEventHandlers.Items)
             {
@@ -482,9 +481,9 @@ namespace Calrerix.Forms.Silverlight.Controls
 
         public void ConfigureFromLoad(FrameworkElement obj)
         {
-            NDCode ndCode = obj as NDCode;
+            Calrerix.Forms.Silverlight.Render.NDCode ndCode = obj as Calrerix.Forms.Silverlight.Render.NDCode;
 
-            if (!(obj is NDCode))
+            if (!(obj is Calrerix.Forms.Silverlight.Render.NDCode))
             {
                 throw new FormatException(string.Format(Properties.Resources.ErrCustomDeconf, "NDCode", obj.GetType()));
             }

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Configuration;
-using Calrerix.Studio.Core.Data;
 using Calrerix.Studio.Core.Options;
 using Calrerix.Studio.Core.Project;
 using Calrerix.Studio.Core.Toolbox;
@@ -13,7 +11,6 @@ using Calrerix.XAML.Designer.Editors.Resources;
 using Calrerix.XAML.Designer.Options;
 using Calrerix.XAML.Designer.Options.Controls;
 using Calrerix.XAML.Designer.Project;
-using Calrerix.XAML.Designer.Properties;
 
 namespace Calrerix.XAML.Designer
 {

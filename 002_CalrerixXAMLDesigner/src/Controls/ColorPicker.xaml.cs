@@ -1,11 +1,9 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Calrerix.Studio.Core.Media;
-using Calrerix.XAML.Designer.Controls;
 using System.Windows.Threading;
 
 namespace Calrerix.XAML.Designer.Controls

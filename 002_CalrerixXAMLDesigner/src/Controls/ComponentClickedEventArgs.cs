@@ -1,12 +1,10 @@
 using System;
-using System.ComponentModel;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace Calrerix.XAML.Designer.Controls
 {
+    public delegate void ComponentClickedEventHandler(object sender, ComponentClickedEventArgs e);
+
     public class ComponentClickedEventArgs : EventArgs
     {
         public readonly ComponentItem Item;

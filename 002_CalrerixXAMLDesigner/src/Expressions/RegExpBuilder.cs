@@ -25,18 +25,18 @@ namespace Calrerix.XAML.Designer.Expressions
             {
                 StringBuilder nsb = new StringBuilder();
                 if (!canLowr && !canUppr)
-                    nsb.Append(@"\P{L}");
+                    nsb.Append(@"\p{L}");
                 else if (!canLowr)
-                    nsb.Append(@"\P{Ll}");
+                    nsb.Append(@"\p{Ll}");
                 else if (!canUppr)
-                    nsb.Append(@"\P{Lu}");
+                    nsb.Append(@"\p{Lu}");
                 if (!canDigs)
-                    nsb.Append(@"\P{Nd}");
+                    nsb.Append(@"\p{Nd}");
                 if (!canWspc)
-                    nsb.Append(@"\P{Zs}");
+                    nsb.Append(@"\p{Zs}");
                 if (nsb.Length > 0)
                 {
-                    sb.Append('[');
+                    sb.Append("[^");
                     sb.Append(nsb);
                     sb.Append(']');
                 }
@@ -78,6 +78,7 @@ namespace Calrerix.XAML.Designer.Expressions
         {
             // Start expression
             StringBuilder sb = new StringBuilder("^");
+            decDelim = System.Text.RegularExpressions.Regex.Escape(decDelim);
             if (decDelim.Length > 1)
                 decDelim = string.Format("({0})", decDelim);
 
@@ -94,7 +95,6 @@ namespace Calrerix.XAML.Designer.Expressions
             sb.Append(BuildQuantifier(notBlank, minDigs, maxDigs, digsUnlim));
 
             // Set fractional part length constraint
-            decDelim = System.Text.RegularExpressions.Regex.Escape(decDelim);
             if (minDecs == null)
                 minDecs = 0;
             if (maxDecs == null)

@@ -1,10 +1,7 @@
-using Calrerix.Forms.Silverlight.Render.FSDesignService;
 using Calrerix.Forms.Silverlight.Render.Services;
 using Calrerix.Studio.Core.XmlSchema;
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.ServiceModel;
 
 namespace Calrerix.XAML.Designer.FSRuntimeService
 {

@@ -1,10 +1,8 @@
 using System;
-using System.Linq;
 using System.Text;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Configuration;
 using Calrerix.Studio.Core.Designers;
-using Calrerix.Studio.Core.Project;
 using System.Windows.Media;
 using Calrerix.XAML.Designer.Properties;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Project;
 
@@ -32,7 +31,7 @@ namespace Calrerix.XAML.Designer.Project
         /// <summary>
         /// Gets a read-only document type instance for a single hierarchical WPF div.
         /// </summary>
-        public static readonly DocumentType DocTypeWpfDiv = _default.DocumentTypes[UidDocTypeWpfView];
+        public static readonly DocumentType DocTypeWpfDiv = _default.DocumentTypes[UidDocTypeWpfDiv];
 
         /// <summary>
         /// Initializes a new instance of the <see cref="XamlProjectType"/> class

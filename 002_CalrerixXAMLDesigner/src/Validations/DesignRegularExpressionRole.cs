@@ -1,8 +1,8 @@
 namespace Calrerix.XAML.Designer.Validations
 {
-    using System;
     using System.Globalization;
     using System.Text;
+    using System.Text.RegularExpressions;
     using Calrerix.Forms.Silverlight.Controls;
     using Calrerix.XAML.Designer.Properties;
 
@@ -280,7 +280,8 @@ namespace Calrerix.XAML.Designer.Validations
                 // Clean [] symbols.
                 encodedRole = encodedRole.Trim('[', ']');
 
-                string[] properties = encodedRole.Split(new string[] { EncodeDelimiter }, StringSplitOptions.None);
+                // A delimiter inside a value is encoded as \;\ (EncodeStr): a ';' between two '\' is no field border.
+                string[] properties = Regex.Split(encodedRole, @"(?<!\\);|;(?!\\)");
                 if (properties.Length >= 18)
                 {
                     // Decode properties.

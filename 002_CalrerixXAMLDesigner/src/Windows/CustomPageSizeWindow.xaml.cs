@@ -1,7 +1,6 @@
 using Calrerix.Forms.Silverlight.Controls;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace Calrerix.XAML.Designer.Windows
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Studio.Core.Designers;
-using Calrerix.Studio.Core.Serializers;
 using Calrerix.Studio.Core.XmlSchema;
 using Calrerix.XAML.Designer.Options;
 

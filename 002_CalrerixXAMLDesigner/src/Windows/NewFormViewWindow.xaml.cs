@@ -4,7 +4,6 @@ using System.Windows;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.XAML.Designer.Data;
-using Calrerix.XAML.Designer.Properties;
 
 namespace Calrerix.XAML.Designer.Windows
 {

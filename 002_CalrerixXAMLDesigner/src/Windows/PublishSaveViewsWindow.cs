@@ -1,20 +1,15 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Net.Http;
 
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Documents;
 
 using System.ComponentModel;
 
 using Calrerix.Forms.Render.FormServer;
 using Calrerix.XAML.Designer.Data;
-using Calrerix.XAML.Designer.Options;
 
 namespace Calrerix.XAML.Designer.Windows
 {

@@ -13,7 +13,6 @@ using Calrerix.Forms.Render.FormServer.Services.RESTful;
 using Calrerix.Forms.Silverlight.Render.FormsExplorer;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Exceptions;
-using Calrerix.Studio.Core.Framework;
 using Calrerix.Studio.Core.Localization;
 using Calrerix.Studio.Core.Windows;
 using Calrerix.Studio.Core.XmlSchema;
@@ -21,7 +20,7 @@ using Calrerix.XAML.Designer.Data;
 using Calrerix.XAML.Designer.Editors;
 using Calrerix.XAML.Designer.Project.Converters;
 using Calrerix.XAML.Designer.Properties;
-using XamlProjectAddin;
+using static Calrerix.XAML.Designer.XamlProjectAddin;
 
 namespace Calrerix.XAML.Designer.Windows
 {

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Net.Http;
 
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
 using System.IO;
-using System.Reflection;
 using System.ComponentModel;
 
 using Calrerix.Studio.Core;
@@ -156,10 +154,10 @@ namespace Calrerix.XAML.Designer.Windows
                             task.Wait(token);
                             switch (task.Result.State)
                             {
-                                case UploadReferenceState.Uploaded:
+                                case UploadReferenceState.Completed:
                                     assmItem.Result.Text = "Success";
                                     break;
-                                case UploadReferenceState.Exception:
+                                case UploadReferenceState.Failed:
                                     assmItem.Result.Error = "Failed...";
                                     assmItem.Result.Text = null;
                                     assmItem.Result.Details = task.Result.ErrorMsg;

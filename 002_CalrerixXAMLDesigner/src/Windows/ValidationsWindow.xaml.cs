@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.XAML.Designer.Expressions;
 using Calrerix.XAML.Designer.Validations;
-using Calrerix.XAML.Designer.Properties;
 
 namespace Calrerix.XAML.Designer.Windows
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Windows.Data;
 
 namespace Calrerix.XAML.Designer.Project.Converters

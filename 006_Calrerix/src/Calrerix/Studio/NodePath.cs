@@ -59,14 +59,16 @@ namespace Calrerix.Studio
 			// Nodes that are not elements, and the root element, get no index.
 			if (element == null || element.ParentElement == null)
 				return "";
-			// Counts every child of the parent with the same name and namespace, starting at -1,
-			// so a lone element gives [0]. The walk stops at the first sibling that is not a
-			// SchemaElement.
+			// Counts the children of the parent with the same name and namespace up to this one,
+			// starting at -1, so the first of them gives [0] (the position Parse's readers look
+			// for). The walk stops at the first sibling that is not a SchemaElement.
 			int count = -1;
 			for (var node = element.ParentElement.FirstChildElement; node != null; node = node.NextNodeType as SchemaElement)
 			{
 				if (node.NodeName == element.NodeName && node.Namespace == element.Namespace)
 					count++;
+				if (node == element)
+					break;
 			}
 			return string.Format("[{0}]", count);
 		}

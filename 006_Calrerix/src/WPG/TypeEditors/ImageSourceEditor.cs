@@ -9,6 +9,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using WPG.Data;
+using Property = WPG.Data.Property;
 
 namespace WPG.TypeEditors
 {

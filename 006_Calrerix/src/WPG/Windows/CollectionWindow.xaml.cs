@@ -17,6 +17,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using WPG.Data;
+using Property = WPG.Data.Property;
 using System.Windows.Media;
 
 namespace WPG.Windows
@@ -677,9 +678,9 @@ namespace WPG.Windows
         {
             var item = (lbItems.SelectedItem as ListBoxItem)?.DataContext;
 
-            propsControl.SetInstance(null);
+            propsControl.SetInstance(null, null);
             propsControl.FilterProperties = true;
-            propsControl.SetInstance(item);
+            propsControl.SetInstance(item, null);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

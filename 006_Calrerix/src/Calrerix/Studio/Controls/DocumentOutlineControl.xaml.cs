@@ -536,7 +536,7 @@ namespace Calrerix.Studio.Controls
 
 							dobj.Dispatcher.Invoke(() =>
 							{
-								root = _source.RootOutline;
+								root = OutlineItem.CreateRoot(_source);
 							});
 							ClearTree(null);
 							RootItem = root;

@@ -20,7 +20,6 @@ using System.IO;
 using Microsoft.Win32;
 using System.Xml;
 using System.Windows.Threading;
-using Calrerix.Forms.Designer.Properties;
 using Calrerix.Studio.Projects;
 using Calrerix.Studio.Windows;
 
@@ -404,7 +403,7 @@ namespace Calrerix.Studio.Controls
             {
                 ProjectItemBase projItemTarget = this.SelectedItem;
                 ProjectItemBase pidFile = projItemTarget;
-                if (mid.Target == EEditorTarget.Link)
+                if (mid.Target == EEditorTarget.Parent)
                 {
                     projItemTarget = projItemTarget.ParentItem;
                 }

@@ -339,7 +339,7 @@ namespace Calrerix.Studio.Controls
 
 		private SchemaNode FindNodeByName(SchemaElement parent, NodePathPart part)
         {
-            if (parent.NodeType == ESchemaNodeType.Root)
+            if (parent.NodeType == ESchemaNodeType.Document)
             {
                 if (part == null || String.IsNullOrEmpty(part.Name))
                 {
@@ -802,7 +802,7 @@ namespace Calrerix.Studio.Controls
                             {
                                 return GetLastNode(node.PreviousNode as SchemaElement);
                             }
-                            else if (node.ParentElement != null && node.ParentElement.NodeType != ESchemaNodeType.Root)
+                            else if (node.ParentElement != null && node.ParentElement.NodeType != ESchemaNodeType.Document)
                             {
                                 return node.ParentElement;
                             }
@@ -963,7 +963,7 @@ namespace Calrerix.Studio.Controls
 
         private static bool CanMoveNodeUpOne(SchemaNode node)
         {
-            return node != null && node.NodeType != ESchemaNodeType.Root &&
+            return node != null && node.NodeType != ESchemaNodeType.Document &&
                 (node.PreviousNodeType != null || !IsNodeRoot(node.ParentElement));
         }
 
@@ -1005,7 +1005,7 @@ namespace Calrerix.Studio.Controls
 
 		private static bool IsNodeRoot(SchemaNode node)
         {
-            return node != null && (node.ParentNode == null || node.ParentElement.NodeType == ESchemaNodeType.Root);
+            return node != null && (node.ParentNode == null || node.ParentElement.NodeType == ESchemaNodeType.Document);
         }
 
         #endregion
@@ -1167,7 +1167,7 @@ namespace Calrerix.Studio.Controls
                 return;
             }
 
-            if(e.Place == DragAdornerPlace.Top || e.Place == DragAdornerPlace.Bottom)
+            if(e.Place == DragAdornerPlace.Above || e.Place == DragAdornerPlace.Under)
             {
                 bool hasAttr = false;
                 bool hasElem = false;
@@ -1203,7 +1203,7 @@ namespace Calrerix.Studio.Controls
 
                 if(hasElem && IsNodeAttribute(targetNode))
                 {
-                    if(e.Place != DragAdornerPlace.Bottom || !IsNodeLastAttr(targetNode))
+                    if(e.Place != DragAdornerPlace.Under || !IsNodeLastAttr(targetNode))
                     {
                         return;
                     }
@@ -1211,7 +1211,7 @@ namespace Calrerix.Studio.Controls
 
                 if(hasAttr && IsNodeElement(targetNode))
                 {
-                    if(e.Place != DragAdornerPlace.Top || !IsNodeFirstElem(targetNode))
+                    if(e.Place != DragAdornerPlace.Above || !IsNodeFirstElem(targetNode))
                     {
                         return;
                     }

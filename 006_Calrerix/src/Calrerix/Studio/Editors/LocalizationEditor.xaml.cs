@@ -766,13 +766,13 @@ namespace Calrerix.Studio.Editors
 
         private void ShowPropertiesCount()
         {
-            _studioSandbox.SetStatusText(EStatusItem.Message1,
+            _studioSandbox.SetStatusText(EStatusItem.First,
                                            String.Format(Calrerix.Studio.Properties.Resources.StrLocalizePropsCount, _propsSource.Count - _stringsCount), false);
         }
 
         private void ShowStringsCount()
         {
-            _studioSandbox.SetStatusText(EStatusItem.Message2,
+            _studioSandbox.SetStatusText(EStatusItem.Second,
                                          string.Format(Calrerix.Studio.Properties.Resources.StrLocalizeStringsCount, _stringsCount), false);
         }
 

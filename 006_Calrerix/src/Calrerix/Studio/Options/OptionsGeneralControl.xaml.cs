@@ -5,7 +5,6 @@
 namespace Calrerix.Studio.Options {
     using System.Windows;
     using System.Windows.Controls;
-    using Calrerix.Forms.WPFProxySL.Controls;
     using Calrerix.Studio.Core;
     using Calrerix.Studio.Core.Options;
     using Calrerix.Studio.Core.Configuration;

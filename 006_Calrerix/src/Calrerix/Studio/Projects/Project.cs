@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using Adospace.AvalonDock;
 
-using Calrerix.Studio.Configuration;
 using Calrerix.Studio.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Configuration;
@@ -869,7 +868,7 @@ namespace Calrerix.Studio.Projects {
 			var projectItem = sender as ProjectItemBase;
 
 			switch (e.Result) {
-				case NameValidateResult.DuplicatedName:
+				case NameValidateResult.Exists:
 					_mainWindow.ShowMessage(Resources.ErrItemExists, Resources.CaptionStudio,
 							System.Windows.MessageBoxButton.OK,
 							System.Windows.MessageBoxImage.Error);
@@ -878,7 +877,7 @@ namespace Calrerix.Studio.Projects {
 					e.Cancel = true;
 					break;
 
-				case NameValidateResult.InvalidChars:
+				case NameValidateResult.Invalid:
 					_mainWindow.ShowMessage(InvalidItemNames.BuildMessage(
 							Resources.ErrBadItemName, projectItem.GetInvalidChars()), Resources.CaptionStudio,
 							System.Windows.MessageBoxButton.OK,

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Calrerix.Studio.Projects.Attributes;
 using Calrerix.Studio.Core;
 using System.Windows;
 using Calrerix.Studio.Core.Exceptions;

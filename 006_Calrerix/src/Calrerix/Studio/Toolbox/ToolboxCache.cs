@@ -160,9 +160,9 @@ namespace Calrerix.Studio.Toolbox
 						itemProps.Add(cp);
 				}
 				foreach (var dp in ConfigControlsProperties.GetDenied(item.ControlType))
-					itemProps.Remove(dp);
+					itemProps.RemoveName(dp.Name);
 
-				if (typeof(Controls.Design.IDesignerComponent).IsAssignableFrom(item.ControlType))
+				if (typeof(Calrerix.Controls.Design.IDesignerComponent).IsAssignableFrom(item.ControlType))
 				{
 					itemProps.RemoveName(System.Windows.Controls.Canvas.TopProperty.Name);
 					itemProps.RemoveName(System.Windows.Controls.Canvas.LeftProperty.Name);
@@ -190,7 +190,7 @@ namespace Calrerix.Studio.Toolbox
 		{
 			foreach (ToolboxItem item in toolboxGroup.Items)
 			{
-				if (item.IsLocalizable || typeof(Controls.Design.ILocalizableControl).IsAssignableFrom(item.ControlType))
+				if (item.IsLocalizable || typeof(Calrerix.Controls.Design.ILocalizableControl).IsAssignableFrom(item.ControlType))
 					_localizableControls.Add(item.ControlType);
 			}
 		}

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Calrerix.Studio.Core.XmlSchema;
 using System.Reflection;
 using System.Windows.Resources;
-using Calrerix.Studio.Configuration;
 using Calrerix.Studio.Projects;
 
 namespace Calrerix.Studio.Toolbox

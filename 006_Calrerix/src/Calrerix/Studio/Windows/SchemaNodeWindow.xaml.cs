@@ -171,7 +171,7 @@ namespace Calrerix.Studio.Windows
                 if (this.rbTypeProp.IsChecked.Value)
                     return ESchemaValueType.Property;
                 if (this.rbTypeContent.IsChecked.Value)
-                    return ESchemaValueType.ElementContent;
+                    return ESchemaValueType.Content;
                 if (this.rbTypeGrid.IsChecked.Value)
                     return ESchemaValueType.Grid;
 
@@ -270,7 +270,7 @@ namespace Calrerix.Studio.Windows
                     this.cmbProperty.Visibility = Visibility.Visible;
                     EnableGridType(true);
                 }
-                else if (orcSel.ValueType == ESchemaValueType.ElementContent)
+                else if (orcSel.ValueType == ESchemaValueType.Content)
                 {
                     this.rbTypeContent.IsChecked = true;
                     this.rbTypeContent.IsEnabled = true;
@@ -492,7 +492,7 @@ namespace Calrerix.Studio.Windows
                         this.rbTypeProp.IsChecked = true;
                         EnableGridType(false);
                     }
-                    else if (_node.Source.ValueType == ESchemaValueType.ElementContent)
+                    else if (_node.Source.ValueType == ESchemaValueType.Content)
                     {
                         this.rbTypeContent.IsChecked = true;
                     }

@@ -1,8 +1,3 @@
-using System.ComponentModel;
-using System.Windows;
-using Calrerix.Studio.Core.Designers;
-using Calrerix.Studio.Core.Project;
-
 namespace Calrerix.XAML.Designer
 {
 	interface IFormDesigner

@@ -183,7 +183,7 @@ namespace Calrerix.Tests
             }
         }
 
-        [Fact(Skip = "Issue 7: the two designers are not in the build yet")]
+        [Fact]
         public void ShippedProjectDefinition_EditorTypesResolve()
         {
             XmlDocument doc = ShippedXml("Project/XAML.ProjectDefinition.xml");

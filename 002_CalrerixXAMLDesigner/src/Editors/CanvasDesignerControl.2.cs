@@ -31,7 +31,6 @@ namespace Calrerix.XAML.Designer.Editors
 	/// <summary>
 	/// Interaction logic for CanvasDesignerControl.xaml
 	/// </summary>
-	[Calrerix.Studio.Core.Designers.Editor("XAML Canvas Designer", "XAML designer based on a Canvas element - enables to edit controls with absolute coordinates")]
     public partial class CanvasDesignerControl : DocumentContent, ITabDocument, IParentTabDocument, IFormDesigner, IDesignFormContainer, IOutlineSource
     {
         #region Context Drop
@@ -112,7 +111,7 @@ namespace Calrerix.XAML.Designer.Editors
                 {
                     nodesOptions[i].Node.Source = new SourceMapping(sms[0], ctrl);
 
-                    if (sms[0].ValueType == ESchemaValueType.Table)
+                    if (sms[0].ValueType == ESchemaValueType.Grid)
                     {
                         nodesOptions[i].Node.Source.Row = Double.PositiveInfinity;  //fill all rows
                         nodesOptions[i].Node.Source.Column = "0";
@@ -157,7 +156,7 @@ namespace Calrerix.XAML.Designer.Editors
             double incY = 0;
 
             double maxLblCol = 0;
-            if (placement == LabelPlacement.Left)
+            if (placement == LabelPlacement.Infront)
             {
                 for (int i = 0; i < elements.Length; i+=2)
                     if (maxLblCol < elements[i].ActualWidth)
@@ -180,7 +179,7 @@ namespace Calrerix.XAML.Designer.Editors
 
                 switch (placement)
                 {
-                    case LabelPlacement.Left:
+                    case LabelPlacement.Infront:
 
                         doubleX = tempX + spcLblCtrl + maxLblCol;
                         doubleY = tempY;
@@ -189,7 +188,7 @@ namespace Calrerix.XAML.Designer.Editors
                         incY = Math.Max(lblCtrl.ActualHeight, ctrl.ActualHeight);
 
                         break;
-                    case LabelPlacement.Up:
+                    case LabelPlacement.Above:
 
                         doubleX = tempX;
                         doubleY = tempY + spcLblCtrl + lblCtrl.ActualHeight;
@@ -212,7 +211,7 @@ namespace Calrerix.XAML.Designer.Editors
                         tempY += incY + spcControls;
 
                         break;
-                    case DropDirection.HorVertical:
+                    case DropDirection.Diagonal:
 
                         tempX += incX + spcControls;
                         tempY += incY + spcControls;

@@ -22,7 +22,6 @@ using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Project;
 using Calrerix.Studio.Core.Toolbox;
 using Calrerix.Studio.Core.Designers;
-using Calrerix.Studio.Core.Forms;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.XAML.Designer.Validations;
 
@@ -612,7 +611,7 @@ namespace Calrerix.XAML.Designer.Editors
                     if (fe != null)
                     {
                         // replace control with self configuring
-                        pagesContainer = configuredObject.FindParent<NDFormPagesContainer>();
+                        pagesContainer = VisualTreeWalker.FindParent<NDFormPagesContainer>(configuredObject);
                         Panel p = configuredObject.Parent as Panel;
                         if (p != null)
                         {

@@ -23,11 +23,11 @@ namespace Calrerix.XAML.Designer.Editors
             switch (mode)
             {
                 case SnapMode.Horizontal:
-                    return Resources.UndoSnapHorz;
+                    return Properties.Resources.UndoSnapHorz;
                 case SnapMode.Vertical:
-                    return Resources.UndoSnapVert;
+                    return Properties.Resources.UndoSnapVert;
                 default:
-                    return Resources.UndoSnap;
+                    return Properties.Resources.UndoSnap;
             }
         }
 
@@ -46,7 +46,7 @@ namespace Calrerix.XAML.Designer.Editors
                 indexes[index] = children.IndexOf(selectedItems[index]);
             NDFormPage formPage = this.ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
-            this.RegisterUndo(Resources.UndoBringToFront, new UndoRedoActionHandler(this.OnDoRedoBringToFront), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
+            this.RegisterUndo(Properties.Resources.UndoBringToFront, new UndoRedoActionHandler(this.OnDoRedoBringToFront), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
               new UndoRedoData(new object[4] { (object)formPage, selectedItems, indexes, focusedItem }), new UndoRedoActionHandler(this.OnDoRedoBringToFront), new UndoRedoData(new object[3] { (object)formPage, selectedItems, focusedItem }));
             this.IsModified = true;
         }
@@ -114,7 +114,7 @@ namespace Calrerix.XAML.Designer.Editors
             NDFormPage formPage = this.ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
 
-            this.RegisterUndo(Resources.UndoSendToBack, new UndoRedoActionHandler(this.OnDoRedoSendToBack), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
+            this.RegisterUndo(Properties.Resources.UndoSendToBack, new UndoRedoActionHandler(this.OnDoRedoSendToBack), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
               new UndoRedoData(new object[4] { (object)formPage, selectedItems, indexes, focusedItem }),
               new UndoRedoActionHandler(this.OnDoRedoSendToBack), new UndoRedoData(new object[3] { (object)formPage, selectedItems, focusedItem }));
             this.IsModified = true;
@@ -151,7 +151,7 @@ namespace Calrerix.XAML.Designer.Editors
             NDFormPage formPage = ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
 
-            string actionName = selectedItems.Length == 1 ? string.Format(Resources.UndoResizeControl1, selectedItems[0].GetType().Name) : string.Format(Resources.UndoResizeControls, selectedItems.Length);
+            string actionName = selectedItems.Length == 1 ? string.Format(Properties.Resources.UndoResizeControl1, selectedItems[0].GetType().Name) : string.Format(Properties.Resources.UndoResizeControls, selectedItems.Length);
             RegisterUndo(actionName, null, null, OnUndoRedoResizeControls,
                 new UndoRedoData(formPage, selectedItems, -offsetX, -offsetY, focusedItem), OnUndoRedoResizeControls, new UndoRedoData(formPage, selectedItems, offsetX, offsetY, focusedItem));
             IsModified = true;
@@ -181,7 +181,7 @@ namespace Calrerix.XAML.Designer.Editors
             NDFormPage formPage = ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
 
-            RegisterUndo(string.Format(Resources.UndoResizeControl1, element.GetType().Name), null, null, OnUndoRedoSetControlSize,
+            RegisterUndo(string.Format(Properties.Resources.UndoResizeControl1, element.GetType().Name), null, null, OnUndoRedoSetControlSize,
                 new UndoRedoData(formPage, element, oldSize), OnUndoRedoSetControlSize, new UndoRedoData(formPage, element, new Size(element.Width, element.Height)));
             IsModified = true;
         }
@@ -217,7 +217,7 @@ namespace Calrerix.XAML.Designer.Editors
             }
             if (pageOldFormats.Count > 0)
             {
-                RegisterUndo(Resources.UndoSetPagesSize, OnDoRedoSetPagesSize, new UndoRedoData(newFormat), OnUndoSetPagesSize,
+                RegisterUndo(Properties.Resources.UndoSetPagesSize, OnDoRedoSetPagesSize, new UndoRedoData(newFormat), OnUndoSetPagesSize,
                     new UndoRedoData(pageOldFormats), OnDoRedoSetPagesSize, new UndoRedoData(newFormat));
                 IsModified = true;
             }
@@ -296,8 +296,8 @@ namespace Calrerix.XAML.Designer.Editors
                 }
             }
 
-            string actionName = controlOffsets.Count == 1 ? string.Format(Resources.UndoMoveControl1, controlOffsets[0].GetType().Name,
-                controlOffsets[0]) : string.Format(Resources.UndoMoveControls, controlOffsets.Count);
+            string actionName = controlOffsets.Count == 1 ? string.Format(Properties.Resources.UndoMoveControl1, controlOffsets[0].GetType().Name,
+                controlOffsets[0]) : string.Format(Properties.Resources.UndoMoveControls, controlOffsets.Count);
             RegisterUndo(actionName, OnDoRedoMoveControls, new UndoRedoData(formPage, controlOffsets, focusedItem, offsetX, offsetY, newContainer),
                 OnUndoMoveControls, new UndoRedoData(formPage, controlOffsets, focusedItem, -offsetX, -offsetY),
                 null, null);
@@ -353,7 +353,7 @@ namespace Calrerix.XAML.Designer.Editors
             {
                 string sourceTypeName = pair.Key.GetType().Name;
                 string newTypeName = pair.Value.GetType().Name;
-                string actionName = controlPairs.Count == 1 ? string.Format(Resources.UndoSwapControl1, pair.Key.Name, sourceTypeName, newTypeName) : string.Format(Resources.UndoSwapControls, controlPairs.Count, sourceTypeName, newTypeName);
+                string actionName = controlPairs.Count == 1 ? string.Format(Properties.Resources.UndoSwapControl1, pair.Key.Name, sourceTypeName, newTypeName) : string.Format(Properties.Resources.UndoSwapControls, controlPairs.Count, sourceTypeName, newTypeName);
 
                 NDFormPage page = ndPagesContainer.FormPage;
                 FrameworkElement[] selectedItems = this._services.SelectedItems.ToArray();
@@ -385,7 +385,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (page != null)
                 SetCurrentPage(page);
 
-            _services.DeselectAll();
+            _services.DeselectAll(null);
 
             for (int i = 0; i < fromItems.Length; i++)
             {
@@ -413,7 +413,7 @@ namespace Calrerix.XAML.Designer.Editors
                 return;
 
             NDFormPage formPage = ndPagesContainer.FormPage;
-            string actionName = string.Format(Resources.UndoSetProp, propName, element.GetType().Name);
+            string actionName = string.Format(Properties.Resources.UndoSetProp, propName, element.GetType().Name);
             object newValue = TypeHelper.GetPropertyValue(element, propName);
             RegisterUndo(actionName, null, null, OnUndoRedoSetProperty,
                 new UndoRedoData(formPage, element, propName, oldValue), OnUndoRedoSetProperty,
@@ -433,7 +433,7 @@ namespace Calrerix.XAML.Designer.Editors
             string propName = (string)data[2];
 
             SetCurrentPage(page);
-            _services.DeselectAll();
+            _services.DeselectAll(null);
             _services.SetFocusItem(item, false);
 
             PropertyDescriptor prop = item != null ? TypeHelper.GetPropertyDescriptor(item, propName) : TypeHelper.GetPropertyDescriptor(_pagePropsProxy, propName);
@@ -459,7 +459,7 @@ namespace Calrerix.XAML.Designer.Editors
                 return;
 
             NDFormPage formPage = ndPagesContainer.FormPage;
-            string actionName = string.Format(Resources.UndoSetPropMulti, propName, propChanges.Length);
+            string actionName = string.Format(Properties.Resources.UndoSetPropMulti, propName, propChanges.Length);
             PropertyChange[] newChanges = new PropertyChange[propChanges.Length];
             for (int i = 0; i < propChanges.Length; i++)
             {
@@ -512,7 +512,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             NDFormPage formPage = ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
-            string actionName = string.Format(Resources.UndoSetPropMulti, propertyTitle, changes.Length);
+            string actionName = string.Format(Properties.Resources.UndoSetPropMulti, propertyTitle, changes.Length);
             PropertyChangeEx[] newChanges = new PropertyChangeEx[changes.Length];
             for (int i = 0; i < changes.Length; i++)
             {

@@ -454,7 +454,7 @@ namespace Calrerix.XAML.Designer.Editors {
 				if (skey != null && skey.StartsWith("EFSX::")) {
 					var sty = resources[key] as DefaultStyle; // each DefaultStyle contains style to apply for a single control
 					if (sty != null) {
-						Type ctrl = Calrerix.Studio.Core.TypeHelper.GetType(sty.TargetType);
+						Type ctrl = Calrerix.Studio.Core.TypeHelper.GetType(sty.TargetType, null, true);
 						if (ctrl != null) {
 							var wsty = new Style(ctrl);
 							styles[ctrl] = wsty;
@@ -513,7 +513,7 @@ namespace Calrerix.XAML.Designer.Editors {
 				this.IsModified = false;
 			}
 			catch (Exception ex) {
-				_studioSandbox.ShowException(new XamlFormatException(progress, ex), false);
+				_studioSandbox.ShowException(new XamlFormatException(progress, ex), false, MessageBoxButton.OK, MessageBoxImage.Error);
 				return false;
 			}
 			return true;
@@ -553,7 +553,7 @@ namespace Calrerix.XAML.Designer.Editors {
             componentPanel.Clear();    // clear components part
 
             // load
-            var page = PrepareFormForEdit(canvas);
+            var page = PrepareFormForEdit(canvas, true);
             foreach (var form in designGrid.Children.OfType<NDFormPagesContainer>().ToArray())
                 designGrid.Children.Remove(form);
             designGrid.Children.Insert(0, canvas);
@@ -622,12 +622,12 @@ namespace Calrerix.XAML.Designer.Editors {
 
 		internal static void StudioActionStart(string text, string tooltip) {
 			if (_studioSandbox != null)
-				_studioSandbox.SetStatusInfo(EStatusItem.Activity, text, Icons.Wait, tooltip, false);
+				_studioSandbox.SetStatusInfo(EStatusItem.Main, text, Icons.Wait, tooltip, false);
 		}
 
 		internal static void StudioActionStop() {
 			if (_studioSandbox != null)
-				_studioSandbox.ClearStatus(EStatusItem.Activity);
+				_studioSandbox.ClearStatus(EStatusItem.Main);
 		}
 
 		protected async void ObtainXmlSchemaTargetSystem() {

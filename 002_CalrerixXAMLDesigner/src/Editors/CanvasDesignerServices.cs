@@ -1,7 +1,5 @@
 using Calrerix.Controls.Design;
-using Calrerix.Forms.Messages;
 using Calrerix.Forms.Silverlight.Controls;
-using Calrerix.Forms.WPFProxySL.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Configuration;
 using Calrerix.Studio.Core.Designers;
@@ -23,7 +21,6 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using Calrerix.Controls.Helpers;
 
 namespace Calrerix.XAML.Designer.Editors
 {
@@ -795,8 +792,8 @@ namespace Calrerix.XAML.Designer.Editors
 			_client.BeginPropsUpdate();
 			switch (sizeMode)
 			{
-				case SizeMode.Width: CoreSizeHorz(_itemsSelected.Keys, _focusItem.RenderSize.Width); break;
-				case SizeMode.Height: CoreSizeVert(_itemsSelected.Keys, _focusItem.RenderSize.Height); break;
+				case SizeMode.Horizontal: CoreSizeHorz(_itemsSelected.Keys, _focusItem.RenderSize.Width); break;
+				case SizeMode.Vertical: CoreSizeVert(_itemsSelected.Keys, _focusItem.RenderSize.Height); break;
 				case SizeMode.Both: CoreSizeBoth(_itemsSelected.Keys, _focusItem.RenderSize); break;
 			}
 			_client.EndPropsUpdate();
@@ -808,8 +805,8 @@ namespace Calrerix.XAML.Designer.Editors
 			_client.BeginPropsUpdate();
 			switch (mode)
 			{
-				case SnapMode.Horizontally: CoreSnapHorz(_itemsSelected.Keys, _focusItem, snapByPixels); break;
-				case SnapMode.Vertically: CoreSnapVert(_itemsSelected.Keys, _focusItem, snapByPixels); break;
+				case SnapMode.Horizontal: CoreSnapHorz(_itemsSelected.Keys, _focusItem, snapByPixels); break;
+				case SnapMode.Vertical: CoreSnapVert(_itemsSelected.Keys, _focusItem, snapByPixels); break;
 			}
 			_client.EndPropsUpdate();
 		}
@@ -1309,7 +1306,7 @@ namespace Calrerix.XAML.Designer.Editors
 		string BuildSchemaNodePath(SchemaNode schemaNode)
 		{
 			string path = "";
-			while (schemaNode != null && schemaNode.NodeType != ESchemaNodeType.Root)
+			while (schemaNode != null && schemaNode.NodeType != ESchemaNodeType.Document)
 			{
 				path = "/" + schemaNode.NodeName + path;
 				schemaNode = schemaNode.ParentElement;
@@ -1485,7 +1482,7 @@ namespace Calrerix.XAML.Designer.Editors
 				case Key.F2:
 					if (modifiers == ModifierKeys.None)
 					{
-						_client.StudioSandbox.FocusPropertyGrid();
+						_client.StudioSandbox.FocusPropertyGrid(true);
 						e.Handled = true;
 					}
 					break;

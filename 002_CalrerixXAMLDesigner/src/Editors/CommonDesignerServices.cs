@@ -311,7 +311,7 @@ namespace Calrerix.XAML.Designer.Editors
 			}
 			if (element is IDesignControlsContainer container)
 			{
-				foreach (FrameworkElement e in ContainerExtensions.EnumerateElements(container, withoutPopups: false, withoutUserControls: false))
+				foreach (FrameworkElement e in ContainerExtensions.EnumerateElements(container, false, false))
 				{
 					Hide(e);
 				}
@@ -342,7 +342,7 @@ namespace Calrerix.XAML.Designer.Editors
 			}
 			if (element is IDesignControlsContainer container)
 			{
-				foreach (FrameworkElement e in ContainerExtensions.EnumerateElements(container, withoutPopups: false, withoutUserControls: false))
+				foreach (FrameworkElement e in ContainerExtensions.EnumerateElements(container, false, false))
 				{
 					Show(e);
 				}

@@ -49,7 +49,7 @@ namespace Calrerix.XAML.Designer.Editors
             resDoc.Load(resxFilePath);
 
             var wnd = Window.GetWindow(this);
-            wnd.Cursor = Cursors.Wait;
+            wnd.Cursor = System.Windows.Input.Cursors.Wait;
 
             foreach (FrameworkElement child in ndPagesContainer.EnumerateElements())
             {
@@ -218,7 +218,7 @@ namespace Calrerix.XAML.Designer.Editors
         }
         private void AlignCenterV_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoAlignControls(AlignMode.CenterV);
+            RegisterUndoAlignControls(AlignMode.Center);
             e.Handled = true;
         }
         private void AlignRight_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -235,7 +235,7 @@ namespace Calrerix.XAML.Designer.Editors
         }
         private void AlignCenterH_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoAlignControls(AlignMode.CenterH);
+            RegisterUndoAlignControls(AlignMode.Middle);
             e.Handled = true;
         }
         private void AlignBottom_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -247,35 +247,35 @@ namespace Calrerix.XAML.Designer.Editors
         #region Size horizontal
         private void ResizeHorz_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoSizeControls(SizeMode.Horz);
+            RegisterUndoSizeControls(SizeMode.Horizontal);
             e.Handled = true;
         }
         #endregion //Size horizontal
         #region Size vertical
         private void ResizeVert_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoSizeControls(SizeMode.Vert);
+            RegisterUndoSizeControls(SizeMode.Vertical);
             e.Handled = true;
         }
         #endregion //Size vertical
         #region Snap size
         private void Resize_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoSizeControls(SizeMode.HAndV);
+            RegisterUndoSizeControls(SizeMode.Both);
             e.Handled = true;
         }
         #endregion //Snap size
         #region Snap horizontal
         private void SnapHorz_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoSnapControls(SnapMode.SnapH);
+            RegisterUndoSnapControls(SnapMode.Horizontal);
             e.Handled = true;
         }
         #endregion //Snap horizontal
         #region Snap vertical
         private void SnapVert_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterUndoSnapControls(SnapMode.SnapV);
+            RegisterUndoSnapControls(SnapMode.Vertical);
             e.Handled = true;
         }
         #endregion //Snap vertical
@@ -561,7 +561,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region private void Publish_Executed(object sender, ExecutedRoutedEventArgs e)
         private void Publish_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            PublishSaveToServer(true);
+            PublishCompleteAsync(true);
             e.Handled = true;
         }
         #endregion
@@ -576,7 +576,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region private void SaveToServer_Executed(object sender, ExecutedRoutedEventArgs e)
         private void SaveToServer_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            PublishSaveToServer(false);
+            PublishCompleteAsync(false);
             e.Handled = true;
         }
         #endregion

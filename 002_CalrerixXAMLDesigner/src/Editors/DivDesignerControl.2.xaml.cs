@@ -17,22 +17,20 @@ using System.Windows.Media.Effects;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Studio.Core.Designers;
 using Calrerix.Studio.Core.UndoRedo;
-using Calrerix.Studio.Core.Documents;
 using Calrerix.XAML.Designer.Controls;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using Calrerix.Controls.Design;
-using Calrerix.Studio.Core.Undoing;
 using Adospace.AvalonDock;
 using System.ServiceModel;
 using System.Windows.Media;
-using Calrerix.Studio.Core.WebAPI;
-using Controls = Calrerix.Forms.Silverlight.Controls;
 using System.Windows.Threading;
 using System.Timers;
 
 namespace Calrerix.XAML.Designer.Editors
 {
+    using Controls = Calrerix.Forms.Silverlight.Controls;
+
     public partial class DivDesignerControl : DocumentContent, IParentTabDocument, IOutlineSource, ITabDocument
     {
         #region ITabDocument members
@@ -141,7 +139,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             // The selection was cleared above, so there is nothing to clear before reselecting.
             // The wrapper then becomes the focused item.
-            _services.SetSelected(selectedItems, clearBefore: false);
+            _services.SetSelected(selectedItems, false);
             _services.SetFocusItem(wp, true, true);
             // Restores the modified flag carried in the data rather than forcing it to true.
             IsModified = data.IsModified;
@@ -173,7 +171,7 @@ namespace Calrerix.XAML.Designer.Editors
             foreach (var item in items) //Place items
                 PlaceControlOnForm(item.Element, item.Parent, focus == item.Element, item.ChildIndex);
 
-            _services.SetSelected(selectedItems, clearBefore: true);
+            _services.SetSelected(selectedItems, false);
             IsModified = data.IsModified;
         }
 
@@ -194,7 +192,7 @@ namespace Calrerix.XAML.Designer.Editors
             {
                 if (e.Effects == DragDropEffects.None)
                 {
-                    _services.SetDropTargetRect(null);
+                    _services.SetDropTargetRect(null, null);
                     return;
                 }
 
@@ -204,7 +202,7 @@ namespace Calrerix.XAML.Designer.Editors
                 if (c?.Panel != _services.LastDragDropTarget?.Panel)
                 {
                     //hide drop rect
-                    _services.SetDropTargetRect(null);
+                    _services.SetDropTargetRect(null, null);
                     _services.LastDragDropTarget = null;
                 }
             }
@@ -340,7 +338,7 @@ namespace Calrerix.XAML.Designer.Editors
 
         private void mnuSelectCurrentPage_Click(object sender, RoutedEventArgs e)
         {
-            _services.DeselectAll();
+            _services.DeselectAll(null);
             ShowCurrentPageProperties();
         }
 
@@ -354,7 +352,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (fe != null)
             {
                 if(!toggle)
-                    _services.DeselectAll();
+                    _services.DeselectAll(null);
                 _services.Select(fe, false);
                 _services.SetFocusItem(fe, toggle);
             }

@@ -59,7 +59,7 @@ namespace Calrerix.XAML.Designer.Editors
                     if (selected != null)
                         _services.SetSelected(selected, false);
                     if (focus != null)
-                        _services.SetFocusItem(focus);
+                        _services.SetFocusItem(focus, true);
                 }
                 ), DispatcherPriority.ContextIdle);
             IsModified = data.IsModified;
@@ -79,7 +79,7 @@ namespace Calrerix.XAML.Designer.Editors
             _services.Delete(copies);
             SetCurrentPage(NDPage);
             _services.SetSelected(selected, false);
-            _services.SetFocusItem(focus);
+            _services.SetFocusItem(focus, true);
             IsModified = data.IsModified;
         }
 
@@ -94,8 +94,8 @@ namespace Calrerix.XAML.Designer.Editors
                 // One item names its element type in the action text; several items give a count
                 // instead.
                 string actionName = items.Count == 1
-                                        ? string.Format(Resources.UndoDelete1, items[0].Element.GetType().Name)
-                                        : string.Format(Resources.UndoDeleteN, items.Count);
+                                        ? string.Format(Properties.Resources.UndoDelete1, items[0].Element.GetType().Name)
+                                        : string.Format(Properties.Resources.UndoDeleteN, items.Count);
                 // The do data has no focus, while the undo data keeps the focus from before the
                 // delete so it can be restored.
                 RegisterUndo(actionName,
@@ -173,7 +173,7 @@ namespace Calrerix.XAML.Designer.Editors
         /// </summary>
         private void RegisterUndoNewPage(NDFormPage page, int index)
         {
-            RegisterUndo(Resources.UndoNewPage,
+            RegisterUndo(Properties.Resources.UndoNewPage,
                          OnDoNewPage, new UndoRedoData(page, index),
                          OnDoDeletePage, new UndoRedoData(page));
         }
@@ -206,7 +206,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (index == -1)
                 index = ndPagesContainer.Children.IndexOf(ndPagesContainer.FormPage);
             var page = ndPagesContainer.Children[index] as NDFormPage;
-            RegisterUndo(Resources.UndoDeletePage,
+            RegisterUndo(Properties.Resources.UndoDeletePage,
                          OnDoDeletePage, new UndoRedoData(page),
                          OnDoNewPage, new UndoRedoData(page, index));
             return page;
@@ -232,8 +232,8 @@ namespace Calrerix.XAML.Designer.Editors
             {
                 var NDPage = ndPagesContainer.FormPage;
                 string actionName = copies.Count == 1
-                                        ? string.Format(Resources.UndoPasteControl1, copies[0].GetType().Name)
-                                        : string.Format(Resources.UndoPasteControls, copies.Count);
+                                        ? string.Format(Properties.Resources.UndoPasteControl1, copies[0].GetType().Name)
+                                        : string.Format(Properties.Resources.UndoPasteControls, copies.Count);
 
                 RegisterUndo(
                     actionName,
@@ -291,7 +291,7 @@ namespace Calrerix.XAML.Designer.Editors
             SetCurrentPage(NDPage);
             _services.Delete(copies);
             _services.SetSelected(selected, false);
-            _services.SetFocusItem(focus);
+            _services.SetFocusItem(focus, true);
             IsModified = data.IsModified;
         }
 
@@ -306,8 +306,8 @@ namespace Calrerix.XAML.Designer.Editors
                 // Unlike delete and paste, the single-item text uses the element's Name rather
                 // than its type name.
                 string actionName = items.Count == 1
-                                        ? string.Format(Resources.UndoCut1, items[0].Element.Name)
-                                        : string.Format(Resources.UndoCutN, items.Count);
+                                        ? string.Format(Properties.Resources.UndoCut1, items[0].Element.Name)
+                                        : string.Format(Properties.Resources.UndoCutN, items.Count);
 
                 var NDPage = ndPagesContainer.FormPage;
                 // Only the top-level selected items are kept for the clipboard, while all items in
@@ -399,7 +399,7 @@ namespace Calrerix.XAML.Designer.Editors
                 _services.Select(comp.Key, false);
             }
             EndPropsUpdate();
-            _services.SetFocusItem(focus);
+            _services.SetFocusItem(focus, true);
             IsModified = data.IsModified;
         }
 
@@ -410,14 +410,14 @@ namespace Calrerix.XAML.Designer.Editors
         {
             switch (mode)
             {
-                case AlignMode.Left: return Resources.UndoAlignLeft;
-                case AlignMode.Right: return Resources.UndoAlignRight;
-                case AlignMode.Center: return Resources.UndoAlignCenter;
-                case AlignMode.Top: return Resources.UndoAlignTop;
-                case AlignMode.Bottom: return Resources.UndoAlignBottom;
-                case AlignMode.Middle: return Resources.UndoAlignMiddle;
+                case AlignMode.Left: return Properties.Resources.UndoAlignLeft;
+                case AlignMode.Right: return Properties.Resources.UndoAlignRight;
+                case AlignMode.Center: return Properties.Resources.UndoAlignCenter;
+                case AlignMode.Top: return Properties.Resources.UndoAlignTop;
+                case AlignMode.Bottom: return Properties.Resources.UndoAlignBottom;
+                case AlignMode.Middle: return Properties.Resources.UndoAlignMiddle;
             }
-            return Resources.UndoAlign;
+            return Properties.Resources.UndoAlign;
         }
 
         /// <summary>
@@ -475,7 +475,7 @@ namespace Calrerix.XAML.Designer.Editors
                 compLoc[i].Height = compSizes[i].Height;
                 _services.Select(compLoc[i], false);
             }
-            _services.SetFocusItem(focus);
+            _services.SetFocusItem(focus, true);
             IsModified = data.IsModified;
         }
 
@@ -487,11 +487,11 @@ namespace Calrerix.XAML.Designer.Editors
         {
             switch (mode)
             {
-                case SizeMode.Horizontal: return Resources.UndoSizeHorz;
-                case SizeMode.Vertical: return Resources.UndoSizeVert;
-                case SizeMode.Horizontal | SizeMode.Vertical: return Resources.UndoSizeBoth;
+                case SizeMode.Horizontal: return Properties.Resources.UndoSizeHorz;
+                case SizeMode.Vertical: return Properties.Resources.UndoSizeVert;
+                case SizeMode.Horizontal | SizeMode.Vertical: return Properties.Resources.UndoSizeBoth;
             }
-            return Resources.UndoResize;
+            return Properties.Resources.UndoResize;
         }
 
         /// <summary>
@@ -532,10 +532,10 @@ namespace Calrerix.XAML.Designer.Editors
         {
             switch (mode)
             {
-                case SnapMode.Horizontal: return Resources.UndoSnapHorz;
-                case SnapMode.Vertical: return Resources.UndoSnapVert;
+                case SnapMode.Horizontal: return Properties.Resources.UndoSnapHorz;
+                case SnapMode.Vertical: return Properties.Resources.UndoSnapVert;
             }
-            return Resources.UndoSnap;
+            return Properties.Resources.UndoSnap;
         }
 
         /// <summary>
@@ -550,8 +550,8 @@ namespace Calrerix.XAML.Designer.Editors
                 var NDPage = ndPagesContainer.FormPage;
                 var focus = _services.FocusedItem;
                 string actionName = controls.Length == 1
-                                        ? string.Format(Resources.UndoResizeControl1, controls[0].GetType().Name)
-                                        : string.Format(Resources.UndoResizeControls, controls.Length);
+                                        ? string.Format(Properties.Resources.UndoResizeControl1, controls[0].GetType().Name)
+                                        : string.Format(Properties.Resources.UndoResizeControls, controls.Length);
                 RegisterUndo(
                     actionName, null, null,
                     OnUndoRedoResizeControls, new UndoRedoData(NDPage, controls, -offsetX, -offsetY, focus),
@@ -571,7 +571,7 @@ namespace Calrerix.XAML.Designer.Editors
             // ResizeSelected acts on the current selection, so the recorded controls must be
             // selected before the offsets are applied.
             _services.SetSelected(controls, false);
-            _services.SetFocusItem(focus);
+            _services.SetFocusItem(focus, true);
             _services.ResizeSelected(x, y);
             IsModified = data.IsModified;
         }
@@ -586,7 +586,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (_services.SelectedControls.Length != 0)
             {
                 var NDPage = ndPagesContainer.FormPage;
-                RegisterUndo(string.Format(Resources.UndoResizeControl1, element.GetType().Name), null, null,
+                RegisterUndo(string.Format(Properties.Resources.UndoResizeControl1, element.GetType().Name), null, null,
                     OnUndoRedoSetControlSize, new UndoRedoData(NDPage, element, oldSize),
                     OnUndoRedoSetControlSize, new UndoRedoData(NDPage, element, new Size(element.Width, element.Height)));
                 IsModified = true;
@@ -620,7 +620,7 @@ namespace Calrerix.XAML.Designer.Editors
             {
                 // Both the do and the redo slots get the same new format; only undo carries the
                 // per-page list.
-                RegisterUndo(Resources.UndoSetPagesSize,
+                RegisterUndo(Properties.Resources.UndoSetPagesSize,
                     OnDoRedoSetPagesSize, new UndoRedoData(newFormat),
                     OnUndoSetPagesSize, new UndoRedoData(list),
                     OnDoRedoSetPagesSize, new UndoRedoData(newFormat));

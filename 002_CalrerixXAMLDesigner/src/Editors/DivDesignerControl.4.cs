@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using Calrerix.Studio.Core.Designers;
 using Calrerix.Studio.Core.Project;
-using Calrerix.XAML.Designer.Designers;
 using Calrerix.XAML.Designer.Windows;
 using Calrerix.Controls.Design;
 

@@ -1,6 +1,5 @@
 using Calrerix.Controls.Design;
 using Calrerix.Forms.Silverlight.Controls;
-using Calrerix.Forms.Silverlight.Controls.PropertyClasses;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Debugging;
 using Calrerix.Studio.Core.Designers;
@@ -10,7 +9,6 @@ using Calrerix.Studio.Core.Toolbox;
 using Calrerix.Studio.Core.UndoRedo;
 using Calrerix.Studio.Core.XmlSchema;
 using Calrerix.XAML.Designer.Controls;
-using Calrerix.XAML.Designer.Helpers;
 using Calrerix.XAML.Designer.Properties;
 using Calrerix.XAML.Designer.Windows;
 using System;
@@ -24,10 +22,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml;
 using static Calrerix.Forms.Silverlight.Controls.NDFormPagesContainer;
-using Studio = Calrerix.Studio.Core;
 
 namespace Calrerix.XAML.Designer.Editors
 {
+  using Studio = Calrerix.Studio.Core;
+
   public partial class DivDesignerControl : IOutlineSource, IFormDesigner
   {
     public event EventHandler CaptionChanged;
@@ -49,7 +48,7 @@ namespace Calrerix.XAML.Designer.Editors
       if (Double.IsNaN(element.MinHeight))
         element.MinHeight = 1;
 
-      element.Cursor = Cursors.Arrow;
+      element.Cursor = System.Windows.Input.Cursors.Arrow;
       element.Focusable = false;
       DesignerProperties.SetIsInDesignMode(element, true);
 
@@ -123,7 +122,7 @@ namespace Calrerix.XAML.Designer.Editors
 
     PageFormat SelectPageFormat(PageFormatCode pageFormatName)
     {
-      if (pageFormatName == PageFormatCode.C)
+      if (pageFormatName == PageFormatCode.CustomOrAuto)
       {
         var win = new CustomPageSizeWindow { PageFormat = CurrentPageFormat };
         var result = _studioSandbox.ShowWindow(win);
@@ -206,7 +205,7 @@ namespace Calrerix.XAML.Designer.Editors
 
     void DesignPageDelete()
     {
-      if (MessageBox.Show(Resources.DelPgConfirm, Resources.DelPgConfirmCap, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel)
+      if (MessageBox.Show(Properties.Resources.DelPgConfirm, Properties.Resources.DelPgConfirmCap, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel)
       {
         return;
       }
@@ -284,15 +283,15 @@ namespace Calrerix.XAML.Designer.Editors
       {
         var page = ndPagesContainer.FormPage ?? ndPagesContainer.Children[0] as NDFormPage;
         var format = PageFormat.FromSize(page.Width, page.Height);
-        string pg_size = String.Format(Resources.PageSize, format.Code, StrHelper.DoubleToString(page.Width, page.RenderSize.Width), StrHelper.DoubleToString(page.Height, page.RenderSize.Height));
+        string pg_size = String.Format(Properties.Resources.PageSize, format.Code, StrHelper.DoubleToString(page.Width, page.RenderSize.Width), StrHelper.DoubleToString(page.Height, page.RenderSize.Height));
         int curp_no = ndPagesContainer.Children.IndexOf(page) + 1;
         int tpag_no = ndPagesContainer.Children.Count;
-        string pg_no = String.Format(Resources.Page, curp_no, tpag_no);
+        string pg_no = String.Format(Properties.Resources.Page, curp_no, tpag_no);
 
-        string dver = String.Format(Resources.Version, _itemLink?.Version?.ToString() ?? "Draft");
-        _studioSandbox.SetStatusInfo(Studio.EStatusItem.Information, dver, null, Resources.StatusVersionTT, false);
-        _studioSandbox.SetStatusInfo(Studio.EStatusItem.Information1, pg_size, Studio.ImageCache.Get(StatusIconKey_PgSize), Resources.StatusPageSizeTT, false);
-        _studioSandbox.SetStatusInfo(Studio.EStatusItem.Information2, pg_no, null, Resources.StatusPageNoTT, false);
+        string dver = String.Format(Properties.Resources.Version, _itemLink?.Version?.ToString() ?? "Draft");
+        _studioSandbox.SetStatusInfo(Studio.EStatusItem.First, dver, null, Properties.Resources.StatusVersionTT, false);
+        _studioSandbox.SetStatusInfo(Studio.EStatusItem.Second, pg_size, Studio.ImageCache.Get(StatusIconKey_PgSize), Properties.Resources.StatusPageSizeTT, false);
+        _studioSandbox.SetStatusInfo(Studio.EStatusItem.Third, pg_no, null, Properties.Resources.StatusPageNoTT, false);
       }
     }
 
@@ -371,7 +370,7 @@ namespace Calrerix.XAML.Designer.Editors
       {
         // Overwrite
         overwrite = true;
-        string txt = String.Format(element == null ? Resources.MsgOverwritePageStyle : Resources.MsgOverwriteStyle, sType.Name);
+        string txt = String.Format(element == null ? Properties.Resources.MsgOverwritePageStyle : Properties.Resources.MsgOverwriteStyle, sType.Name);
         if (_studioSandbox.ShowQuestion(txt, "Store default style", false) == System.Windows.MessageBoxResult.No)
         {
           return;
@@ -458,13 +457,13 @@ namespace Calrerix.XAML.Designer.Editors
       switch (targets.Length)
       {
         case 0:
-          edp = String.Format(Resources.UndoApplyStylePage, StrHelper.GetEndIndex(page.Name));
+          edp = String.Format(Properties.Resources.UndoApplyStylePage, StrHelper.GetEndIndex(page.Name));
           break;
         case 1:
-          edp = String.Format(Resources.UndoApplyStyle, targets[0].Name);
+          edp = String.Format(Properties.Resources.UndoApplyStyle, targets[0].Name);
           break;
         default:
-          edp = String.Format(Resources.UndoApplyStyles, targets.Length);
+          edp = String.Format(Properties.Resources.UndoApplyStyles, targets.Length);
           break;
       }
       if (targets.Length == 0)
@@ -521,7 +520,7 @@ namespace Calrerix.XAML.Designer.Editors
 
     void ShowElementInfo(FrameworkElement focusElement)
     {
-      _studioSandbox.ClearStatus(EStatusItem.Information3);
+      _studioSandbox.ClearStatus(EStatusItem.Fourth);
       if (focusElement != null)
       {
         string txt;
@@ -534,15 +533,15 @@ namespace Calrerix.XAML.Designer.Editors
           var size = DivDesignerServices.GetElementSize(focusElement);
           var rSize = focusElement.RenderSize;
 
-          txt = String.Format(Resources.Size,
+          txt = String.Format(Properties.Resources.Size,
             double.IsNaN(size.Width) ? String.Format("Auto ({0})", rSize.Width) : size.Width.ToString(),
             double.IsNaN(size.Height) ? String.Format("Auto ({0})", rSize.Height) : size.Height.ToString());
         }
-        _studioSandbox.SetStatusInfo(EStatusItem.Information4, txt, ImageCache.Get(StatusIconKey_Size), Resources.StatusSizeTT, false);
+        _studioSandbox.SetStatusInfo(EStatusItem.Fifth, txt, ImageCache.Get(StatusIconKey_Size), Properties.Resources.StatusSizeTT, false);
       }
       else
       {
-        _studioSandbox.ClearStatus(EStatusItem.Information4);
+        _studioSandbox.ClearStatus(EStatusItem.Fifth);
       }
     }
 

@@ -22,15 +22,10 @@ using System.ComponentModel;
 
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Controls.Design;
-using Calrerix.Report.SFLang;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Designers;
 using Calrerix.Studio.Core.UndoRedo;
-using Calrerix.Studio.Visual;
 using Calrerix.XAML.Designer.Properties;
-using Calrerix.XAML.Designer.Editors.Designers;
-using Calrerix.XAML.Designer.Helpers;
-using Calrerix.Forms.Silverlight;
 
 namespace Calrerix.XAML.Designer.Editors
 {
@@ -95,7 +90,7 @@ namespace Calrerix.XAML.Designer.Editors
         internal void RegisterUndoSetPageSize(NDFormPagesContainer.PageFormat newFormat)
         {
             NDFormPagesContainer.PageFormat format = NDFormPagesContainer.PageFormat.FromSize(ndPagesContainer.FormPage.Width, ndPagesContainer.FormPage.Height);
-            RegisterUndo(Resources.UndoSetPagesSize,
+            RegisterUndo(Properties.Resources.UndoSetPagesSize,
                 OnDoUndoRedoSetPageSize, new UndoRedoData(ndPagesContainer.FormPage, newFormat),
                 OnDoUndoRedoSetPageSize, new UndoRedoData(ndPagesContainer.FormPage, format));
 
@@ -154,8 +149,8 @@ namespace Calrerix.XAML.Designer.Editors
                 // A single-control title names the type and the control; otherwise the title uses
                 // the count.
                 string undoTitle = (treeOrderedControls.Count == 1) ? 
-                    String.Format(Resources.UndoMoveControl1, treeOrderedControls[0].Element.GetType().Name, treeOrderedControls[0].Element.Name) :
-                    String.Format(Resources.UndoMoveControls, treeOrderedControls.Count);
+                    String.Format(Properties.Resources.UndoMoveControl1, treeOrderedControls[0].Element.GetType().Name, treeOrderedControls[0].Element.Name) :
+                    String.Format(Properties.Resources.UndoMoveControls, treeOrderedControls.Count);
                 // The forward data holds the page, target, controls, start index and focus. The
                 // undo data reuses the same ControlLocationInfo list, whose Parent and ChildIndex
                 // are the positions recorded before the move.
@@ -259,8 +254,8 @@ namespace Calrerix.XAML.Designer.Editors
                 var parentControls = controlsToMove.Where(e => e.Parent == parent).ToList();
                 NDFormPage page = ndPagesContainer.FormPage;
                 string undoTitle = parentControls.Count == 1 ? 
-                    String.Format(Resources.UndoMoveControl1, parentControls[0].Element.GetType().Name, parentControls[0].Element?.Name) :
-                    String.Format(Resources.UndoMoveControls, parentControls.Count);
+                    String.Format(Properties.Resources.UndoMoveControl1, parentControls[0].Element.GetType().Name, parentControls[0].Element?.Name) :
+                    String.Format(Properties.Resources.UndoMoveControls, parentControls.Count);
                 // Three handler and data pairs: the forward step carries a null page so it does
                 // not switch pages, undo shifts by -offset, and redo shifts by offset again.
                 RegisterUndo(undoTitle,
@@ -327,8 +322,8 @@ namespace Calrerix.XAML.Designer.Editors
                 string oldTypeName = entry.Key.GetType().Name;
                 string newTypeName = entry.Value.GetType().Name;
                 string undoTitle = (controlPairs.Count == 1) ?
-                    String.Format(Resources.UndoSwapControl1, entry.Key.Name, oldTypeName, newTypeName) :
-                    String.Format(Resources.UndoSwapControls, controlPairs.Count, oldTypeName, newTypeName);
+                    String.Format(Properties.Resources.UndoSwapControl1, entry.Key.Name, oldTypeName, newTypeName) :
+                    String.Format(Properties.Resources.UndoSwapControls, controlPairs.Count, oldTypeName, newTypeName);
                 NDFormPage page = ndPagesContainer.FormPage;
                 FrameworkElement[] oldElements = _services.SelectedControls;
                 FrameworkElement[] removedElements = controlPairs.Keys.ToArray<FrameworkElement>();
@@ -398,7 +393,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (element != null && !_isUndoRedoPropSet)
             {
                 NDFormPage page = ndPagesContainer.FormPage;
-                string undoTitle = String.Format(Resources.UndoSetProp, propName, element.GetType().Name);
+                string undoTitle = String.Format(Properties.Resources.UndoSetProp, propName, element.GetType().Name);
                 object newValue = TypeHelper.GetPropertyValue(element, propName);
                 RegisterUndo(undoTitle, null, null,
                     OnUndoRedoSetProperty, new UndoRedoData(page, element, propName, oldValue),
@@ -462,7 +457,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (propChanges != null && propChanges.Length > 0 && !_isUndoRedoPropSet)
             {
                 NDFormPage page = ndPagesContainer.FormPage;
-                string undoTitle = String.Format(Resources.UndoSetPropMulti, propName, propChanges.Length);
+                string undoTitle = String.Format(Properties.Resources.UndoSetPropMulti, propName, propChanges.Length);
                 PropertyChange[] newChanges = new PropertyChange[propChanges.Length];
                 for (int i = 0; i < propChanges.Length; i++)
                 {
@@ -520,7 +515,7 @@ namespace Calrerix.XAML.Designer.Editors
             {
                 NDFormPage page = ndPagesContainer.FormPage;
                 FrameworkElement focusedElement = _services.FocusedItem;
-                string undoTitle = String.Format(Resources.UndoSetPropMulti, propertyTitle, changes.Length);
+                string undoTitle = String.Format(Properties.Resources.UndoSetPropMulti, propertyTitle, changes.Length);
                 PropertyChangeEx[] newChanges = new PropertyChangeEx[changes.Length];
                 for (int i = 0; i < changes.Length; i++)
                 {

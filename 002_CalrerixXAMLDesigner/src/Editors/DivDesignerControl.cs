@@ -21,16 +21,12 @@ using Calrerix.Studio.Core.Toolbox;
 using Calrerix.Studio.Core.UndoRedo;
 using Calrerix.Studio.Core.XAML;
 using Calrerix.Studio.Core.XmlSchema;
-using Calrerix.Studio.Core.Designers.ToolWindow;
 
 using Calrerix.Controls.Design;
 using Calrerix.Forms.Silverlight.Controls;
 
 using Calrerix.XAML.Designer.Properties;
 using Calrerix.XAML.Designer.Windows;
-using Calrerix.XAML.Designer.Dialogs;
-using Calrerix.Controls.Design.Interop;
-using Calrerix.Forms.Proxy.Programming;
 
 
 
@@ -775,7 +771,7 @@ namespace Calrerix.XAML.Designer.Editors
                     }
 
                     RegisterUndoNewControl(newItem, dropTarget, _services.DropTargetChildIndex);
-                    _services.SetDropTargetRect(null);
+                    _services.SetDropTargetRect(null, null);
 
                     return newItem;
                 }
@@ -793,7 +789,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             Type ctrlType = typeof(NDTextBox);
 
-            _services.SetDropTargetRect(null);
+            _services.SetDropTargetRect(null, null);
 
             if (keyStates == DragDropKeyStates.ShiftKey || keyStates == DragDropKeyStates.ControlKey)
             {

@@ -13,12 +13,9 @@ using System.Windows.Markup;
 using System.Xml;
 
 using Calrerix.Controls.Design;
-using Calrerix.Core;
-using Calrerix.Forms.Compatibility;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Configuration;
-using Calrerix.Studio.Core.CustomTypes;
 using Calrerix.Studio.Core.Designers;
 using Calrerix.Studio.Core.Exceptions;
 using Calrerix.Studio.Core.Metadata;
@@ -312,13 +309,13 @@ namespace Calrerix.XAML.Designer.Editors
 		static internal void StudioActionStart(string text, string tooltip)
 		{
 			if (_studioSandbox != null)
-				_studioSandbox.SetStatusInfo(EStatusItem.SegmentInfo1, text, Icons.Wait, tooltip, false);
+				_studioSandbox.SetStatusInfo(EStatusItem.Main, text, Icons.Wait, tooltip, false);
 		}
 
 		static internal void StudioActionStop()
 		{
 			if (_studioSandbox != null)
-				_studioSandbox.ClearStatus(EStatusItem.SegmentInfo1);
+				_studioSandbox.ClearStatus(EStatusItem.Main);
 		}
 		/// <summary>
 		/// Intializes the tool.

@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Xml;
 using Calrerix.Controls.Design;
 using Calrerix.Forms.Silverlight.Controls;
-using Calrerix.Forms.Silverlight.Controls.Panels;
 using Calrerix.Studio.Core;
 using Calrerix.Studio.Core.Debugging;
 using Calrerix.Studio.Core.Designers;

@@ -184,7 +184,7 @@ namespace Calrerix.XAML.Designer.Editors
 
         internal static IDesignControlsContainer FindParentContainer(FrameworkElement reference)
         {
-            var root = reference.FindParent<NDFormPage>();
+            var root = VisualTreeWalker.FindParent<NDFormPage>(reference);
             return FindParentContainer(reference, root);
         }
 

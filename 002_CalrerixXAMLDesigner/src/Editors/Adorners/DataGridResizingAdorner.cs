@@ -23,18 +23,18 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
                 throw new ArgumentException("Invalid element type (expected NDDataGrid)!");
             }
 
-            var btnAddRow = BuildAdornerButton("DataGridAddItemThumbStyle", Resources.TTAdornerBtnAddRow);
+            var btnAddRow = BuildAdornerButton("DataGridAddItemThumbStyle", Properties.Resources.TTAdornerBtnAddRow);
             btnAddRow.PreviewMouseUp += addRow_PreviewMouseUp;
 
-            var btnDelRow = BuildAdornerButton("DataGridDelItemsThumbStyle", Resources.TTAdornerBtnDelRow);
+            var btnDelRow = BuildAdornerButton("DataGridDelItemsThumbStyle", Properties.Resources.TTAdornerBtnDelRow);
             btnDelRow.PreviewMouseUp += delRow_PreviewMouseUp;
 
 
-            _toggCell = BuildAdornerButton("DataGridToggleCellThumbStyle", Resources.TTAdornerBtnToggleCell);
+            _toggCell = BuildAdornerButton("DataGridToggleCellThumbStyle", Properties.Resources.TTAdornerBtnToggleCell);
             _toggCell.PreviewMouseUp += toggleCell_PreviewMouseUp;
             _toggCell.IsEnabled = false;
 
-            var btnEditCols = BuildAdornerButton("DataGridEditColsThumbStyle", Resources.TTAdornerBtnEditCols);
+            var btnEditCols = BuildAdornerButton("DataGridEditColsThumbStyle", Properties.Resources.TTAdornerBtnEditCols);
             btnEditCols.PreviewMouseUp += editCols_PreviewMouseUp;
 
             _dataGrid.CurrentCellChanged += dataGrid_CurrentCellChanged;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Controls.Design;
-using Calrerix.XAML.Designer.Elements;
 using Calrerix.XAML.Designer.Properties;
 
 namespace Calrerix.XAML.Designer.Editors.Adorners
@@ -28,17 +27,17 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
                 throw new ArgumentException("Invalid element type (expected NDDataGrid)!");
             }
             
-            Div addNewItem = BuildAdornerTool("DataGridAddItemThumbStyle", Resources.TTAdornerBtnAddRow);
+            Thumb addNewItem = BuildAdornerTool("DataGridAddItemThumbStyle", Properties.Resources.TTAdornerBtnAddRow);
             addNewItem.PreviewMouseUp += addRow_PreviewMouseUp;
 
-            Div delSelItems = BuildAdornerTool("DataGridDelItemsThumbStyle", Resources.TTAdornerBtnDelRow);
+            Thumb delSelItems = BuildAdornerTool("DataGridDelItemsThumbStyle", Properties.Resources.TTAdornerBtnDelRow);
             delSelItems.PreviewMouseUp += delRow_PreviewMouseUp;
 
-            _toggCell = BuildAdornerTool("DataGridToggleCellThumbStyle", Resources.TTAdornerBtnToggleCell);
+            _toggCell = BuildAdornerTool("DataGridToggleCellThumbStyle", Properties.Resources.TTAdornerBtnToggleCell);
             _toggCell.PreviewMouseUp += toggleCell_PreviewMouseUp;
             _toggCell.IsEnabled = false; // Because `CurrentCell` not set - offset effect - belov uses CurrentCellChanged
 
-            Div editCols = BuildAdornerTool("DataGridEditColsThumbStyle", Resources.TTAdornerBtnEditCols);
+            Thumb editCols = BuildAdornerTool("DataGridEditColsThumbStyle", Properties.Resources.TTAdornerBtnEditCols);
             editCols.PreviewMouseUp += editCols_PreviewMouseUp;
 
             _dataGrid.CurrentCellChanged += dataGrid_CurrentCellChanged;

@@ -5,9 +5,7 @@ using System.Windows.Input;
 using System.Reflection;
 using Calrerix.Forms.Silverlight.Controls;
 using Calrerix.Controls.Design;
-using Calrerix.XAML.Designer.Elements;
 using Calrerix.XAML.Designer.Properties;
-using Calrerix.XAML.Designer.Utils;
 
 namespace Calrerix.XAML.Designer.Editors.Adorners
 {
@@ -34,7 +32,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
 
 			if (_control.GetType().GetProperty("Items", BindingFlags.Instance | BindingFlags.Public) != null)
 			{
-				Div edit = BuildAdornerTool("DataGridEditItemsThumbStyle", Resources.TTAdornerBtnEditItems);
+				var edit = BuildAdornerTool("DataGridEditItemsThumbStyle", Properties.Resources.TTAdornerBtnEditItems);
 				edit.PreviewMouseUp += editItems_PreviewMouseUp;
 			}
 		}
@@ -68,7 +66,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
 
 			if (_control.GetType().GetProperty("Items", BindingFlags.Instance | BindingFlags.Public) != null)
 			{
-				UIElement edit = BuildAdornerButton("DataGridEditItemsThumbStyle", Resources.TTAdornerBtnEditItems);
+				UIElement edit = BuildAdornerButton("DataGridEditItemsThumbStyle", Properties.Resources.TTAdornerBtnEditItems);
 				edit.PreviewMouseUp += editItems_PreviewMouseUp;
 			}
 		}

@@ -134,7 +134,7 @@ namespace Calrerix.Studio
                 wnd.Cursor = null;
 
             var status = wnd as Core.IStudioSandbox;
-            status?.ClearStatus(Core.EStatusItem.Device);
+            status?.ClearStatus(Core.EStatusItem.Main);
 
             // The error window is owned by the innermost modal window, so it appears above any
             // dialog open at the time. The owner is set only after the main window has loaded.

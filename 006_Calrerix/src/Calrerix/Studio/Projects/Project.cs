@@ -400,6 +400,14 @@ namespace Calrerix.Studio.Projects {
 			return newItem;
 		}
 
+		public ProjectItemFile NewFile(string name, DocumentType documentType, ProjectItemFolder parentFolder, bool selectAndShow) {
+			var newItem = (ProjectItemFile)parentFolder.NewItem(name, documentType);
+			InitNewItem(newItem, selectAndShow);
+			this.Save();
+
+			return newItem;
+		}
+
 		internal ProjectItemFile ImportFile(string fileName, bool renameIfExists, bool sourceFromProject) {
 			var parentFolder = this.SelectedFolderItem;
 			if (parentFolder == null) {

@@ -792,8 +792,9 @@ namespace Calrerix.Studio
 
 		private void CloseDocument_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
+			// its open linked files (e.g. localizations) are closed with it, so their changes are asked about too
 			ProjectItemFile item = _activeDocument.ProjectTreeItem;
-			if (item != null && _activeDocument.IsModified)
+			if (item != null && (_activeDocument.IsModified || item.ChildItems.Any(child => child.Editor != null && child.Editor.IsModified)))
 			{
 				var dlg = new SaveModifiedWindow(this);
 				dlg.AddModifiedItem(item);

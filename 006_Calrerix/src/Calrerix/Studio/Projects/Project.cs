@@ -680,7 +680,11 @@ namespace Calrerix.Studio.Projects {
 				foreach (var childItem in item.ChildItems) {
 					this.DeletePath(childItem);
 				}
-				System.IO.File.Delete(item.FullPath);
+				if (StudioConfig.UseRecycleBin && System.IO.File.Exists(item.FullPath)) {
+					FileSystem.DeleteFile(item.FullPath, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+				} else {
+					System.IO.File.Delete(item.FullPath);
+				}
 			}
 		}
 

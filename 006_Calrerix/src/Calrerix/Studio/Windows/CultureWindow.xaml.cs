@@ -45,6 +45,11 @@ namespace Calrerix.Studio.Windows
     Dictionary<string, string> _filterValues;
     Dictionary<string, PropertyInfo> _filterProps;
 
+    /// <summary>
+    /// Languages to leave out, kept for the view FillCultures builds when they come before it.
+    /// </summary>
+    string[] _excludedLanguages;
+
 
     public CultureWindow(IStudioSandbox studioSandbox)
     {
@@ -69,12 +74,14 @@ namespace Calrerix.Studio.Windows
     }
 
     /// <summary>
-    /// Does nothing if the cultures have not loaded yet, because it only edits an existing view.
+    /// Removes the languages from the loaded view; FillCultures removes them again from the view it
+    /// builds, so an early call (before the cultures have loaded) also counts.
     /// </summary>
     public void ExcludeCultures (string[] languages)
     {
       lock (_itemsSourceLock)
       {
+        _excludedLanguages = languages;
         if (_itemsSource != null)
         {
           foreach (string cultureName in languages)
@@ -121,6 +128,8 @@ namespace Calrerix.Studio.Windows
 
         dgCultures.ItemsSource = _itemsSource = new ListCollectionView (cultures);
         SelectedCulture = CultureInfo.CurrentCulture;
+        if (_excludedLanguages != null)
+          ExcludeCultures (_excludedLanguages);
 
         foreach(object o in _itemsSource)
         {

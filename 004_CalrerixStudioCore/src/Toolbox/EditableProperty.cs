@@ -79,6 +79,26 @@ namespace Calrerix.Studio.Core.Toolbox
 
             return prop;
         }
+
+        /// <summary>
+        /// Loads the properties of the EditableProperties list of a definition element; entries
+        /// without a name are skipped.
+        /// </summary>
+        /// <param name="xParent">The Group or Control element.</param>
+        /// <param name="xNM">Namespace manager binding the definition prefix.</param>
+        internal static EditableProperty[] LoadAll(XmlNode xParent, XmlNamespaceManager xNM)
+        {
+            XmlNodeList l = xParent.SelectNodes(XPath.EditableProps, xNM);
+            List<EditableProperty> props = new List<EditableProperty>(l.Count);
+            foreach (XmlNode x in l)
+            {
+                EditableProperty p = Load(x);
+                if (p != null)
+                    props.Add(p);
+            }
+
+            return props.ToArray();
+        }
     }
 
     /// <summary>

@@ -45,17 +45,9 @@ namespace Calrerix.Studio.Core.Toolbox
             XmlNode xDesc = XPath.GetNodeOrDefault(xGroup, XPath.Desc, xNM);
             Description = (xDesc != null) ? xDesc.InnerText.Trim() : null;
 
-            XmlNodeList l = xGroup.SelectNodes(XPath.EditableProps, xNM);
-            List<EditableProperty> props = new List<EditableProperty>(l.Count);
-            foreach (XmlNode x in l)
-            {
-                EditableProperty p = EditableProperty.Load(x);
-                if (p != null)
-                    props.Add(p);
-            }
-            EditableProperties = props.ToArray();
+            EditableProperties = EditableProperty.LoadAll(xGroup, xNM);
 
-            l = xGroup.SelectNodes(XPath.Control, xNM);
+            XmlNodeList l = xGroup.SelectNodes(XPath.Control, xNM);
             List<ToolboxItem> items = new List<ToolboxItem>(l.Count);
             foreach (XmlNode x in l)
                 items.Add(new ToolboxItem(x, xNM));

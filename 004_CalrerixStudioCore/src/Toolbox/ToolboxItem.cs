@@ -57,15 +57,7 @@ namespace Calrerix.Studio.Core.Toolbox
             DefaultProperties = defaults.ToArray();
 
             // own editable properties
-            l = xControl.SelectNodes(XPath.EditableProps, xNM);
-            List<EditableProperty> props = new List<EditableProperty>(l.Count);
-            foreach (XmlNode x in l)
-            {
-                EditableProperty p = EditableProperty.Load(x);
-                if (p != null)
-                    props.Add(p);
-            }
-            EditableProperties = props.ToArray();
+            EditableProperties = EditableProperty.LoadAll(xControl, xNM);
 
             // value mappings; a control without data sources has none (null)
             l = xControl.SelectNodes(XPath.DataSource, xNM);

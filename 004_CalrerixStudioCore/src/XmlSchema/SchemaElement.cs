@@ -233,35 +233,15 @@ namespace Calrerix.Studio.Core.XmlSchema
 		public override ISelectableTreeNode Clone()
 		{
 			var clone = new SchemaElement(NodeName, Namespace, null, OwnerXDocument) { OwnerSchema = OwnerSchema };
-			CopyContent(this, clone);
+			clone.DefaultValue = DefaultValue;
+			if (Source != null)
+				clone.Source = Source.Clone();
+			clone.IsNillable = IsNillable;
+
+			// the children are copied as the schema map copies its nodes
+			foreach (var child in Nodes)
+				OwnerSchema.CloneAddElement(child, clone);
 			return clone;
-		}
-
-		/// <summary>
-		/// Copies default value, source, nillable flag and children of an element into another.
-		/// </summary>
-		private static void CopyContent(SchemaElement srcElem, SchemaElement dstElem)
-		{
-			dstElem.DefaultValue = srcElem.DefaultValue;
-			if (srcElem.Source != null)
-				dstElem.Source = srcElem.Source.Clone();
-			dstElem.IsNillable = srcElem.IsNillable;
-
-			foreach (var child in srcElem.Nodes)
-			{
-				if (child.NodeType == ESchemaNodeType.Attribute)
-				{
-					var newAttr = new SchemaAttribute(child.NodeName, child.Namespace, dstElem);
-					newAttr.DefaultValue = child.DefaultValue;
-					if (child.Source != null)
-						newAttr.Source = child.Source.Clone();
-				}
-				else
-				{
-					var newElem = new SchemaElement(child.NodeName, child.Namespace, dstElem, null);
-					CopyContent((SchemaElement)child, newElem);
-				}
-			}
 		}
 
 		#endregion

@@ -260,7 +260,7 @@ namespace Calrerix.Studio.Core.XmlSchema
 				}
 			}
 		}
-		private void CloneAddElement(SchemaNode srcNode, SchemaElement dstParentElement)
+		internal void CloneAddElement(SchemaNode srcNode, SchemaElement dstParentElement)
 		{
 			if (srcNode == null) return;
 			if (srcNode.NodeType == ESchemaNodeType.Attribute)

@@ -94,34 +94,34 @@ namespace Adospace.AvalonDock
             CommandBindings.Add(new CommandBinding(command,
                 (sender, e) =>
                 {
-                    if (_forwarding || !content.IsActiveContent)
-                        return;
-                    _forwarding = true;
-                    try
-                    {
-                        routedCommand.Execute(e.Parameter, content);
-                    }
-                    finally
-                    {
-                        _forwarding = false;
-                    }
-                    e.Handled = true;
+                    if (Forward(content, () => routedCommand.Execute(e.Parameter, content)))
+                        e.Handled = true;
                 },
                 (sender, e) =>
                 {
-                    if (_forwarding || !content.IsActiveContent)
-                        return;
-                    _forwarding = true;
-                    try
-                    {
-                        e.CanExecute = routedCommand.CanExecute(e.Parameter, content);
-                    }
-                    finally
-                    {
-                        _forwarding = false;
-                    }
-                    e.Handled = e.CanExecute;
+                    if (Forward(content, () => e.CanExecute = routedCommand.CanExecute(e.Parameter, content)))
+                        e.Handled = e.CanExecute;
                 }));
+        }
+
+        /// <summary>
+        /// Runs the forwarding when the content is the active one and no forwarding is running yet
+        /// (the command comes back to the manager from the content); returns whether it ran.
+        /// </summary>
+        private bool Forward(ManagedContent content, Action forward)
+        {
+            if (_forwarding || !content.IsActiveContent)
+                return false;
+            _forwarding = true;
+            try
+            {
+                forward();
+            }
+            finally
+            {
+                _forwarding = false;
+            }
+            return true;
         }
 
         /// <summary>

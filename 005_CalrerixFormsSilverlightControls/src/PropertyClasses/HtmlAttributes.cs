@@ -102,8 +102,7 @@ namespace Calrerix.Forms.Silverlight.Controls.PropertyClasses
                 if (result._attributes.Any(a => string.Equals(a.Key, name, StringComparison.OrdinalIgnoreCase)))
                     return AttributesParseError.Duplicates;
 
-                // optional "= value"
-                int afterName = pos;
+                // optional "= value" (after a bare name, pos is at the next attribute)
                 while (pos < length && char.IsWhiteSpace(text[pos]))
                     pos++;
                 string value = null;
@@ -137,11 +136,6 @@ namespace Calrerix.Forms.Silverlight.Controls.PropertyClasses
                         }
                         value = text.Substring(valueStart, pos - valueStart);
                     }
-                }
-                else
-                {
-                    // a bare name: the next attribute starts after the whitespace
-                    pos = afterName;
                 }
 
                 result._attributes.Add(new KeyValuePair<string, string>(name, value));

@@ -168,17 +168,12 @@ namespace Calrerix.Forms.Silverlight.Render.FormsExplorer
             switch (xItem.Name.LocalName)
             {
                 case "Folder":
-                    var folder = new ExplorerFolder
-                    {
-                        Uid = (Guid)xItem.Attribute("Uid"),
-                        Name = (string)xItem.Attribute("Name"),
-                        Description = (string)xItem.Attribute("Description"),
-                        IsSystem = (bool?)xItem.Attribute("IsSystem") ?? false
-                    };
+                    var folder = new ExplorerFolder { Uid = (Guid)xItem.Attribute("Uid") };
+                    var description = (string)xItem.Attribute("Description");
                     var folderItem = new TreeViewItem
                     {
-                        Header = folder.Name,
-                        ToolTip = string.IsNullOrEmpty(folder.Description) ? null : folder.Description,
+                        Header = (string)xItem.Attribute("Name"),
+                        ToolTip = string.IsNullOrEmpty(description) ? null : description,
                         Tag = folder
                     };
                     _folderItems[folder.Uid] = folderItem;

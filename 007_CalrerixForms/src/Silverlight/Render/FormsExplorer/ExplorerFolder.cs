@@ -8,8 +8,5 @@ namespace Calrerix.Forms.Silverlight.Render.FormsExplorer
     public class ExplorerFolder
     {
         public Guid Uid { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public bool IsSystem { get; set; }
     }
 }

@@ -44,6 +44,12 @@ namespace Calrerix.XAML.Designer.Editors
             e.Handled = true;
         }
 
+        private void ActiveDocument_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = IsActiveDocument;
+            e.Handled = true;
+        }
+
         #endregion
 
         #region Cut, copy, paste, delete, select all
@@ -85,12 +91,6 @@ namespace Calrerix.XAML.Designer.Editors
         }
 
         private void Delete_Executed(object sender, ExecutedRoutedEventArgs e)
-        {
-            RegisterUndoDeleteControls();
-            e.Handled = true;
-        }
-
-        private void DeleteControls_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             RegisterUndoDeleteControls();
             e.Handled = true;
@@ -220,21 +220,9 @@ namespace Calrerix.XAML.Designer.Editors
             e.Handled = true;
         }
 
-        private void PageAdd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = true;
-            e.Handled = true;
-        }
-
         private void PageInsertAfter_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             DesignPageAdd(CurrentPageIndex + 1);
-            e.Handled = true;
-        }
-
-        private void PageInsertAfter_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = true;
             e.Handled = true;
         }
 
@@ -314,21 +302,9 @@ namespace Calrerix.XAML.Designer.Editors
             e.Handled = true;
         }
 
-        private void Publish_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = IsActiveDocument;
-            e.Handled = true;
-        }
-
         private void SaveToServer_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             PublishSaveAsync(false);
-            e.Handled = true;
-        }
-
-        private void SaveToServer_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = IsActiveDocument;
             e.Handled = true;
         }
 
@@ -338,21 +314,9 @@ namespace Calrerix.XAML.Designer.Editors
             e.Handled = true;
         }
 
-        private void Import_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = IsActiveDocument;
-            e.Handled = true;
-        }
-
         private void Upload_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             _services.UploadAssemblies(this);
-            e.Handled = true;
-        }
-
-        private void Upload_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = true;
             e.Handled = true;
         }
 
@@ -381,12 +345,6 @@ namespace Calrerix.XAML.Designer.Editors
         private void ImportStyles_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             ImportStyles();
-            e.Handled = true;
-        }
-
-        private void ImportStyles_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = true;
             e.Handled = true;
         }
 

@@ -550,9 +550,8 @@ namespace Calrerix.XAML.Designer.Editors
                             if (value == string.Empty) value = null;
                             ToolTipService.SetToolTip(child, value);
                         }
-                        else if (TryGetProperty(child, prop) is PropertyInfo)
+                        else if (TryGetProperty(child, prop) is PropertyInfo pi)
                         {
-                            var pi = TryGetProperty(child, prop);
                             if (index >= 0 && typeof(IList).IsAssignableFrom(pi.PropertyType))
                             {
                                 // index'th item of a collection property

@@ -140,7 +140,8 @@ namespace Calrerix.XAML.Designer.Editors
         }
 
         /// <summary>
-        /// Puts deleted controls back (undo of delete and cut): page, items, focus.
+        /// Puts deleted controls back (undo of delete and cut, redo of paste): page, items, focus.
+        /// Items whose IsSelected is not false are selected again (all pasted ones).
         /// </summary>
         private void OnUndoDeleteControls(UndoRedoData data)
         {
@@ -247,7 +248,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             RegisterUndo(actionName, null, null,
                 OnUndoPasteControls, new UndoRedoData(page, pasted, selected, focus),
-                OnRedoPasteControls, new UndoRedoData(page, pasted, _services.FocusedItem));
+                OnUndoDeleteControls, new UndoRedoData(page, pasted, _services.FocusedItem));
             IsModified = true;
         }
 
@@ -262,21 +263,6 @@ namespace Calrerix.XAML.Designer.Editors
             _services.Delete(pasted.Select(ci => ci.Element), false);
             if (selected != null)
                 _services.SetSelected(selected, false);
-            _services.SetFocusItem(focus, true);
-
-            IsModified = data.IsModified;
-        }
-
-        private void OnRedoPasteControls(UndoRedoData data)
-        {
-            var page = data[0] as NDFormPage;
-            var pasted = data[1] as IList<ControlLocationInfo>;
-            var focus = data[2] as FrameworkElement;
-
-            _services.DeselectAll(null);
-            SetCurrentPage(page);
-            RestoreControls(page, pasted);
-            _services.SetSelected(pasted.Select(ci => ci.Element), false);
             _services.SetFocusItem(focus, true);
 
             IsModified = data.IsModified;
@@ -346,17 +332,26 @@ namespace Calrerix.XAML.Designer.Editors
         /// </summary>
         private void RegisterUndoAlignControls(AlignMode mode)
         {
+            RegisterUndoMoveControls(GetUndoActionNameAlign(mode), () => _services.AlignSelected(mode));
+        }
+
+        /// <summary>
+        /// Shared by align and snap: moves the selected controls and records their positions
+        /// before and after.
+        /// </summary>
+        private void RegisterUndoMoveControls(string actionName, Action move)
+        {
             var controls = GetSelectedControls();
             if (controls.Length == 0)
                 return;
 
             var posBefore = controls.ToDictionary(c => c, c => CanvasDesignerServices.GetElementLocation(c));
-            _services.AlignSelected(mode);
+            move();
             var posAfter = controls.ToDictionary(c => c, c => CanvasDesignerServices.GetElementLocation(c));
 
             var page = ndPagesContainer.FormPage;
             var focus = _services.FocusedItem;
-            RegisterUndo(GetUndoActionNameAlign(mode), null, null,
+            RegisterUndo(actionName, null, null,
                 OnUndoRedoAlignControls, new UndoRedoData(page, posBefore, focus),
                 OnUndoRedoAlignControls, new UndoRedoData(page, posAfter, focus));
             IsModified = true;
@@ -462,20 +457,8 @@ namespace Calrerix.XAML.Designer.Editors
         /// </summary>
         private void RegisterUndoSnapControls(SnapMode mode)
         {
-            var controls = GetSelectedControls();
-            if (controls.Length == 0 || _services.FocusedItem == null)
-                return;
-
-            var posBefore = controls.ToDictionary(c => c, c => CanvasDesignerServices.GetElementLocation(c));
-            _services.SnapSelected(mode);
-            var posAfter = controls.ToDictionary(c => c, c => CanvasDesignerServices.GetElementLocation(c));
-
-            var page = ndPagesContainer.FormPage;
-            var focus = _services.FocusedItem;
-            RegisterUndo(GetUndoActionNameSnap(mode), null, null,
-                OnUndoRedoAlignControls, new UndoRedoData(page, posBefore, focus),
-                OnUndoRedoAlignControls, new UndoRedoData(page, posAfter, focus));
-            IsModified = true;
+            if (_services.FocusedItem != null)
+                RegisterUndoMoveControls(GetUndoActionNameSnap(mode), () => _services.SnapSelected(mode));
         }
 
         #endregion

@@ -651,7 +651,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             XamlRemoveElements(xRoot, "Style.Resources");
             XamlMoveContentToProperty(xRoot);
-            XamlReplaceAttributesValue(xRoot, "Visibility", "Hidden", "Collapsed");
+            xRoot.ReplaceAttributesValue("Visibility", "Hidden", "Collapsed");
 
             XmlNamespaceManager xnm = new XmlNamespaceManager(xdocForm.NameTable);
             xnm.AddNamespace("ctrls", Namespaces.WPFControls);
@@ -882,18 +882,6 @@ namespace Calrerix.XAML.Designer.Editors
                     if (xn.NodeType == XmlNodeType.Element)
                         XamlMoveContentToProperty(xn as XmlElement);
                 }
-            }
-        }
-
-        private void XamlReplaceAttributesValue(XmlElement xRoot, string attrName, string attrValOld, string attrValNew)
-        {
-            if (xRoot.GetAttribute(attrName) == attrValOld)
-                xRoot.SetAttribute(attrName, attrValNew);
-
-            foreach (XmlNode xn in xRoot.ChildNodes)
-            {
-                if (xn is XmlElement)
-                    XamlReplaceAttributesValue(xn as XmlElement, attrName, attrValOld, attrValNew);
             }
         }
 

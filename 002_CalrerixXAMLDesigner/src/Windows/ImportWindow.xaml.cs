@@ -126,14 +126,20 @@ namespace Calrerix.XAML.Designer.Windows
             }
         }
 
+        /// <summary>The template selected in the tree; null for a folder or no selection.</summary>
+        private TemplateInfo SelectedTemplate
+        {
+            get { return (treeTemplates.SelectedItem as TreeViewItem)?.Tag as TemplateInfo; }
+        }
+
         private void treeTemplates_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            btnOK.IsEnabled = (treeTemplates.SelectedItem as TreeViewItem)?.Tag is TemplateInfo;
+            btnOK.IsEnabled = SelectedTemplate != null;
         }
 
         private async void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            var info = (treeTemplates.SelectedItem as TreeViewItem)?.Tag as TemplateInfo;
+            var info = SelectedTemplate;
             if (info == null)
                 return;
             if (MessageBox.Show(this, Properties.Resources.MsgConfirmImport, Properties.Resources.CaptionImport,
@@ -175,7 +181,7 @@ namespace Calrerix.XAML.Designer.Windows
             finally
             {
                 Cursor = null;
-                btnOK.IsEnabled = (treeTemplates.SelectedItem as TreeViewItem)?.Tag is TemplateInfo;
+                btnOK.IsEnabled = SelectedTemplate != null;
             }
         }
 

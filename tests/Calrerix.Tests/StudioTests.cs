@@ -122,7 +122,7 @@ namespace Calrerix.Tests
         [InlineData("1.2.0-beta.10", "1.2.0", "beta.2", 1)]
         [InlineData("1.2.0-beta.2", "1.2.0", "beta.2.1", -1)]
         [InlineData("1.2.0-1", "1.2.0", "alpha", -1)]
-        [InlineData("1.2.0+5c1f", "1.2.0", null, 0)]
+        [InlineData("1.2.0+build-5", "1.2.0", null, 0)]
         [InlineData("1.3.0-alpha", "1.2.0", null, 1)]
         public void VersionExOrdersFeedVersionAgainstRunningVersion(string found, string current, string prerelease, int expected)
         {

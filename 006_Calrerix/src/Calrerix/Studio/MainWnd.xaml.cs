@@ -91,7 +91,6 @@ namespace Calrerix.Studio
 		public MainWnd()
 		{
 			InitializeComponent();
-			Current = this;
 			Title = Properties.Resources.CaptionStudio;
 
 			_statusItems[EStatusItem.Main] = new StatusBarItemController(imgStatusMain, txtStatusMain);
@@ -148,7 +147,10 @@ namespace Calrerix.Studio
 		/// <summary>
 		/// The main window (the sandbox of the studio).
 		/// </summary>
-		internal static MainWnd Current { get; private set; }
+		internal static MainWnd Current
+		{
+			get { return App.CurrentMainWindow; }
+		}
 
 		#endregion
 

@@ -16,7 +16,7 @@ namespace Calrerix.Studio
         private readonly string[] _prerelease;
 
         /// <summary>
-        /// Reads a full version; a prerelease label follows the first '-'.
+        /// Reads a full version; a prerelease label follows the first '-' before any build metadata.
         /// </summary>
         /// <exception cref="FormatException">A numeric part is not a number.</exception>
         public VersionEx(string version)
@@ -24,6 +24,7 @@ namespace Calrerix.Studio
             if (version == null)
                 throw new ArgumentNullException("version");
 
+            version = WithoutMetadata(version);
             string prerelease = null;
             int dash = version.IndexOf('-');
             if (dash >= 0)
@@ -44,8 +45,8 @@ namespace Calrerix.Studio
             if (version == null)
                 throw new ArgumentNullException("version");
 
-            _numbers = ParseNumbers(version);
-            _prerelease = SplitPrerelease(prerelease);
+            _numbers = ParseNumbers(WithoutMetadata(version));
+            _prerelease = SplitPrerelease(prerelease == null ? null : WithoutMetadata(prerelease));
         }
 
         /// <summary>
@@ -96,22 +97,19 @@ namespace Calrerix.Studio
             return Math.Sign(string.Compare(part, otherPart, StringComparison.OrdinalIgnoreCase));
         }
 
-        private static int[] ParseNumbers(string version)
+        private static string WithoutMetadata(string version)
         {
             int plus = version.IndexOf('+');
-            if (plus >= 0)
-                version = version.Substring(0, plus);
+            return plus >= 0 ? version.Substring(0, plus) : version;
+        }
+
+        private static int[] ParseNumbers(string version)
+        {
             return version.Trim().Split('.').Select(int.Parse).ToArray();
         }
 
         private static string[] SplitPrerelease(string prerelease)
         {
-            if (prerelease != null)
-            {
-                int plus = prerelease.IndexOf('+');
-                if (plus >= 0)
-                    prerelease = prerelease.Substring(0, plus);
-            }
             return string.IsNullOrEmpty(prerelease) ? new string[0] : prerelease.Split('.');
         }
     }

@@ -643,7 +643,8 @@ namespace Calrerix.XAML.Designer.Editors
 
             ConvertCanvasPagesToDivPanels(form);
 
-            var divType = XamlProjectType.DocTypeWpfDiv;
+            // the Div document type of the registered project type (its commands are registered)
+            var divType = projectItem.ProjectType.DocumentTypes[XamlProjectType.UidDocTypeWpfDiv];
             var fileParts = new FileParts(projectItem.Name);
             fileParts.BaseName += "_HTML5";
             fileParts.Extension = divType.FileExtension;

@@ -107,6 +107,7 @@ namespace Calrerix.XAML.Designer.Toolbox
                 path = PluginsManager.PluginsPathLocal;
             }
 
+            Directory.CreateDirectory(path);
             Exception allExceptions = null;
             foreach (string asm in Directory.GetFiles(path, "*.dll"))
             {
@@ -131,7 +132,6 @@ namespace Calrerix.XAML.Designer.Toolbox
             if (!File.Exists(fName))
             {
                 // Copy default template for custom controls toolbox definition.
-                Directory.CreateDirectory(path);
                 ResHelper.LoadXml("Calrerix.XAML.Designer;component/Toolbox/Custom.ToolboxDefinition.xml").Save(fName);
             }
 

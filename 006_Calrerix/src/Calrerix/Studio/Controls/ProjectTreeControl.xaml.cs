@@ -132,6 +132,11 @@ namespace Calrerix.Studio.Controls
 
         internal void ContinueRename()
         {
+            // the current rename ends after the caller returns (EndRenameMode): reopen the edit box then
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
+            {
+                if (SelectedContainer != null) SelectedContainer.IsRenameMode = true;
+            }));
         }
 
         /// <summary>

@@ -644,6 +644,7 @@ namespace Calrerix.Studio.Controls
                     {
                         _ownerTabDoc.SchemaMap = SchemaMap;
                     }
+                    SetOwnerTabDocModified(true);
                 }
             }
 		}
@@ -699,6 +700,7 @@ namespace Calrerix.Studio.Controls
 				if (wnd.ShowDialog() == true)
 				{
 					_schemaMap.TargetSystem = wnd.SelectedSystemTarget;
+					SetOwnerTabDocModified(true);
 				}
 			}
 		}

@@ -898,6 +898,7 @@ namespace Calrerix.Studio.Editors
                 return;  //user still editing the current string; only 1 can be edited at any time
 
             var prop = new StatedLocalizedProperty();
+            prop.State = EPropertyState.New;
             prop.Name = _nameCache.New("$String", 1u);
             _nameCache.Remove(prop.Name); //allow name to be changed
             _propsSource.Add(prop);

@@ -438,7 +438,10 @@ namespace Calrerix.Studio.Windows
 
 		private void Find_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			(e.Command as RoutedCommand).Execute(e.Parameter, this.treeSchema);
+			e.Handled = true;
+			// what came from the tree (it couldn't run it) is not sent back to it
+			if (!this.treeSchema.IsAncestorOf(e.OriginalSource as System.Windows.Media.Visual ?? this))
+				(e.Command as RoutedCommand).Execute(e.Parameter, this.treeSchema);
 		}
 
 

@@ -399,11 +399,7 @@ public partial class ComponentPanel : UserControl
 		{
 			throw new Exception("ComponentPanel can only be a child of a Grid or Grid-based element!");
 		}
-
-		foreach (ComponentItem item in componentList.Children)
-		{
-			InitChildComponent(item);
-		}
+		// the items were initialised when AddComponent / InsertComponent added them
 	}
 
 	private void componentElement_Loaded(object sender, RoutedEventArgs e)

@@ -583,6 +583,9 @@ namespace Calrerix.XAML.Designer.Editors
 		}
 
 		private void DropSchemaNodes(IEnumerable<SchemaNode> nodes, Point ptStart, DragDropKeyStates keyStates, IDesignControlsContainer container) {
+			// inside a container the controls are placed in its layer, as a toolbox drop is
+			if (container != null)
+				ptStart = CurrentDesignPanel.TranslatePoint(ptStart, container.GetActiveDesignerLayer());
 			// if shift or control key is pressed, open the dialog to confirm some options
 			Type type = typeof(NDTextBox);
 			if ((keyStates == DragDropKeyStates.ShiftKey || keyStates == DragDropKeyStates.ControlKey)) {

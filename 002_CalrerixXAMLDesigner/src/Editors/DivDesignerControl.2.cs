@@ -549,7 +549,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region private void ImportStyles_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         private void ImportStyles_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = _defaultStyles.Count > 0;
+            e.CanExecute = true;
             e.Handled = true;
         }
         #endregion
@@ -772,7 +772,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (control != null)
                 e.CanExecute = !(control is IDesignerComponent) && _defaultStyles.ContainsKey(control.GetType());
             else
-                e.CanExecute = _defaultStyles.ContainsKey(typeof(Canvas));
+                e.CanExecute = _defaultStyles.ContainsKey(typeof(NDFormPage));
 
             e.Handled = true;
         }

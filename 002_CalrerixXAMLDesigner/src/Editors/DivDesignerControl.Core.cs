@@ -469,7 +469,7 @@ namespace Calrerix.XAML.Designer.Editors
       if (targets.Length == 0)
       {
         nstyles.Add(_pagePropsProxy.GetStyle());
-        ostyles.Add(_defaultStyles.TryGetValue(typeof(Canvas), out oldStyle) ? oldStyle : null);
+        ostyles.Add(_defaultStyles.TryGetValue(typeof(NDFormPage), out oldStyle) ? oldStyle : null);
       }
       else
       {

@@ -705,7 +705,7 @@ namespace Calrerix.XAML.Designer.Editors
 			}
 			else
 			{
-				controls = _services.SelectedControls;
+				controls = _services.SelectedControls.OfType<TextBlock>();
 			}
 
 			Dictionary<FrameworkElement, FrameworkElement> tbReplaceDictionary = null;

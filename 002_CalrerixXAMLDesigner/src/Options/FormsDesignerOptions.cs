@@ -70,7 +70,7 @@ namespace Calrerix.XAML.Designer.Options
         /// </summary>
         public static bool LegacyFormServerService
         {
-            get { return StudioConfig.GetString("FormServerServiceType") != "REST"; }
+            get { return StudioConfig.GetString("FormServerServiceType") == "WCF"; }
             set { StudioConfig.Set("FormServerServiceType", value ? "WCF" : "REST"); }
         }
 
@@ -276,7 +276,7 @@ namespace Calrerix.XAML.Designer.Options
 
                 return _lineGrid.Value;
             }
-            set { _lineGrid = value; StudioConfig.Set(SettingsSection, "FormGridLineStyle", value); }
+            set { _lineGrid = null; _dashGrid = null; StudioConfig.Set(SettingsSection, "FormGridLineStyle", value); }  // both are read again from the setting
         }
 
         public static DashStyle GridDashStyle

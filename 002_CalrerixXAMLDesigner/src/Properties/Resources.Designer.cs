@@ -564,7 +564,7 @@ namespace Calrerix.XAML.Designer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Style class name `{0}` is used also on another page (name: `{1}`). Using same style class name on multiple pages is not encouraged..
+        ///   Looks up a localized string similar to A default style of the page (`{0}`) already exists. Overwrite previous style definition?.
         /// </summary>
         internal static string MsgOverwritePageStyle {
             get {
@@ -573,7 +573,7 @@ namespace Calrerix.XAML.Designer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Style class name `{0}` with data type `{1}` and target property `{2}` already exists. Overwrite previous style definition?.
+        ///   Looks up a localized string similar to A default style of `{0}` already exists. Overwrite previous style definition?.
         /// </summary>
         internal static string MsgOverwriteStyle {
             get {

@@ -35,9 +35,7 @@ namespace Calrerix.XAML.Designer.Windows
         /// <returns></returns>
         public IList<AssemblyItem> GetSelectedItems()
         {
-            if (!IsLoaded)
-                return null;
-
+            // read after the dialog has closed: the list keeps its items
             return lstItems.Items.OfType<AssemblyItemWrap>().Where(aiw => aiw.IsUpload).Select(aiw => aiw.Item).ToList();
         }
 

@@ -59,7 +59,7 @@ namespace Calrerix.XAML.Designer.Windows
             }
             set
             {
-                if (value.Uid != System.Guid.Empty)
+                if (value.Uid.GetValueOrDefault() != System.Guid.Empty)
                 {
                     cmbSystem.SelectedValue = value.Uid;   
                 }

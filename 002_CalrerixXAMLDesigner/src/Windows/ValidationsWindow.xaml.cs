@@ -179,7 +179,17 @@ namespace Calrerix.XAML.Designer.Windows
         // actions
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = this.ValidateData();
+            bool? valid = this.ValidateData();
+            if (valid == true)
+            {
+                _role.Pattern = this.txtRegExp.Text;
+                _role.ValidationError = this.txtErrMsg.Text;
+                _role.IsText = radText.IsChecked == true;
+                _role.IsNumeric = radNum.IsChecked == true;
+                _role.IsPredefined = radDef.IsChecked == true;
+                _role.IsCustom = radRegExp.IsChecked == true;
+            }
+            this.DialogResult = valid;
         }
         private void btnAll_Click(object sender, RoutedEventArgs e)
         {
@@ -252,6 +262,13 @@ namespace Calrerix.XAML.Designer.Windows
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.DataContext = _role;
+            // the kind first: checking it builds an expression, which the stored pattern then replaces
+            radText.IsChecked = _role.IsText;
+            radNum.IsChecked = _role.IsNumeric;
+            radDef.IsChecked = _role.IsPredefined;
+            radRegExp.IsChecked = _role.IsCustom;
+            this.txtRegExp.Text = _role.Pattern;
+            this.txtErrMsg.Text = _role.ValidationError;
         }
 
         #region internal class

@@ -75,6 +75,8 @@ namespace Calrerix.XAML.Designer.Options.Controls
                 FormsDesignerOptions.ControlsCoordsDecimals = numDecimals.Value;
 
                 FormsDesignerOptions.FinishUpdate();
+                // open and new designers draw the grid with the saved settings
+                Editors.GridLayer.LoadSettings();
 
                 // the status bar shows the server in use; the studio sandbox exists once the add-in is initialized
                 if (XamlProjectAddin.StudioSandbox != null)
@@ -156,7 +158,7 @@ namespace Calrerix.XAML.Designer.Options.Controls
                 }
                 txtTestResult.Text = Properties.Resources.MsgOptsTestOK;
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (_testCTS.IsCancellationRequested)
             {
                 txtTestResult.Text = Properties.Resources.MsgOptsTestAborted;
             }

@@ -121,7 +121,7 @@ namespace Calrerix.Forms.Silverlight.Controls
             if (targetObj.fObject is eForm)
             {
                 EventInfo eventInfo = typeof(eForm).GetEvent(sEventName);
-                handleCode = CSharpCodeCreator.CreateEventHandler("eForm", eventInfo, (string)tbEventName.SelectedValue, options);
+                handleCode = CSharpCodeCreator.CreateEventHandler("eForm", eventInfo, tbEventHandlerInCode.Text, options);
             }
             else
                 handleCode = CSharpCodeCreator.CreateEventHandler((DependencyObject)targetObj.fObject, (string)tbEventName.SelectedValue,

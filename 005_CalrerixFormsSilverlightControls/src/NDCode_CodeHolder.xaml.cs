@@ -125,7 +125,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 
 			theEditor.Text = src.ToString();
 			theEditor.Select(range.Start, range.End);
-			theEditor.CaretOffset = range.End;
+			theEditor.CaretOffset = range.Start + range.End;
 			theEditor.ScrollToLine(theEditor.TextArea.Caret.Line);
 		}
 

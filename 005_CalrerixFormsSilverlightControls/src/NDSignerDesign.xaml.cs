@@ -124,6 +124,8 @@ namespace Calrerix.Forms.Silverlight.Controls
 
             ESignatureFormat formatEnum;
             this.SignatureFormat = Enum.TryParse(ns.SignatureFormat, out formatEnum) ? formatEnum : ESignatureFormat.nosign;
+            EXadesSignatureType xadesEnum;
+            this.XadesFormat = Enum.TryParse(ns.XadesFormat?.Replace('-', '_'), out xadesEnum) ? xadesEnum : EXadesSignatureType.xades_ebe;
             this.SignatureAlgorithm = ns.SignatureAlgorithm;
             this.DigestAlgorithm = ns.DigestAlgorithm;
 

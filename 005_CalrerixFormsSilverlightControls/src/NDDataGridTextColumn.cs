@@ -138,7 +138,7 @@ namespace Calrerix.Forms.Silverlight.Controls
             DataGridCell cell, object dataItem)
         {
             FrameworkElement element = base.GenerateEditingElement(cell, dataItem);
-            element.SetValue(TextBox.TextWrappingProperty, this.TextWrapping);
+            element.SetValue(TextBox.TextWrappingProperty, this.EditingTextWrapping);
             return element;
         }
 

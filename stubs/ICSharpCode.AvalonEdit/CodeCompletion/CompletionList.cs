@@ -78,6 +78,17 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             }
         }
 
+        /// <summary>Shows only the entries whose text starts with <paramref name="text"/> and selects the first.</summary>
+        internal void Narrow(string text)
+        {
+            ListBox.Items.Filter = item =>
+            {
+                var data = (ICompletionData)item;
+                return data.Text != null && data.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase);
+            };
+            SelectItem(text);
+        }
+
         public void RequestInsertion(EventArgs e)
         {
             InsertionRequested?.Invoke(this, e);

@@ -6,7 +6,8 @@ using ICSharpCode.AvalonEdit.Editing;
 namespace ICSharpCode.AvalonEdit.CodeCompletion
 {
     /// <summary>
-    /// A borderless window under the caret of a text area; Escape or leaving it closes it.
+    /// A borderless window under the caret of a text area, shown without taking the keyboard focus from it; once
+    /// clicked, Escape or leaving it closes it.
     /// <see cref="StartOffset"/>..<see cref="EndOffset"/> is the text that a chosen entry replaces.
     /// </summary>
     public class CompletionWindowBase : Window
@@ -19,6 +20,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             WindowStyle = WindowStyle.None;
             ResizeMode = ResizeMode.NoResize;
             ShowInTaskbar = false;
+            ShowActivated = false;
             Owner = GetWindow(textArea);
             StartOffset = EndOffset = textArea.Caret.Offset;
 

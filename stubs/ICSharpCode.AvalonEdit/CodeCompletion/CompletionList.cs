@@ -69,7 +69,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         {
             foreach (var data in _completionData)
             {
-                if (data.Text != null && data.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase))
+                if (StartsWith(data, text))
                 {
                     ListBox.SelectedItem = data;
                     ListBox.ScrollIntoView(data);
@@ -81,12 +81,13 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         /// <summary>Shows only the entries whose text starts with <paramref name="text"/> and selects the first.</summary>
         internal void Narrow(string text)
         {
-            ListBox.Items.Filter = item =>
-            {
-                var data = (ICompletionData)item;
-                return data.Text != null && data.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase);
-            };
+            ListBox.Items.Filter = item => StartsWith((ICompletionData)item, text);
             SelectItem(text);
+        }
+
+        private static bool StartsWith(ICompletionData data, string text)
+        {
+            return data.Text != null && data.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase);
         }
 
         public void RequestInsertion(EventArgs e)

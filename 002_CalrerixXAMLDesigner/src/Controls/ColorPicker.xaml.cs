@@ -17,6 +17,11 @@ namespace Calrerix.XAML.Designer.Controls
         {
             InitializeComponent();
             DataContext = this;
+            SizeChanged += (s, e) =>
+            {
+                CalculateValuesFromRGB(SelectedColor);
+                UpdateSelectedColorSample();
+            };
         }
 
         public event EventHandler SelectedColorChanged;
@@ -161,7 +166,7 @@ namespace Calrerix.XAML.Designer.Controls
 
         private void CalculateValuesFromHuePos()
         {
-            var color = GetColorFromHue();
+            var color = GetColorFromHSV();
 
             _posRed = ((double)color.R / 255) * RedFieldWidth;
             _posGreen = ((double)color.G / 255) * GreenFieldWidth;
@@ -178,7 +183,8 @@ namespace Calrerix.XAML.Designer.Controls
         {
             var hsv = ColorConvert.ToHsv(value);
 
-            _posHue = (hsv.Hue / 360) * RainbowHeight;
+            if (hsv.Saturation > 0)
+                _posHue = (hsv.Hue / 360) * RainbowHeight;
             _posField.Y = (1d - hsv.Value) * ColorFieldHeight;
             _posField.X = hsv.Saturation * ColorFieldWidth;
             _posAlpha = ((double)value.A / 255) * AlphaFieldWidth;
@@ -255,7 +261,10 @@ namespace Calrerix.XAML.Designer.Controls
             _posField.X = Math.Max(0, Math.Min(x, ColorFieldWidth));
             _posField.Y = Math.Max(0, Math.Min(y, ColorFieldHeight));
 
+            var hue = _posHue;
             CalculateValuesFromRGB(GetColorFromHSV());
+            _posHue = hue;
+            UpdateFieldBackground();
 
             UpdateFieldSelector();
 

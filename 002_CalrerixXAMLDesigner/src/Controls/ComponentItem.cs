@@ -73,6 +73,8 @@ public class ComponentItem : Button
 			Content = element.Name;
 			Element = element;
 			_dpd.AddValueChanged(element, OnElementNameChanged);
+			Loaded += OnItemLoaded;
+			Unloaded += OnItemUnloaded;
 
 			ToolboxItem item = XamlProjectAddin.StudioSandbox.GetToolboxItem(element.GetType());
 			if (item != null)
@@ -88,6 +90,18 @@ public class ComponentItem : Button
 		private void OnElementNameChanged(object sender, EventArgs e)
 		{
 			Content = Element.Name;
+		}
+
+		private void OnItemLoaded(object sender, RoutedEventArgs e)
+		{
+			_dpd.RemoveValueChanged(Element, OnElementNameChanged);
+			_dpd.AddValueChanged(Element, OnElementNameChanged);
+			Content = Element.Name;
+		}
+
+		private void OnItemUnloaded(object sender, RoutedEventArgs e)
+		{
+			_dpd.RemoveValueChanged(Element, OnElementNameChanged);
 		}
 
 		#endregion

@@ -218,11 +218,13 @@ public partial class ComponentPanel : UserControl
 	{
 		for (int i = componentList.Children.Count - 1; i >= 0; i--)
 		{
-			if ((componentList.Children[i] as ComponentItem).Element == component)
+			ComponentItem item = componentList.Children[i] as ComponentItem;
+			if (item.Element == component)
 			{
+				_dpd.RemoveValueChanged(item, OnComponentIsFocusedChanged);
 				componentList.Children.RemoveAt(i);
 
-				if (componentList.Children.Count == 0)
+				if (componentList.Children.Count == 0 || item == FocusedItem)
 				{
 					FocusedItem = null;
 				}
@@ -236,6 +238,10 @@ public partial class ComponentPanel : UserControl
 
 	public void Clear()
 	{
+		foreach (ComponentItem item in componentList.Children)
+		{
+			_dpd.RemoveValueChanged(item, OnComponentIsFocusedChanged);
+		}
 		componentList.Children.Clear();
 	}
 

@@ -58,7 +58,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
         {
             X = x;
             Y = y;
-            InvalidateArrange();
+            InvalidateVisual();
             UpdateLayout();
         }
 

@@ -43,7 +43,20 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
 
             _dpd = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(
                 HtmlTag.TagNameProperty, typeof(HtmlTag));
+            this.Loaded += HtmlTagResizingAdornerDiv_Loaded;
+            this.Unloaded += HtmlTagResizingAdornerDiv_Unloaded;
+        }
+
+        void HtmlTagResizingAdornerDiv_Loaded(object sender, RoutedEventArgs e)
+        {
+            _labelTag.Content = "< " + _resizee.TagName + " />";
+            _dpd.RemoveValueChanged(this.AdornedElement, Resizee_TagNameChanged);
             _dpd.AddValueChanged(this.AdornedElement, Resizee_TagNameChanged);
+        }
+
+        void HtmlTagResizingAdornerDiv_Unloaded(object sender, RoutedEventArgs e)
+        {
+            _dpd.RemoveValueChanged(this.AdornedElement, Resizee_TagNameChanged);
         }
 
         ~HtmlTagResizingAdornerDiv()

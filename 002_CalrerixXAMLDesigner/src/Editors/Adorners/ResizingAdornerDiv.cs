@@ -16,6 +16,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
         private Thumb _right, _bottom, _bottomRight;
         private List<Thumb> _toolThumbs = new List<Thumb>();
         private Size _lastSize;
+        private Object _lastWidth, _lastHeight;
         private static Boolean _snapToGrid;
         private DivPanel _div;
         protected IDesignFormContainer _client;
@@ -145,6 +146,12 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
             }
         }
 
+        private void RestoreLocalValue(DependencyProperty property, Object value) {
+            if(value == null) return;
+            if(value == DependencyProperty.UnsetValue) AdornedElement.ClearValue(property);
+            else AdornedElement.SetValue(property, value);
+        }
+
         private Double GetHorizontalDeltaChange(DragDeltaEventArgs args) {
             return (AdornedElement as FrameworkElement).FlowDirection == FlowDirection.RightToLeft
                 ? -args.HorizontalChange
@@ -155,6 +162,8 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
         private void ResizingAdorner_PreviewKeyDown(Object sender, KeyEventArgs e) {
             if((e.Key != Key.System ? e.Key : e.SystemKey) == Key.Escape) {
                 AdornedElement.RenderSize = _lastSize;
+                RestoreLocalValue(FrameworkElement.WidthProperty, _lastWidth);
+                RestoreLocalValue(FrameworkElement.HeightProperty, _lastHeight);
                 IsResizing = false;
                 e.Handled = true;
             }
@@ -162,11 +171,14 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
 
         private void resizeThumb_PreviewMouseLeftButtonDown(Object sender, MouseButtonEventArgs e) {
             _lastSize = AdornedElement.DesiredSize;
+            _lastWidth = AdornedElement.ReadLocalValue(FrameworkElement.WidthProperty);
+            _lastHeight = AdornedElement.ReadLocalValue(FrameworkElement.HeightProperty);
             IsResizing = true;
         }
 
         private void resizeThumb_PreviewMouseLeftButtonUp(Object sender, MouseButtonEventArgs e) {
             if(IsResizing && _lastSize != AdornedElement.DesiredSize) FireFinalSizeChanged();
+            _lastWidth = _lastHeight = null;
             IsResizing = false;
         }
 

@@ -22,6 +22,9 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
         
         private bool _isSelected;
         private bool _isHilighted;
+
+        private Brush _borderBrush;
+        private Brush _selectedBorderBrush;
         
         protected double _leftOffset;
         protected double _topOffset;
@@ -52,7 +55,9 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
             _leftOffset = 0.0;
             _topOffset = 0.0;
 
-            _main = new Rectangle { Stroke = _brushBorder, StrokeThickness = 2 };
+            _borderBrush = _brushBorder;
+            _selectedBorderBrush = _brushSelected;
+            _main = new Rectangle { Stroke = _borderBrush, StrokeThickness = 2 };
             _infoCtrl = new AdornerInfo { Visibility = Visibility.Hidden };
 
             _visualChildren = new VisualCollection(this) { _main, _infoCtrl };
@@ -63,14 +68,24 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
         
         public Brush BorderBrush
         {
-            get { return SelectAdorner._brushBorder; }
-            set { SelectAdorner._brushBorder = value; }
+            get { return _borderBrush; }
+            set
+            {
+                _borderBrush = value;
+                if (!_isSelected)
+                    _main.Stroke = value;
+            }
         }
 
         public Brush SelectedBorderBrush
         {
-            get { return SelectAdorner._brushSelected; }
-            set { SelectAdorner._brushSelected = value; }
+            get { return _selectedBorderBrush; }
+            set
+            {
+                _selectedBorderBrush = value;
+                if (_isSelected)
+                    _main.Stroke = value;
+            }
         }
 
         public bool IsSelected
@@ -81,7 +96,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners
                 if (_isSelected != value)
                 {
                     _isSelected = value;
-                    _main.Stroke = value ? _brushSelected : _brushBorder;
+                    _main.Stroke = value ? _selectedBorderBrush : _borderBrush;
                 }
             }
         }

@@ -21,6 +21,8 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
         private static DropShadowEffect _hilightEffect;
         private static Brush _brushBorder;
         private static Brush _brushSelected;
+        private Brush _borderBrush = _brushBorder;
+        private Brush _selectedBorderBrush = _brushSelected;
         protected FrameworkElement _decoratedElement;
         private Boolean _isSelected;
         private Boolean _isHilighted;
@@ -62,7 +64,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
             Canvas.SetTop(this, Canvas.GetTop(_decoratedElement));
 
             _main = new Rectangle();
-            _main.Stroke = _brushBorder;
+            _main.Stroke = _borderBrush;
             _main.StrokeThickness = 2;
             _visualChildren.Add(_main);
             _infoCtrl = new AdornerInfo {
@@ -114,13 +116,23 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
         }
 
         public Brush BorderBrush {
-            get { return _brushBorder; }
-            set { _brushBorder = value; }
+            get { return _borderBrush; }
+            set {
+                _borderBrush = value;
+                if(!_isSelected) {
+                    _main.Stroke = value;
+                }
+            }
         }
 
         public Brush SelectedBorderBrush {
-            get { return _brushSelected; }
-            set { _brushSelected = value; }
+            get { return _selectedBorderBrush; }
+            set {
+                _selectedBorderBrush = value;
+                if(_isSelected) {
+                    _main.Stroke = value;
+                }
+            }
         }
 
         /// <summary>
@@ -131,7 +143,7 @@ namespace Calrerix.XAML.Designer.Editors.Adorners {
             set {
                 if(_isSelected != value) {
                     _isSelected = value;
-                    _main.Stroke = value ? _brushSelected : _brushBorder;
+                    _main.Stroke = value ? _selectedBorderBrush : _borderBrush;
                 }
             }
         }

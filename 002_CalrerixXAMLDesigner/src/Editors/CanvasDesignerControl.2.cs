@@ -36,7 +36,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region Context Drop
 
         /// <summary>
-        /// This method drops predefined controls (TextBox instances) generated
+        /// This method drops predefined controls (ctrlType instances) generated
         /// from client application schema.
         /// </summary>
         /// <param name="nodes"></param>
@@ -59,7 +59,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             int index = 0;
             foreach (var node in nodes)
-                options[index++] = new DropSchemaNodeOptions(node, typeof(NDTextBox));
+                options[index++] = new DropSchemaNodeOptions(node, ctrlType);
 
             CreateLabeledControls(options, direction, lblPlace,
                                   spaceLabel, spaceCtrl, ptStart, parent);
@@ -184,7 +184,7 @@ namespace Calrerix.XAML.Designer.Editors
                         doubleX = tempX + spcLblCtrl + maxLblCol;
                         doubleY = tempY;
 
-                        incX = lblCtrl.ActualWidth + spcLblCtrl + ctrl.ActualWidth;
+                        incX = maxLblCol + spcLblCtrl + ctrl.ActualWidth;
                         incY = Math.Max(lblCtrl.ActualHeight, ctrl.ActualHeight);
 
                         break;

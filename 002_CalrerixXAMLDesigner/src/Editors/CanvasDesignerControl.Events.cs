@@ -308,7 +308,8 @@ namespace Calrerix.XAML.Designer.Editors
 
 		public void RemoveElement(FrameworkElement control) {
 			if (control == null) throw new ArgumentNullException("control");
-			NDFormPage page = (control.Parent as FrameworkElement)?.Parent as NDFormPage;
+			FrameworkElement panelParent = (control.Parent as FrameworkElement)?.Parent as FrameworkElement;
+			NDFormPage page = (panelParent as AdornerDecorator)?.Parent as NDFormPage ?? panelParent as NDFormPage;
 			if (page == null) throw new ArgumentException("Specified object is not a part of this form's visual tree!", "control");
 			SetCurrentPage(page);
 

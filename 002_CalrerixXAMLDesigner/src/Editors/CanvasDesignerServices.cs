@@ -372,6 +372,7 @@ namespace Calrerix.XAML.Designer.Editors
 				_itemsAll.Remove(element);
 				if (element == _focusItem)
 				{
+					RemoveAdorner(_focusAdorner);
 					_focusItem = null;
 					_focusAdorner = null;
 					_client.ShowProperties(null);
@@ -387,7 +388,8 @@ namespace Calrerix.XAML.Designer.Editors
 			_itemsSelected.Clear();
 			foreach (var add in _itemsAll)
 			{
-				RemoveAdorner(add.Value);
+				if (add.Value != null)
+					RemoveAdorner(add.Value);
 			}
 			_itemsAll.Clear();
 
@@ -552,7 +554,7 @@ namespace Calrerix.XAML.Designer.Editors
 		{
 			foreach (var add in _itemsAll)
 			{
-				if (!add.Value.IsSelected)
+				if ((add.Value != null) && !add.Value.IsSelected)
 				{
 					add.Value.IsSelected = true;
 					_itemsSelected[add.Key] = add.Value;
@@ -1300,7 +1302,7 @@ namespace Calrerix.XAML.Designer.Editors
 			{
 				nodelist.Add((n.NodeType == ESchemaNodeType.Attribute ? "@" : "") + n.NodeName);
 			}
-			decorator.SetInfoText(nodelist);
+			decorator?.SetInfoText(nodelist);
 		}
 
 		string BuildSchemaNodePath(SchemaNode schemaNode)
@@ -1621,7 +1623,10 @@ namespace Calrerix.XAML.Designer.Editors
 						element_PreviewMouseLeftButtonDown(fe, e);
 				}
 				else
+				{
 					_ms.ClickItem = null;
+					_ms.DragStart = pt;
+				}
 
 				_ms.IsDown = true;
 			}
@@ -1673,7 +1678,7 @@ namespace Calrerix.XAML.Designer.Editors
 						if (_ms.ClickItem != null)
 							DragStart(e.Source as FrameworkElement);
 						else
-							DragSelectStart(pt);
+							DragSelectStart(_ms.DragStart);
 						e.Handled = true;
 					}
 				}
@@ -2155,6 +2160,7 @@ namespace Calrerix.XAML.Designer.Editors
 
 			var menu = element.ContextMenu;
 			element.ClearValue(FrameworkElement.ContextMenuProperty);
+			var source = element;
 
 			var qualifier = element as IDesignCustomControl;
 			if (qualifier != null)
@@ -2167,11 +2173,11 @@ namespace Calrerix.XAML.Designer.Editors
 
 			string s = SerializeElementToXaml(element);
 
-			element.ContextMenu = menu;
+			source.ContextMenu = menu;
 
 			if (includeSchemaMapping)
 			{
-				var mappings = _client.SchemaMap.FindMappings(element);
+				var mappings = _client.SchemaMap.FindMappings(source);
 				if (mappings.Count > 0)
 				{
 					XmlElement map;
@@ -2362,7 +2368,7 @@ namespace Calrerix.XAML.Designer.Editors
 		{
 			foreach (var decor in _itemsAll.Values)
 			{
-				decor.SetInfoText(null);
+				decor?.SetInfoText(null);
 			}
 		}
 

@@ -117,10 +117,10 @@ namespace Calrerix.XAML.Designer.Editors
                     }
                     else
                     {
-                        // The indexer throws KeyNotFoundException if the old item was unregistered
-                        // while highlighted. For a component the stored decorator is null, which
-                        // is why the null check is needed.
-                        SelectDecorator decorator = _itemsAll[_hilightedItem];
+                        // The old item may have been unregistered while highlighted, and for a
+                        // component the stored decorator is null, which is why the null check is
+                        // needed.
+                        _itemsAll.TryGetValue(_hilightedItem, out SelectDecorator decorator);
                         if (decorator != null)
                         {
                             decorator.IsHilighted = false;
@@ -620,9 +620,8 @@ namespace Calrerix.XAML.Designer.Editors
         {
             foreach (KeyValuePair<FrameworkElement, SelectDecorator> kvp in _itemsAll)
             {
-                // The value is null for components registered in _itemsAll, and this dereference
-                // throws if any component is registered.
-                if (!kvp.Value.IsSelected)
+                // The value is null for components registered in _itemsAll, so those are skipped.
+                if (kvp.Value != null && !kvp.Value.IsSelected)
                 {
                     kvp.Value.IsSelected = true;
                     _itemsSelected[kvp.Key] = kvp.Value;
@@ -1532,9 +1531,9 @@ namespace Calrerix.XAML.Designer.Editors
             }
 
             _isSelecting = false;
-            // MouseInteractElement can be null, since the constructor falls back to the client
-            // itself, and this line then throws.
-            _client.MouseInteractElement.Focus();
+            // MouseInteractElement can be null, in which case the client itself is focused, as
+            // in the constructor.
+            (_client.MouseInteractElement ?? _client).Focus();
         }
 
         /// <summary>
@@ -2109,7 +2108,7 @@ namespace Calrerix.XAML.Designer.Editors
 
         private void RemoveDecorator(SelectDecorator decorator)
         {
-            Panel decoratorLayer = decorator.Parent as Panel;
+            Panel decoratorLayer = decorator?.Parent as Panel;
             if (decoratorLayer != null)
             {
                 decoratorLayer.Children.Remove(decorator);
@@ -2276,8 +2275,9 @@ namespace Calrerix.XAML.Designer.Editors
         {
             FrameworkElement element = FocusItem;
 
-            // If FocusItem is null, neither "is" test matches, and GetType below throws.
-            if (!(element is IDesignerComponent) && 
+            // A null FocusItem is skipped, as there is nothing to edit.
+            if (element != null &&
+                !(element is IDesignerComponent) && 
                 !(element is IDesignControlsContainer))
             {
                 Type elementType = element.GetType();

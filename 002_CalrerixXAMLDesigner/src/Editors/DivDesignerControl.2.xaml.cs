@@ -69,7 +69,7 @@ namespace Calrerix.XAML.Designer.Editors
             {
                 System.Windows.Controls.Panel wp = null;
                 string desc = null;
-                switch (type?.ToUpper())
+                switch (type?.ToUpperInvariant())
                 {
                     case "DIV":
                         wp = new DivPanel();
@@ -80,7 +80,7 @@ namespace Calrerix.XAML.Designer.Editors
                         desc = "Html tag";
                         break;
                     default:
-                        throw new ArgumentException("param", "Unknown Panel type!");
+                        throw new ArgumentException("Unknown Panel type!", "param");
                 }
                 if (wp != null)
                 {
@@ -227,8 +227,8 @@ namespace Calrerix.XAML.Designer.Editors
                 {
                     // A container without its own panel falls back to its active designer layer
                     // before the point is translated.
-                    if (cont?.Panel == null)
-                        cont.Panel = cont?.Container?.GetActiveDesignerLayer();
+                    if (cont != null && cont.Panel == null)
+                        cont.Panel = cont.Container?.GetActiveDesignerLayer();
                     // The rectangle is positioned in the coordinates of the topmost container, not
                     // the panel that raised the event.
                     p = ourPanel.TranslatePoint(p, cont?.Panel);  //ev.original container

@@ -637,6 +637,7 @@ namespace Calrerix.XAML.Designer.Editors
             BeginPropsUpdate();
             SetPagesSize(newFormat);
             EndPropsUpdate();
+            IsModified = data.IsModified;
         }
 
         #endregion undo/redo

@@ -101,7 +101,7 @@ namespace Calrerix.XAML.Designer.Editors
             container.SetOwnerEditor(this);
 
             progress = "Error in deserializing of resource images.";
-            foreach (object key in container.Resources.Keys)
+            foreach (object key in container.Resources.Keys.Cast<object>().ToList())
             {
                 NDBitmapSource bmpSource = container.Resources[key] as NDBitmapSource;
                 if (bmpSource != null)
@@ -479,7 +479,8 @@ namespace Calrerix.XAML.Designer.Editors
             if (control == null)
                 throw new ArgumentNullException("control");
 
-            NDFormPage page = (control.Parent as FrameworkElement)?.Parent as NDFormPage;
+            FrameworkElement panelParent = (control.Parent as FrameworkElement)?.Parent as FrameworkElement;
+            NDFormPage page = (panelParent as System.Windows.Documents.AdornerDecorator)?.Parent as NDFormPage ?? panelParent as NDFormPage;
 
             if (page == null)
             {
@@ -786,6 +787,14 @@ namespace Calrerix.XAML.Designer.Editors
         private void DropSchemaNodes(IEnumerable<SchemaNode> nodes, Point ptStart, DragDropKeyStates keyStates)
         {
             ContainerPanelInfo dropTarget = _services.LastDragDropTarget;            
+
+            if (dropTarget == null)
+            {
+                dropTarget = _services.GetTopDesignContainerAtPoint(ptStart);
+
+                if (dropTarget.Panel == null)
+                    dropTarget.Panel = dropTarget.Container?.GetActiveDesignerLayer();
+            }
 
             Type ctrlType = typeof(NDTextBox);
 

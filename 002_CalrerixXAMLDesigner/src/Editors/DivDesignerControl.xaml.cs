@@ -608,10 +608,10 @@ namespace Calrerix.XAML.Designer.Editors
 			{
 				xDoc.Save(_itemLink.FullPath);
 				IsModified = false;
-				return false;
+				return true;
 			}
 
-			return true;
+			return false;
 		}
 
 		/// <summary>

@@ -151,8 +151,8 @@ namespace Calrerix.XAML.Designer.Editors
                     }
                     else
                     {
-                        SelectAdornerDiv decorator = _itemsAll[_hilightedItem];
-                        if (decorator != null) decorator.IsHilighted = false;
+                        SelectAdornerDiv decorator;
+                        if (_itemsAll.TryGetValue(_hilightedItem, out decorator) && decorator != null) decorator.IsHilighted = false;
                     }
                 }
                 if (value != null && _itemsAll.ContainsKey(value))
@@ -392,6 +392,7 @@ namespace Calrerix.XAML.Designer.Editors
 
                     if (element == _focusItem)
                     {
+                        RemoveAdorner(_focusAdorner);
                         _focusItem = null;
                         _focusAdorner = null;
                         _client.ShowProperties(null);
@@ -563,7 +564,7 @@ namespace Calrerix.XAML.Designer.Editors
         {
             foreach (var item in _itemsAll)
             {
-                if (!item.Value.IsSelected)
+                if (item.Value != null && !item.Value.IsSelected)
                 {
                     item.Value.IsSelected = true;
                     _itemsSelected[item.Key] = item.Value;
@@ -1571,6 +1572,7 @@ namespace Calrerix.XAML.Designer.Editors
                 foreach (string xamlElement in xamlElements)
                 {
                     FrameworkElement element = PasteElement(xamlElement);
+                    if (element == null) continue;
 
                     // metoda odstrani v pameti ulozenou informaci o vodorovnem a svislem steredu, pokud ji mel
                     element.ClearValue(Canvas.TopProperty);
@@ -1677,7 +1679,7 @@ namespace Calrerix.XAML.Designer.Editors
 
             // deconfigure, if it is a custom control
             FrameworkElement deconfigured;
-            if (_client.TryDeconfigureControl(result, out deconfigured))
+            if (result != null && _client.TryDeconfigureControl(result, out deconfigured))
                 result = deconfigured;
 
             // return element
@@ -1735,7 +1737,7 @@ namespace Calrerix.XAML.Designer.Editors
         {
             foreach (SelectAdornerDiv adorner in _itemsAll.Values)
             {
-                adorner.SetInfoText(null);
+                adorner?.SetInfoText(null);
             }
         }
 
@@ -1872,7 +1874,7 @@ namespace Calrerix.XAML.Designer.Editors
 
         private void RemoveAdorner(Adorner adorner)
         {
-            AdornerLayer adornerLayer = adorner.Parent as AdornerLayer;
+            AdornerLayer adornerLayer = adorner?.Parent as AdornerLayer;
             if (adornerLayer != null) adornerLayer.Remove(adorner);
         }
 
@@ -1947,7 +1949,7 @@ namespace Calrerix.XAML.Designer.Editors
             foreach (var nd in nodes) {
                 sequence.Add(((nd.NodeType == ESchemaNodeType.Attribute) ? "@" : "") + nd.NodeName);
             }
-            decorator.SetInfoText(sequence);
+            decorator?.SetInfoText(sequence);
         }
 
         //**************************************************************************
@@ -2801,7 +2803,7 @@ namespace Calrerix.XAML.Designer.Editors
                         {
                             System.Windows.Input.Keyboard.ClearFocus();
                         }
-                        control.CurrentCell = new DataGridCellInfo(cell);
+                        if (control != null) control.CurrentCell = new DataGridCellInfo(cell);
                         cell.Focus();
                         control = null;
                         break;

@@ -53,7 +53,12 @@ namespace Calrerix.XAML.Designer.Editors
 
         public GridLayer()
         {
-            _grids.Add(this);
+            Loaded += (s, e) =>
+            {
+                if (!_grids.Contains(this)) _grids.Add(this);
+                if (IsGridVisible) ShowGrid(true);
+            };
+            Unloaded += (s, e) => _grids.Remove(this);
             IsHitTestVisible = false;
         }
         #region methods

@@ -173,7 +173,7 @@ namespace Calrerix.XAML.Designer.Editors
 
         public void WrapParent()
         {
-            if (_parent == null)
+            if (_parent == null || _parent == _element)
             {
                 var info = FindParent();
                 _parent = info?.ContainerElement ?? info.Panel;
@@ -225,7 +225,7 @@ namespace Calrerix.XAML.Designer.Editors
             }
 
             var ndContainer = _parent as IDesignControlsContainer;
-            return new ContainerPanelInfo(ndContainer, ndContainer.GetActiveDesignerLayer(), null);
+            return new ContainerPanelInfo(ndContainer, ndContainer?.GetActiveDesignerLayer(), null);
         }
 
         private static int GetIndexOf(IEnumerable<FrameworkElement> elements, FrameworkElement child)

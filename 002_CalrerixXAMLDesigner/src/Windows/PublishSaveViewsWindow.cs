@@ -42,10 +42,10 @@ namespace Calrerix.XAML.Designer.Windows
         {
             // handling closing of the window explicitly by user
 
-            if (_workCTS != null && !_workCTS.IsCancellationRequested)
+            CancellationTokenSource cts = _workCTS;
+            if (cts != null && !cts.IsCancellationRequested)
             {
-                _workCTS.Cancel();
-                _workCTS = null;
+                cts.Cancel();
                 e.Cancel = true;
             }
 
@@ -121,6 +121,10 @@ namespace Calrerix.XAML.Designer.Windows
                                 data.Step(1);
                             }
                             viewItem.Result.Text = "Success";
+                        }
+                        catch (OperationCanceledException) when (_workCTS != null && _workCTS.IsCancellationRequested)
+                        {
+                            throw;
                         }
                         catch (Exception ex)
                         {

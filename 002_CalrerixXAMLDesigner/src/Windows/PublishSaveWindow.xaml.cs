@@ -167,7 +167,7 @@ public partial class PublishSaveWindow : BaseWindow
 	{
 		get
 		{
-			return btnPublish.IsVisible;
+			return btnPublish.Visibility == Visibility.Visible;
 		}
 		set
 		{
@@ -231,7 +231,7 @@ public partial class PublishSaveWindow : BaseWindow
 	public async Task<bool> SavePublishDirectAsync(WindowClosed callback)
 	{
 		_closedCallback = callback;
-		if (!CreateDataExchange()) Close();
+		if (!CreateDataExchange()) { Close(); return false; }
 		return await PublishSaveTemplatesAsync(IsPublishMode, !IsSingleViewMode);
 	}
 
@@ -366,6 +366,11 @@ public partial class PublishSaveWindow : BaseWindow
 			}
 			else if (_newTemplate.State == TemplateState.Free) _newTemplate.Uid = Guid.Empty;
 			if (_newTemplate == null) return false;
+			if (IsVisible)
+			{
+				_newTemplate.Name = FormName;
+				_newTemplate.Description = FormDescription;
+			}
 
 			_newTemplate.Data = FormXaml;
 			if (_newTemplate.DataMappings == null) _newTemplate.DataMappings = new List<TemplateDataMapping>(1);

@@ -38,9 +38,10 @@ namespace Calrerix.XAML.Designer.Windows
         {
             // handling closing of the window explicitly by user
 
-            if (_workCTS != null && !_workCTS.IsCancellationRequested)
+            CancellationTokenSource cts = _workCTS;
+            if (cts != null && !cts.IsCancellationRequested)
             {
-                _workCTS.Cancel();
+                cts.Cancel();
                 _workCTS = null;
                 e.Cancel = true;
             }
@@ -72,8 +73,9 @@ namespace Calrerix.XAML.Designer.Windows
             foreach (AssemblyItem item in References)
             {
                 FileInfo info = new FileInfo(item.GetFullPath());
-                totalLength += info.Length;
-                item.Size = info.Length;
+                long length = info.Exists ? info.Length : 0;
+                totalLength += length;
+                item.Size = length;
             }
             prgs.Minimum = 0;
             prgs.Maximum = totalLength;
@@ -119,7 +121,8 @@ namespace Calrerix.XAML.Designer.Windows
             }
 
             // work on a thread
-            _workCTS = new CancellationTokenSource(120 * 1000);
+            _workCTS = new CancellationTokenSource();
+            CancellationToken workToken = _workCTS.Token;
             await Task.Run(() =>
             {
                 int errors = 0;
@@ -130,7 +133,7 @@ namespace Calrerix.XAML.Designer.Windows
                     SetUploadItem(index, assmItem);
                     try
                     {
-                        if (_workCTS?.IsCancellationRequested ?? false)
+                        if (workToken.IsCancellationRequested)
                         {
                             assmItem.Result.Text = "Canceled";
                             FinishUpload(-1);
@@ -142,14 +145,14 @@ namespace Calrerix.XAML.Designer.Windows
                             // prepare runtime library name
                             string libName = PrepareLibName(assmItem.Name);
 
-                            if (_workCTS?.IsCancellationRequested ?? false)
+                            if (workToken.IsCancellationRequested)
                             {
                                 assmItem.Result.Text = "Canceled";
                                 FinishUpload(-1);
                                 return;
                             }
 
-                            CancellationToken token = _workCTS?.Token ?? CancellationToken.None;
+                            CancellationToken token = workToken;
                             var task = _fsds.UploadRuntimeLibraryAsync(libName, stream, token);
                             task.Wait(token);
                             switch (task.Result.State)

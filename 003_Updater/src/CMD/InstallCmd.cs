@@ -20,8 +20,8 @@ namespace Updater.CMD
                 Console.WriteLine("Instalation: '" + uSetting.PackageId + "', version: '" + uSetting.Version + "' ");
                 Console.WriteLine("Please wait...");
                 IUpdater me = UpdaterFactory.Create(uSetting);
-                me.Install(uSetting);
-                Console.WriteLine("Instalation finished");
+                bool installed = me.Install(uSetting);
+                Console.WriteLine(installed ? "Instalation finished" : "Instalation failed");
                 Console.WriteLine("Nuget log:");
                 Console.WriteLine(string.Join("\n",me.Logger.Logs.Select(c=>c.ToString())));
             }

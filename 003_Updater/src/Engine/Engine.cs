@@ -139,7 +139,7 @@ namespace Updater.Engine
           eInstallingState.ForceReWrite = InstallingState.InProcess;
           OnInstallingStateChanged(eInstallingState);
 
-          foreach (var nuspecFilePath in Directory.GetFiles(uSetting.TargetFolder, nuspecNuget, SearchOption.AllDirectories))
+          foreach (var nuspecFilePath in Directory.Exists(uSetting.TargetFolder) ? Directory.GetFiles(uSetting.TargetFolder, nuspecNuget, SearchOption.AllDirectories) : new string[0])
           {
             try
             {

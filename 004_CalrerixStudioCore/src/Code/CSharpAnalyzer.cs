@@ -50,13 +50,13 @@ namespace Calrerix.Studio.Core.Code
 							result.Add(method.Identifier.Text);
 					}
 				}
+			}
 
-				result.Sort();
-				if (methodTypes.HasFlag(EMethodType.Constructor))
-				{
-					foreach (var method in root.DescendantNodes().OfType<ConstructorDeclarationSyntax>())
-						result.Insert(0, method.Identifier.Text);
-				}
+			result.Sort();
+			if (methodTypes.HasFlag(EMethodType.Constructor))
+			{
+				foreach (var method in root.DescendantNodes().OfType<ConstructorDeclarationSyntax>())
+					result.Insert(0, method.Identifier.Text);
 			}
 
 			return result;
@@ -121,7 +121,8 @@ namespace Calrerix.Studio.Core.Code
 
 			int getStart, getStop;
 
-			getStart = getStop = index;
+			getStop = index;
+			getStart = index - 1;
 			while (getStart >= 0 && code[getStart] != '\n')
 				getStart--;
 
@@ -224,6 +225,8 @@ namespace Calrerix.Studio.Core.Code
 				}
 
 				token = token.GetPreviousToken();
+				if (token.Kind() == SyntaxKind.None)
+					return 0;
 				if (token.HasTrailingTrivia)
 				{
 					for (int i = token.TrailingTrivia.Count - 1; i >= 0; i--)

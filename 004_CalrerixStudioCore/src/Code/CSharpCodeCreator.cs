@@ -95,7 +95,7 @@ namespace Calrerix.Studio.Core.Code
             var classes = root.DescendantNodes().OfType<ClassDeclarationSyntax>().ToList();
             root = root.ReplaceNodes(classes, (c, rewritten) =>
             {
-                var firstNode = rewritten.ChildNodes().FirstOrDefault();
+                var firstNode = rewritten.Members.FirstOrDefault();
                 return firstNode != null
                     ? rewritten.InsertNodesBefore(firstNode, fields)
                     : rewritten.AddMembers(new MemberDeclarationSyntax[] { field });
@@ -127,7 +127,11 @@ namespace Calrerix.Studio.Core.Code
             decl.Append(" ");
             MethodInfo mi = ei.EventHandlerType.GetMethod("Invoke");
             //write the return type
-            decl.Append(mi.ReturnParameter.Name ?? "void");
+            string returnKw;
+            CSharpAnalyzer.TypeToKeyword(mi.ReturnType, out returnKw);
+            if (options.HasFlag(CodeGenOptions.RemoveSLns))
+                returnKw = returnKw.Replace(".Silverlight", "");
+            decl.Append(mi.ReturnType == typeof(void) ? "void" : returnKw);
             decl.Append(" ");
             if (string.IsNullOrEmpty(handlerName))
                 handlerName = string.Format("{0}_{1}", objectName, ei.Name);

@@ -64,6 +64,7 @@ namespace Calrerix.Studio.Core.Code
 
       MemoryStream tmpStream = new MemoryStream();
       assemblyStream.CopyTo(tmpStream);
+      tmpStream.Position = 0;
       _codeReferences[c] = MetadataReference.CreateFromStream(tmpStream, properties: default, documentation: null, filePath: "FS-" + assemblyName);
     }
     
@@ -119,7 +120,7 @@ namespace Calrerix.Studio.Core.Code
     #region CSharpCodeModel: Public members
     public void AddMembersToClass(string className, string namespaceName, string regionStartName, params MemberDeclarationSyntax[] members)
     {
-      ClassDeclarationSyntax classDeclaration = null;
+      ClassDeclarationSyntax classDeclaration = FindClass(className, namespaceName);
       RegionDirectiveTriviaSyntax regionStart = null;
 
       if (regionStartName != null)
@@ -138,7 +139,13 @@ namespace Calrerix.Studio.Core.Code
     
     public void AddNodesToRegion(RegionDirectiveTriviaSyntax region, FieldDeclarationSyntax[] fields)
     {
-      _root = this.SyntaxRoot.InsertNodesAfter(region, fields).NormalizeWhitespace();
+      var token = region.ParentTrivia.Token;
+      int splitIndex = token.LeadingTrivia.IndexOf(region.ParentTrivia) + 1;
+      var classDeclaration = token.Parent.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First();
+      int index = classDeclaration.Members.Count(m => m.SpanStart < token.SpanStart);
+      var newClass = classDeclaration.ReplaceToken(token, token.WithLeadingTrivia(token.LeadingTrivia.Skip(splitIndex)));
+      var inserted = fields.Select((f, i) => i == 0 ? f.WithLeadingTrivia(token.LeadingTrivia.Take(splitIndex)) : f);
+      _root = this.SyntaxRoot.ReplaceNode(classDeclaration, newClass.WithMembers(newClass.Members.InsertRange(index, inserted))).NormalizeWhitespace();
 		}
     
     public void AddUsings(params string[] namespaceNames)
@@ -159,8 +166,7 @@ namespace Calrerix.Studio.Core.Code
       if (firstBlockNode != null)
       {
         var blockStartToken = firstBlockNode.DescendantTokens().FirstOrDefault(t => t.IsKind(SyntaxKind.OpenBraceToken));
-        var eolToken = SyntaxFactory.Token(SyntaxKind.EndOfLineTrivia);
-        node.InsertTokensAfter(blockStartToken, new[] { eolToken });
+        _root = _root.ReplaceToken(blockStartToken, blockStartToken.WithTrailingTrivia(blockStartToken.TrailingTrivia.Add(SyntaxFactory.EndOfLine(this.NewLineString))));
       }
     }
 
@@ -199,7 +205,7 @@ namespace Calrerix.Studio.Core.Code
     public SyntaxToken FindEolToken(SyntaxNode syntaxNode)
     {
       if (syntaxNode == null) throw new ArgumentNullException("syntaxNode");
-      return syntaxNode.DescendantTokens().FirstOrDefault(t => t.IsKind(SyntaxKind.EndOfLineTrivia));
+      return syntaxNode.DescendantTokens().FirstOrDefault(t => t.TrailingTrivia.Any(SyntaxKind.EndOfLineTrivia));
 		}
     
     /// <summary>
@@ -228,23 +234,23 @@ namespace Calrerix.Studio.Core.Code
             }
           }
         }
-        methodsResult.Sort();
 
         #endregion
-
-        #region EMethodType.Constructor
-
-        if (methodTypes.HasFlag(EMethodType.Constructor))
-        {
-          foreach (ConstructorDeclarationSyntax ctorDeclaration in compilationUnit.DescendantNodes().OfType<ConstructorDeclarationSyntax>())
-          {
-            methodsResult.Insert(0, ctorDeclaration.Identifier.Text);
-          }
-        }
-
-        #endregion
-
       }
+
+      methodsResult.Sort();
+
+      #region EMethodType.Constructor
+
+      if (methodTypes.HasFlag(EMethodType.Constructor))
+      {
+        foreach (ConstructorDeclarationSyntax ctorDeclaration in compilationUnit.DescendantNodes().OfType<ConstructorDeclarationSyntax>())
+        {
+          methodsResult.Insert(0, ctorDeclaration.Identifier.Text);
+        }
+      }
+
+      #endregion
 
       return methodsResult;
     }
@@ -384,7 +390,7 @@ namespace Calrerix.Studio.Core.Code
     public RegionDirectiveTriviaSyntax FindRegion(ClassDeclarationSyntax classSyntax, string regionName)
     {
       if (regionName == null) regionName = String.Empty;
-      else if (string.IsNullOrWhiteSpace(regionName)) regionName = regionName.Trim();
+      else if (!string.IsNullOrWhiteSpace(regionName)) regionName = regionName.Trim();
 
       if (classSyntax != null)
       {
@@ -582,17 +588,9 @@ namespace Calrerix.Studio.Core.Code
 
     private void ReplaceStaticTypeCore(string typeNameOld, string typeNameNew, SyntaxNode syntaxRoot)
     {
-      foreach (SyntaxNode node in syntaxRoot.ChildNodes())
-      {
-        foreach (SyntaxToken token in node.ChildTokens())
-        {
-          if (token.IsKind(SyntaxKind.TypeParameter))
-          {
-            _root = node.ReplaceToken(token, default(SyntaxToken)) as CompilationUnitSyntax;
-          }
-        }
-        ReplaceStaticTypeCore(typeNameOld, typeNameNew, node);
-      }
+      var nodes = syntaxRoot.DescendantNodes().Where(n => (n is NameSyntax || n is MemberAccessExpressionSyntax) && n.ToString() == typeNameOld).ToList();
+      _root = _root.ReplaceNodes(nodes, (original, rewritten) =>
+        (rewritten is NameSyntax ? SyntaxFactory.ParseName(typeNameNew) : SyntaxFactory.ParseExpression(typeNameNew)).WithTriviaFrom(rewritten));
     }
 
     #endregion

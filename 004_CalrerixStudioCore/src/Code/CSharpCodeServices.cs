@@ -128,10 +128,10 @@ namespace Calrerix.Studio.Core.Code {
                 // Locate the FIRST token '{'
                 var blockStartToken = blockNode.DescendantTokens().FirstOrDefault(t => t.Kind() == SyntaxKind.OpenBraceToken);
 
-                // Add "EOL" token after open brace
-                var newEolToken = SyntaxFactory.Token(SyntaxKind.EndOfLineTrivia);
+                // Add "EOL" trivia after open brace
+                var newBraceToken = blockStartToken.WithTrailingTrivia(blockStartToken.TrailingTrivia.Add(SyntaxFactory.EndOfLine(this.NewLineString)));
 
-                var updatedNode = node.InsertTokensAfter(blockStartToken, new SyntaxToken[] { newEolToken });
+                this._root = this._root.ReplaceToken(blockStartToken, newBraceToken);
             }
         }
 
@@ -202,14 +202,14 @@ namespace Calrerix.Studio.Core.Code {
         }
 
         /// <summary>
-        /// Finds the first token with the kind of SyntaxKind.EndOfLineTrivia.
+        /// Finds the first token followed by trivia of the kind SyntaxKind.EndOfLineTrivia.
         /// </summary>
         /// <param name="syntaxNode">The syntax node to search.</param>
         /// <returns></returns>
         public SyntaxToken FindEolToken(SyntaxNode syntaxNode) {
             if (syntaxNode == null) throw new ArgumentNullException("syntaxNode");
 
-            return syntaxNode.ChildTokens().FirstOrDefault(t => t.Kind() == SyntaxKind.EndOfLineTrivia);
+            return syntaxNode.ChildTokens().FirstOrDefault(t => t.TrailingTrivia.Any(tr => tr.Kind() == SyntaxKind.EndOfLineTrivia));
         }
 
         /// <summary>
@@ -238,14 +238,14 @@ namespace Calrerix.Studio.Core.Code {
                             methodsLookup.Add(methodSyntax.Identifier.Text);
                     }
                 }
+            }
 
-                methodsLookup.Sort();
+            methodsLookup.Sort();
 
-                // Add constructor as first item in menu
-                if (methodTypes.HasFlag(EMethodType.Constructor)) {
-                    foreach (ConstructorDeclarationSyntax cts in unitSyntax.DescendantNodes().OfType<ConstructorDeclarationSyntax>()) {
-                        methodsLookup.Insert(0, cts.Identifier.Text);
-                    }
+            // Add constructor as first item in menu
+            if (methodTypes.HasFlag(EMethodType.Constructor)) {
+                foreach (ConstructorDeclarationSyntax cts in unitSyntax.DescendantNodes().OfType<ConstructorDeclarationSyntax>()) {
+                    methodsLookup.Insert(0, cts.Identifier.Text);
                 }
             }
 
@@ -258,8 +258,16 @@ namespace Calrerix.Studio.Core.Code {
         /// <param name="region">The region.</param>
         /// <param name="fields">The fields.</param>
         public void AddNodesToRegion(RegionDirectiveTriviaSyntax region, FieldDeclarationSyntax[] fields) {
+            // Split the trivia of the token holding the region, so the fields follow the region directive
+            var token = region.ParentTrivia.Token;
+            int splitIndex = token.LeadingTrivia.IndexOf(region.ParentTrivia) + 1;
+            var classDeclaration = token.Parent.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First(c => c.OpenBraceToken.Span.End <= token.SpanStart);
+            int index = classDeclaration.Members.Count(m => m.SpanStart < token.SpanStart);
+            var newClass = classDeclaration.ReplaceToken(token, token.WithLeadingTrivia(token.LeadingTrivia.Skip(splitIndex)));
+            var inserted = fields.Select((f, i) => i == 0 ? f.WithLeadingTrivia(token.LeadingTrivia.Take(splitIndex)) : f);
+
             // Add field declaration to field region
-            this._root = this._root.InsertNodesAfter(region, fields)
+            this._root = this._root.ReplaceNode(classDeclaration, newClass.WithMembers(newClass.Members.InsertRange(index, inserted)))
                             // Reformat code
                             .NormalizeWhitespace("    ", "\r\n");
         }
@@ -322,12 +330,12 @@ namespace Calrerix.Studio.Core.Code {
             return null;
         }
         public ClassDeclarationSyntax GetSyntaxNodeAtPosition(int position, SyntaxKind nodeKind) {
-            var root = this._syntaxTree.GetRoot();
+            var root = this.SyntaxRoot;
 
-            foreach (var node in root.DescendantNodes()) {
+            foreach (var node in root.DescendantNodes().Reverse()) {
                 System.Diagnostics.Debug.WriteLine(node.ToString());
 
-                if (node.SpanStart > position) {
+                if (node.Span.Contains(position)) {
                     foreach (var parentNode in node.AncestorsAndSelf(true)) {
                         System.Diagnostics.Debug.WriteLine(parentNode.ToString());
 
@@ -402,7 +410,7 @@ namespace Calrerix.Studio.Core.Code {
             // Make sure we have a string to compare...
             if (regionName == null)
                 regionName = string.Empty;
-            else if (string.IsNullOrWhiteSpace(regionName))
+            else if (!string.IsNullOrWhiteSpace(regionName))
                 regionName = regionName.Trim();
 
             // Find class declaration (which also has our region defined).
@@ -513,20 +521,14 @@ namespace Calrerix.Studio.Core.Code {
         /// <param name="typeNameNew">The type name new.</param>
         /// <param name="syntaxRoot">The syntax root.</param>
         private void ReplaceStaticTypeCore(string typeNameOld, string typeNameNew, SyntaxNode syntaxRoot) {
-            // Find member access expressions
-            foreach (SyntaxNode nodeExpression in syntaxRoot.ChildNodes()) {
-                // Find inner name node, that holds the type parameters
-                foreach (SyntaxToken token in nodeExpression.ChildTokens()) {
-                    if (token.Kind() == SyntaxKind.TypeParameter) {
-                        nodeExpression.ReplaceToken(token, new SyntaxToken());
-                    }
-                }
+            // Find type names and member access expressions that reference the old type
+            var nodes = syntaxRoot.DescendantNodes()
+                                  .Where(n => (n is NameSyntax || n is MemberAccessExpressionSyntax) && n.ToString() == typeNameOld)
+                                  .ToList();
 
-
-                // Recurse
-                this.ReplaceStaticTypeCore(typeNameOld, typeNameNew, nodeExpression);
-
-            }
+            this._root = this._root.ReplaceNodes(nodes, (original, rewritten) =>
+                (rewritten is NameSyntax ? SyntaxFactory.ParseName(typeNameNew) : SyntaxFactory.ParseExpression(typeNameNew))
+                    .WithTriviaFrom(rewritten));
         }
 
         #endregion

@@ -55,16 +55,16 @@ namespace Calrerix.Studio.Core.Code
                             methodNames.Add(method.Identifier.Text);
                     }
                 }
+            }
 
-                methodNames.Sort();
+            methodNames.Sort();
 
-                // add constructors if specified
-                if (methodTypes.HasFlag(EMethodType.Constructor))
+            // add constructors if specified
+            if (methodTypes.HasFlag(EMethodType.Constructor))
+            {
+                foreach (ConstructorDeclarationSyntax constructor in root.DescendantNodes().OfType<ConstructorDeclarationSyntax>())
                 {
-                    foreach (ConstructorDeclarationSyntax constructor in root.DescendantNodes().OfType<ConstructorDeclarationSyntax>())
-                    {
-                        methodNames.Insert(0, constructor.Identifier.Text);
-                    }
+                    methodNames.Insert(0, constructor.Identifier.Text);
                 }
             }
 
@@ -181,9 +181,9 @@ namespace Calrerix.Studio.Core.Code
             FieldDeclarationSyntax field = tree2.GetRoot().DescendantNodes().OfType<FieldDeclarationSyntax>().First();
 
             FieldDeclarationSyntax[] fields = { field };
-            foreach (ClassDeclarationSyntax classNode in root.DescendantNodes().OfType<ClassDeclarationSyntax>())
+            root = root.ReplaceNodes(root.DescendantNodes().OfType<ClassDeclarationSyntax>(), (original, classNode) =>
             {
-                SyntaxNode firstChild = classNode.ChildNodes().FirstOrDefault();
+                SyntaxNode firstChild = classNode.Members.FirstOrDefault();
 
                 ClassDeclarationSyntax newClassNode;
                 if (firstChild != null)
@@ -195,8 +195,8 @@ namespace Calrerix.Studio.Core.Code
                     newClassNode = classNode.AddMembers(field);
                 }
 
-                root = root.ReplaceNode(classNode, newClassNode);
-            }
+                return newClassNode;
+            });
 
 
             code.Clear();
@@ -244,7 +244,7 @@ namespace Calrerix.Studio.Core.Code
             MethodInfo mi = ei.EventHandlerType.GetMethod("Invoke");
 
             // Return value
-            sb.Append(mi.ReturnParameter.Name ?? "void");
+            sb.Append(mi.ReturnType == typeof(void) ? "void" : TypeToKeyword(mi.ReturnType));
             sb.Append(" ");
 
             // Name
@@ -325,14 +325,14 @@ namespace Calrerix.Studio.Core.Code
             if (index < 0 || index >= code.Length)
                 throw new IndexOutOfRangeException("[index] is outside the length of the code string!");
 
-            int start = index, end = index;
+            int start = index - 1, end = index;
             while (start >= 0 && code[start] != '\n')
                 start--;
 
             while (end < code.Length && code[end] != '\n')
                 end++;
 
-            if (start >= 0 && code[start] == '\n')
+            if (start < 0 || code[start] == '\n')
                 start++;
 
             if (end >= code.Length || code[end] == '\n')
@@ -363,6 +363,8 @@ namespace Calrerix.Studio.Core.Code
                 }
 
                 token = token.GetPreviousToken();
+                if (token.Kind() == SyntaxKind.None)
+                    return 0;
                 if (token.HasTrailingTrivia)
                 {
                     for (int i = token.TrailingTrivia.Count - 1; i >= 0; i--)

@@ -251,6 +251,8 @@ namespace Calrerix.Studio.Core.Code
         }
 
         public override SyntaxNode VisitEmptyStatement(Microsoft.CodeAnalysis.CSharp.Syntax.EmptyStatementSyntax node) {
+            if (!(node.Parent is Microsoft.CodeAnalysis.CSharp.Syntax.BlockSyntax) && !(node.Parent is Microsoft.CodeAnalysis.CSharp.Syntax.SwitchSectionSyntax))
+                return base.VisitEmptyStatement(node);
             return null;
         }
 

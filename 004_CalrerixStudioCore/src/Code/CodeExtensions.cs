@@ -15,7 +15,7 @@ namespace Calrerix.Studio.Core.Code
 
 			if (modifiers != null)
 			{
-				foreach (var mod in modifiers)
+				foreach (var mod in modifiers.Value)
 				{
 					if (mod.IsKind(SyntaxKind.StaticKeyword)) return true;
 				}
@@ -36,7 +36,7 @@ namespace Calrerix.Studio.Core.Code
 
 			if (modifiers != null)
 			{
-				foreach (var mod in modifiers)
+				foreach (var mod in modifiers.Value)
 				{
 					if (mod.IsKind(modifierKind)) return true;
 				}

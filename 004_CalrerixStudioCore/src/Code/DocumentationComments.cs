@@ -76,7 +76,7 @@ namespace Calrerix.Studio.Core.Code
 			for (int i = strippedXml.Length - 1; i >= 0; i--)
 				if (char.IsWhiteSpace(strippedXml[i])) strippedXml[i] = ' ';
 			// Remove double spaces.
-			strippedXml.Replace("  ", " ");
+			while (strippedXml.ToString().Contains("  ")) strippedXml.Replace("  ", " ");
 
 			return strippedXml.ToString().Trim();
 		}

@@ -249,7 +249,7 @@ namespace Calrerix.Studio.Core.CodeEditor
     {
       if (region.GetStructure() is RegionDirectiveTriviaSyntax structure)
       {
-        int start = structure.RegionKeyword.Span.End + 1;
+        int start = Math.Min(structure.RegionKeyword.Span.End + 1, structure.EndOfDirectiveToken.SpanStart);
         var span = new TextSpan(start, structure.EndOfDirectiveToken.SpanStart - start);
         if (!span.IsEmpty)
           return structure.SyntaxTree.GetText().GetSubText(span).ToString().Trim();

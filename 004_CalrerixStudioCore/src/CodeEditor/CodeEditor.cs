@@ -139,8 +139,8 @@ namespace Calrerix.Studio.Core.CodeEditor
             if (column < 0)
                 column = 0;
 
-            if (lineNumber < 0)
-                lineNumber = 0;
+            if (lineNumber < 1)
+                lineNumber = 1;
 
             int offset = this.Document.GetOffset(lineNumber, column);
             Select(offset, 0);
@@ -255,11 +255,11 @@ namespace Calrerix.Studio.Core.CodeEditor
             while (endLine != null && endLine.EndOffset > start)
             {
                 replText.Insert(0, Document.GetText(endLine.Offset, endLine.TotalLength));
+                end = endLine.Offset;
 
                 for (int i = endLine.Offset; i < endLine.EndOffset; i++)
                     if (!char.IsWhiteSpace(Document.GetCharAt(i)))
                     {
-                        end = endLine.Offset;
                         replText.Insert(i - endLine.Offset, "//");
                         break;
                     }
@@ -281,11 +281,14 @@ namespace Calrerix.Studio.Core.CodeEditor
 
             while (endLine != null && endLine.EndOffset > start)
             {
-                for (int i = endLine.Offset; i < endLine.EndOffset; i++)
-                    if (Document.GetText(i, 2) == "//")
+                for (int i = endLine.Offset; i + 1 < endLine.EndOffset; i++)
+                    if (!char.IsWhiteSpace(Document.GetCharAt(i)))
                     {
-                        Document.Remove(i, 2);
-                        end = i;
+                        if (Document.GetText(i, 2) == "//")
+                        {
+                            Document.Remove(i, 2);
+                            end = i;
+                        }
                         break;
                     }
 

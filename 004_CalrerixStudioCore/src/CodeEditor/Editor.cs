@@ -32,7 +32,7 @@ namespace Calrerix.Studio.Core.CodeEditor
 		static double _fontSize100;
 
 		public static readonly DependencyProperty
-		ZoomProperty = DependencyProperty.Register("Zoom", typeof(int), typeof(Editor), new PropertyMetadata(100, OnZoomChanged));
+		ZoomProperty = DependencyProperty.Register("Zoom", typeof(int), typeof(Editor), new PropertyMetadata(100, OnZoomChanged, CoerceZoom));
 		#endregion
 
 		#region Constructors
@@ -106,6 +106,11 @@ namespace Calrerix.Studio.Core.CodeEditor
 			var editor = (Editor)d;
 			editor.ApplyZoom(zoom);
 		}
+
+		static object CoerceZoom(DependencyObject d, object value)
+		{
+			return Math.Max(20, Math.Min(400, (int)value));
+		}
 		#endregion
 
 		#region Public Methods
@@ -131,7 +136,7 @@ namespace Calrerix.Studio.Core.CodeEditor
 		public void GotoLine(int lineNumber, int column = 0)
 		{
 			if(column < 0)     column = 0;
-			if(lineNumber < 0) lineNumber = 0;
+			if(lineNumber < 1) lineNumber = 1;
 			var offset = Document.GetOffset(lineNumber, column);
 			Select(offset, 0);
 			ScrollToLine(lineNumber);
@@ -193,11 +198,11 @@ namespace Calrerix.Studio.Core.CodeEditor
 			while(end != null && end.EndOffset > selStart)
 			{
 				res.Insert(0, this.Document.GetText(end.Offset, end.TotalLength));
+				selEnd = end.Offset;
 				for(int offset = end.Offset; offset < end.EndOffset; offset++)
 				{
 					if(!Char.IsWhiteSpace(this.Document.GetCharAt(offset)))
 					{
-						selEnd = end.Offset;
 						res.Insert(offset - end.Offset, "//");
 						break;
 					}
@@ -226,6 +231,8 @@ namespace Calrerix.Studio.Core.CodeEditor
 						selEnd = offset;
 						break;
 					}
+					if(!Char.IsWhiteSpace(this.Document.GetCharAt(offset)))
+						break;
 				}
 				end = end.PreviousLine;
 			}

@@ -73,7 +73,8 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
 
         public static IEnumerable<CodeCompletionData> GetHintsCtors(ISymbol symbol, bool onlyPublicMembers)
         {
-            return GetHints(symbol, onlyPublicMembers).Where(m => m.Kind == CodeCompletionDataKind.Constructor);
+            var hints = GetHints(symbol, onlyPublicMembers) ?? Enumerable.Empty<CodeCompletionData>();
+            return hints.Where(m => m.Kind == CodeCompletionDataKind.Constructor);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
             if (member is EventInfo)
                 return ((EventInfo)member).GetAddMethod().IsPublic || ((EventInfo)member).GetRemoveMethod().IsPublic;
 
-            throw new ArgumentException("member", $"Unknown member type! ({member.DeclaringType.FullName}.{member.Name})");
+            throw new ArgumentException($"Unknown member type! ({member.DeclaringType.FullName}.{member.Name})", "member");
         }
 
         public static bool IsStatic(this MemberInfo member)
@@ -32,7 +32,7 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
             if (member is EventInfo)
                 return ((EventInfo)member).GetAddMethod().IsStatic || ((EventInfo)member).GetRemoveMethod().IsStatic;
 
-            throw new ArgumentException("member", $"Unknown member type! ({member.DeclaringType.FullName}.{member.Name})");
+            throw new ArgumentException($"Unknown member type! ({member.DeclaringType.FullName}.{member.Name})", "member");
         }
 
         public static bool IsConst(this MemberInfo memberInfo)

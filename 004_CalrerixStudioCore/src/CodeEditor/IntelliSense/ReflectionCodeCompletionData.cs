@@ -200,7 +200,7 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
             }
             else if (type.GetGenericArguments().Length > 0)
             {
-                BuildTooltipAddRun(tb, type.Name.Substring(0, type.Name.IndexOf('`')), ColoringSchemes.Light.Type);
+                BuildTooltipAddRun(tb, type.Name.Split('`')[0], ColoringSchemes.Light.Type);
                 BuildTooltipAddRun(tb, "<");
                 bool first = true;
                 foreach (var arg in type.GetGenericArguments())
@@ -279,9 +279,6 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
             XmlDocument doc;
             if (!_xDocs.TryGetValue(memberInfo.DeclaringType.Assembly, out doc))
             {
-                if (doc == null)
-                    return null;
-
                 var assemblyFilePath = memberInfo.DeclaringType.Assembly.Location;
                 if (!File.Exists(assemblyFilePath))
                     return null;
@@ -299,6 +296,9 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
                     return null;
                 }
             }
+
+            if (doc == null)
+                return null;
 
             string elementName = BuildElementName(memberInfo);
             var mNode = doc.SelectSingleNode("//Members/Member[@name='"+ elementName + "']");

@@ -139,6 +139,8 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
                 case CodeCompletionDataKind.Constant:
                     memberKind = SymbolDisplayPartKind.ConstantName;
                     break;
+                case CodeCompletionDataKind.Constructor:
+                    return symbol.ContainingType.Name;
                 case CodeCompletionDataKind.Delegate:
                     memberKind = SymbolDisplayPartKind.DelegateName;
                     break;
@@ -324,11 +326,11 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
             {
                 var keywordBrush = GetHintColor(SymbolDisplayPartKind.Keyword);
                 var access = accessorMethod.DeclaredAccessibility;
-                if (access == Accessibility.Internal || access == Accessibility.ProtectedAndInternal)
+                if (access == Accessibility.Internal || access == Accessibility.ProtectedOrInternal)
                     tb.Inlines.Add(new Run(" internal") { Foreground = keywordBrush });
-                if (access == Accessibility.Protected || access == Accessibility.ProtectedAndInternal)
+                if (access == Accessibility.Protected || access == Accessibility.ProtectedOrInternal || access == Accessibility.ProtectedAndInternal)
                     tb.Inlines.Add(new Run(" protected") { Foreground = keywordBrush });
-                if (access == Accessibility.Private)
+                if (access == Accessibility.Private || access == Accessibility.ProtectedAndInternal)
                     tb.Inlines.Add(new Run(" private") { Foreground = keywordBrush });
 
                 tb.Inlines.Add(new Run(" " + accessorMethod.Name.Substring(0, 3) + ";") { Foreground = keywordBrush });

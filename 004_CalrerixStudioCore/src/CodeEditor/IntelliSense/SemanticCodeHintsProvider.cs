@@ -98,7 +98,7 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
 
             var removeHintsList = new List<SemanticCodeCompletionData>();
 
-            foreach (var mgroup in hints.Where(h => h.IsMethod).GroupBy(h => h.MethodSignature))
+            foreach (var mgroup in hints.Concat(hintsCtors).Where(h => h.IsMethod).GroupBy(h => h.MethodSignature))
             {
                 int mcount = mgroup.Count();
 

@@ -36,7 +36,8 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
                 {
                     string fullName = GetFullTypeName(typeSnx);
 
-                    IList<CodeCompletionData> data = new List<CodeCompletionData>();
+                    IList<CodeCompletionData> existing;
+                    IList<CodeCompletionData> data = _hints.TryGetValue(fullName, out existing) ? new List<CodeCompletionData>(existing) : new List<CodeCompletionData>();
                     foreach (var memberSnx in typeSnx.Members)
                     {
                         var snxData = new SyntaxCodeCompletionData(memberSnx, 0d);
@@ -52,7 +53,7 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
         public IEnumerable<CodeCompletionData> GetMemberHints(Type forType)
         {
             IList<CodeCompletionData> list;
-            if (_hints.TryGetValue(forType.FullName, out list)) return list;
+            if (_hints.TryGetValue(forType.FullName.Replace('+', '.'), out list)) return list;
             return null;
         }
 

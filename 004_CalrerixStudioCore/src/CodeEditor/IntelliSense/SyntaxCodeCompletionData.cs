@@ -97,7 +97,13 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
                 description.Inlines.Add(new Run(propertySyntax.Identifier.ValueText));
                 description.Inlines.Add(new Run(" { "));
 
-                var accessorsList = propertySyntax.AccessorList.Accessors;
+                if (propertySyntax.AccessorList == null)
+                {
+                    description.Inlines.Add(new Run("get") { Foreground = ColoringSchemes.Light.Keyword });
+                    description.Inlines.Add(new Run("; "));
+                }
+
+                var accessorsList = propertySyntax.AccessorList?.Accessors ?? default(SyntaxList<AccessorDeclarationSyntax>);
                 foreach (var accessor in accessorsList)
                 {
                     foreach (var modifier in accessor.Modifiers)

@@ -251,6 +251,10 @@ namespace Calrerix.Studio.Core.Controls
 					parent = this;
 				}
 				TreeViewItem item = FindItemContainer(parent, node);
+				if (item == null && parent != this)
+				{
+					item = FindItemContainer(this, node);
+				}
 				if (item != null)
 				{
 					node.IsSelected = true;
@@ -268,7 +272,10 @@ namespace Calrerix.Studio.Core.Controls
 		public void SelectNodes(IEnumerable<ISelectableTreeNode> nodes, ISelectableTreeNode focusNode)
 		{
 			this.SelectedItems.Clear();
-			this.SelectedContainer.IsSelected = false;
+			if (this.SelectedContainer != null)
+			{
+				this.SelectedContainer.IsSelected = false;
+			}
 			foreach(ISelectableTreeNode node in nodes)
 			{
 				this.SelectedItems.Add(node);
@@ -395,7 +402,7 @@ namespace Calrerix.Studio.Core.Controls
 		
 		private void CreateDragAdorner(FrameworkElement element)
 		{
-			if (_dragElement != null && element != _dragElement)
+			if (_dragElement != null)
 			{
 				DestroyDragAdorner();
 			}
@@ -460,6 +467,10 @@ namespace Calrerix.Studio.Core.Controls
 			List<ISelectableTreeNode> listFlat = new List<ISelectableTreeNode>();
 			this.FlattenNodeList(this.ItemsSource, listFlat);
 			int indexFrom = listFlat.IndexOf(nodeFrom);
+			if (indexFrom < 0)
+			{
+				return;
+			}
 			int indexTo = listFlat.IndexOf(_lastSelected);
 			if (indexTo < 0)
 			{
@@ -610,13 +621,17 @@ namespace Calrerix.Studio.Core.Controls
 		private void ExtendedTreeView_Drop(object sender, DragEventArgs e)
 		{
 			e.Handled = true;
-			ISelectableTreeNode targetNode = (e.OriginalSource as FrameworkElement).DataContext as ISelectableTreeNode;
+			ISelectableTreeNode targetNode = (e.OriginalSource as FrameworkElement)?.DataContext as ISelectableTreeNode;
 			ISelectableTreeNode[] nodes = (e.Data.GetData(typeof(ISelectableTreeNode[]))) as ISelectableTreeNode[];
+			if (targetNode == null || nodes == null || _dragAdorner == null)
+			{
+				return;
+			}
 			if (e.KeyStates == DragDropKeyStates.ControlKey)
 			{
 				DropCopyNodes(targetNode, nodes, _dragAdorner.Place);
 			}
-			else if(e.KeyStates == DragDropKeyStates.None)
+			else if(e.KeyStates.HasFlag(DragDropKeyStates.ShiftKey) || e.KeyStates == DragDropKeyStates.None)
 			{
 				DropMoveNodes(targetNode, nodes, _dragAdorner.Place);
 			}

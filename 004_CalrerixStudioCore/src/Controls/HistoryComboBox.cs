@@ -200,10 +200,10 @@ namespace Calrerix.Studio.Core.Controls
         this.SelectedIndex = 0;
 
         this.SelectionChanged += HistoryComboBox_SelectionChanged;
-
-        if (this.CurrentItemChanged != null)
-          this.CurrentItemChanged(this, System.EventArgs.Empty);
       }
+
+      if (this.SelectedIndex >= 0 && this.CurrentItemChanged != null)
+        this.CurrentItemChanged(this, System.EventArgs.Empty);
     }
   
   }

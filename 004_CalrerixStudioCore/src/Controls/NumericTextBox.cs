@@ -14,7 +14,7 @@ namespace Calrerix.Studio.Core.Controls
     //============================================================================
     public int Value
     {
-      get { return Convert.ToInt32(this.Text); }
+      get { return string.IsNullOrEmpty(this.Text) ? _minValue : Convert.ToInt32(this.Text); }
       set
       {
         if (value < _minValue) value = _minValue;

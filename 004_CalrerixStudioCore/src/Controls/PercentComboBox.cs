@@ -121,6 +121,11 @@ namespace Calrerix.Studio.Core.Controls
 			{
 				percent = Maximum;
 			}
+			if (percent != Percent)
+			{
+				Percent = percent;
+				return;
+			}
 			percent = Math.Round(percent, 3, MidpointRounding.ToEven);
 			Text = string.Format("{0} %", percent);
 		}

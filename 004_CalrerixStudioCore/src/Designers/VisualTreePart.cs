@@ -141,6 +141,8 @@ namespace Calrerix.Studio.Core.Designers
 			var parent = reference.Parent as FrameworkElement;
 			if (parent == null) parent = VisualTreeHelper.GetParent(reference) as FrameworkElement;
 
+			if (parent == null) return null;
+
 			if (parentStop != null && parent == parentStop) return null;
 
 			var refContainer = parent as IDesignControlsContainer;

@@ -57,7 +57,7 @@ namespace Calrerix.Studio.Core
         /// <param name="imageKey">Image key. If filled, it returns image instance that has been previously loaded.</param>
         public static ImageSource Load(Type typeInAssembly, string relativeFilePath, string imageKey)
         {
-            if (_imageCache.ContainsKey(imageKey))
+            if (imageKey != null && _imageCache.ContainsKey(imageKey))
                 return _imageCache[imageKey];
 
             if (typeInAssembly == null)
@@ -68,7 +68,8 @@ namespace Calrerix.Studio.Core
             img.BeginInit();
             img.StreamSource = stream.Stream;
             img.EndInit();
-            _imageCache[imageKey] = img;
+            if (imageKey != null)
+                _imageCache[imageKey] = img;
             return img;
         }
 

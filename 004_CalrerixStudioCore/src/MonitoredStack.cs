@@ -78,6 +78,8 @@ namespace Calrerix.Studio.Core
         {
             if (_count == 0)
                 throw new InvalidOperationException(Properties.Resources.ErrStackEmpty);
+            if (_current < 0)
+                return default(T);
             return _stack[_current];
         }
 

@@ -300,7 +300,7 @@ namespace Calrerix.Studio.Core.Project
         {
             List<string> files = new List<string>();
 
-            foreach (ProjectItemLinked i in ChildItems)
+            foreach (ProjectItemLinked i in ChildItems.OfType<ProjectItemLinked>())
             {
                 if (i == null)
                     continue;
@@ -427,6 +427,8 @@ namespace Calrerix.Studio.Core.Project
                                 "Invalid format of custom item or type '{0}' not found", typeString), e);
                         }
                         break;
+                    default:
+                        continue;
                 }
                 item.Read(node, xNM);
                 ChildItems.Add(item);

@@ -41,9 +41,15 @@ namespace Calrerix.Studio.Core
             try
             {
                 var uriInfo = Application.GetResourceStream(uri);
-                doc.Load(uriInfo.Stream);
-                uriInfo.Stream.Close();
-                uriInfo.Stream.Dispose();
+                try
+                {
+                    doc.Load(uriInfo.Stream);
+                }
+                finally
+                {
+                    uriInfo.Stream.Close();
+                    uriInfo.Stream.Dispose();
+                }
             }
             catch(XmlException ex)
             {

@@ -38,7 +38,10 @@ namespace Calrerix.Studio.Core
         {
             foreach (var i in otherCache._imagesCache)
             {
-                _imagesCache.Add(i.Key, i.Value);
+                var rec = new Dictionary<FrameworkElement, IList<DependencyProperty>>(i.Value.Count);
+                foreach (var o in i.Value)
+                    rec.Add(o.Key, new List<DependencyProperty>(o.Value));
+                _imagesCache.Add(i.Key, rec);
             }
         }
 
@@ -125,7 +128,6 @@ namespace Calrerix.Studio.Core
                                 {
                                     _imagesCache.Remove(i);
                                 }
-                                return true;
                             }
                         }
                     }

@@ -60,7 +60,7 @@ namespace Calrerix.Studio.Core
                 var fullTypeName = typeName.Replace(" ", "") + ","; 
                 foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
                 {
-                    foreach (var type in assembly.GetTypes())
+                    foreach (var type in GetLoadableTypes(assembly))
                     {
                         if (type.AssemblyQualifiedName.Replace(" ", "").StartsWith(fullTypeName) || type.Name == typeName)
                         {
@@ -311,7 +311,9 @@ namespace Calrerix.Studio.Core
                     var dp = GetDependencyPropertyByName(type, tbProperty.Name);
                     if (dp != null)
                     {
-                        d.SetValue(dp, tbProperty.ValueText);
+                        d.SetValue(dp, dp.PropertyType.IsAssignableFrom(typeof(string))
+                            ? tbProperty.ValueText
+                            : TypeDescriptor.GetConverter(dp.PropertyType).ConvertFromInvariantString(tbProperty.ValueText));
                     }
                     else
                     {
@@ -351,6 +353,18 @@ namespace Calrerix.Studio.Core
         private static bool IsAttachedProperty(string propName)
         {
             return propName.Split('.').Length == 2;
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
         }
 
         #endregion

@@ -52,8 +52,8 @@ namespace Calrerix.Studio.Core
             if (uriBase == null)
                 return null;
 
-            var uri = uriBase.AbsoluteUri + uriRelative.Replace('\\', '/').TrimStart('/');
-            return new Uri(uri, UriKind.Relative);
+            var uri = (uriBase.IsAbsoluteUri ? uriBase.AbsoluteUri : uriBase.OriginalString) + uriRelative.Replace('\\', '/').TrimStart('/');
+            return new Uri(uri, UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>

@@ -30,9 +30,9 @@ namespace Calrerix.Studio.Core.XAML
 		}
 		public override bool CanConvertTo(System.ComponentModel.ITypeDescriptorContext context, Type destinationType)
 		{
-			// Reports every target type as supported; ConvertTo then falls back to the base
+			// Reports only string as a supported target type; ConvertTo then falls back to the base
 			// TypeConverter behavior.
-			return true;
+			return destinationType == typeof(String);
 		}
 		public override Object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, Object value, Type destinationType)
 		{

@@ -536,8 +536,8 @@ namespace Calrerix.Studio.Core.XmlSchema
 				if (_parentElement != null)
 				{
 					int idx = _parentElement.Nodes.IndexOf(this);
-					// The last node in the parent's list gets null.
-					if (idx < _parentElement.Nodes.Count - 1)
+					// The last node in the parent's list, or one not in it, gets null.
+					if (idx >= 0 && idx < _parentElement.Nodes.Count - 1)
 						return _parentElement.Nodes[idx + 1];
 				}
 				return null;

@@ -62,6 +62,8 @@ namespace Calrerix.Studio.Core.XmlSchema
 			// Adding the same node twice throws instead of creating a second entry.
 			if (_nodeList.Contains(item))
 				throw new ArgumentException("The SchemaNode is already in the collection.");
+			if (item.OwnerSchema != null && _ownerElement.OwnerSchema != item.OwnerSchema)
+				throw new ArgumentException(Resources.ErrNodeCollDiffSchemas);
 
 			int idx = -1;
 			switch (item.NodeType)
@@ -168,6 +170,8 @@ namespace Calrerix.Studio.Core.XmlSchema
 			// The index is taken before anything is removed, because the Remove event reports the
 			// node's old position.
 			int idx = _nodeList.IndexOf(item);
+			if (idx < 0)
+				return false;
 
 			switch (item.NodeType)
 			{
@@ -176,6 +180,7 @@ namespace Calrerix.Studio.Core.XmlSchema
 					break;
 				case ESchemaNodeType.Attribute:
 					_attrs.Remove(item.FormatName());
+					item.PropertyChanged -= NewNode_PropertyChanged;
 					break;
 			}
 
@@ -274,6 +279,8 @@ namespace Calrerix.Studio.Core.XmlSchema
 				}
 
 				var oldItem = _nodeList[index];
+				if (_ownerElement.OwnerSchema != value.OwnerSchema)
+					throw new ArgumentException(Resources.ErrNodeCollDiffSchemas);
 				switch (value.NodeType)
 				{
 					case ESchemaNodeType.Element:
@@ -285,6 +292,7 @@ namespace Calrerix.Studio.Core.XmlSchema
 					case ESchemaNodeType.Attribute:
 						if (_nodeList[index].NodeType != ESchemaNodeType.Attribute)
 							throw new ArgumentException(Resources.ErrNodeCollDiffTypes);
+                            _attrs.Remove(oldItem.FormatName());
                             _attrs[value.FormatName()] = value as SchemaAttribute;
 						break;
 				}

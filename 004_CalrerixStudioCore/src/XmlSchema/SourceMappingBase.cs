@@ -121,8 +121,8 @@ namespace Calrerix.Studio.Core.XmlSchema
 			if (xSource != null)
 			{
 				xSource.SetAttribute(ATTR_CUSTOMXPATH, _customXPath);
-				// Property must be set before this call, because its Name is read here.
-				xSource.SetAttribute(ATTR_PROP, _propertyInfo.Name);
+				// The property is written by its Name, or as empty when no property is set.
+				xSource.SetAttribute(ATTR_PROP, _propertyInfo != null ? _propertyInfo.Name : string.Empty);
 				// The value type is written by its enum name.
 				xSource.SetAttribute(ATTR_VALUETYPE, _valueType.ToString());
 			}

@@ -25,7 +25,7 @@ namespace Calrerix.Studio.Core.XmlSchema
 		{
 			_xdocSchema = _xnode as XmlDocument;
 			_ownerSchema = this;
-			_targetSystem = new TargetSystem();
+			TargetSystem = new TargetSystem();
 		}
 		public XmlSchemaMap(string rootName, string rootNamespace)
 			: this()
@@ -128,8 +128,14 @@ namespace Calrerix.Studio.Core.XmlSchema
 			// The given document replaces the map's own, so later edits and GetXml work on the
 			// caller's document object.
 			_xnode = (_xdocSchema = xdocSchema);
-			LoadAddElement(xdocSchema.DocumentElement, this, controls);
-			_isLoading = false;
+			try
+			{
+				LoadAddElement(xdocSchema.DocumentElement, this, controls);
+			}
+			finally
+			{
+				_isLoading = false;
+			}
 			OnSchemaLoaded();
 			return (_mappingExceptions.Count > 0) ? _mappingExceptions : null;
 		}

@@ -27,7 +27,7 @@ namespace Calrerix.Forms.Silverlight.Controls
             try
             {
                 DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(dp, dp.OwnerType);
-                this.Name = dp.Name;
+                this.Name = (dpd == null || dpd.IsAttached) ? dp.OwnerType.Name + "." + dp.Name : dp.Name;
             }
             catch
             {

@@ -295,6 +295,7 @@ namespace Calrerix.Forms.Silverlight.Controls
             if (_parentSV != null)
             {
                 _parentSV.SizeChanged -= _parentSV_SizeChanged;
+                _parentSV = null;
             }
 
             if (!(Parent is DivPanel))

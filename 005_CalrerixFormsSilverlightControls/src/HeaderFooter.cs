@@ -101,7 +101,12 @@ namespace Calrerix.Forms.Silverlight.Controls
         public void InitDesign(Calrerix.Controls.Design.IDesignFormContainer formDesigner, Type designLayerType)
         {
             _formDesigner = formDesigner;
+            bool layerTypeChanged = _designerLayerType != designLayerType;
             _designerLayerType = designLayerType;
+            if (layerTypeChanged && designLayerType != null)
+            {
+                CreateDesignPanel();
+            }
         }
 
         public int RemoveControl(FrameworkElement control)
@@ -187,9 +192,9 @@ namespace Calrerix.Forms.Silverlight.Controls
 
             if (_designerLayer != null)
             {
-                for (int i = 0; i < _designerLayer.Children.Count; i++)
+                while (_designerLayer.Children.Count > 0)
                 {
-                    var ctl = _designerLayer.Children[i];
+                    var ctl = _designerLayer.Children[0];
                     _designerLayer.Children.Remove(ctl);
                     ly.Children.Add(ctl);
                 }

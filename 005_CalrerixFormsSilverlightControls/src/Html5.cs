@@ -281,7 +281,7 @@ namespace Calrerix.Forms.Silverlight.Controls
                 string[] newItems = value.Split();
                 // An element whose class was never set reads null, so it falls back to an empty
                 // string before splitting.
-                List<string> cls = ((isLabel ? GetLabelClass(obj) : GetClass(obj)) ?? String.Empty).Split().ToList();
+                List<string> cls = ((isLabel ? GetLabelClass(obj) : GetClass(obj)) ?? String.Empty).Split(new char[0], StringSplitOptions.RemoveEmptyEntries).ToList();
                 foreach (var ni in newItems)
                 {
                     // Matching ignores case. With an existing "x" and a value of "X y", X is

@@ -115,7 +115,7 @@ namespace Calrerix.Forms.Silverlight.Controls.NDCode.Services
       _codeUnit.StartDirectives.Clear();
       _codeUnit.UserData.Clear();
 
-      MetadataExchangeClient mex = new MetadataExchangeClient(new Uri(serviceUrl + "?wsdl"), MetadataExchangeClientMode.HttpGet);
+      MetadataExchangeClient mex = new MetadataExchangeClient(new Uri(serviceUrl.ToLower().EndsWith("?wsdl") ? serviceUrl : serviceUrl + "?wsdl"), MetadataExchangeClientMode.HttpGet);
 
       WsdlImporter importer = new WsdlImporter(mex.GetMetadata());
 
@@ -237,7 +237,11 @@ namespace Calrerix.Forms.Silverlight.Controls.NDCode.Services
         serviceUrl += "?wsdl";
       }
 
-      ServiceDescription sd = ServiceDescription.Read(new XmlTextReader(serviceUrl) { DtdProcessing = DtdProcessing.Ignore });
+      ServiceDescription sd;
+      using (XmlTextReader reader = new XmlTextReader(serviceUrl) { DtdProcessing = DtdProcessing.Ignore })
+      {
+        sd = ServiceDescription.Read(reader);
+      }
       ServiceDescriptionImporter sdImp = new ServiceDescriptionImporter();
 
       if (!string.IsNullOrEmpty(protocolName))
@@ -326,7 +330,7 @@ namespace Calrerix.Forms.Silverlight.Controls.NDCode.Services
             new CodeBinaryOperatorExpression(
               IsTypePrimitive(codeprop.Type) ?
                 (CodeExpression)new CodeMethodInvokeExpression(codeAssStmt.Left, "Equals", new CodePropertySetValueReferenceExpression()) :
-                (CodeExpression)new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(object)), "ReferenceEquals", codeAssStmt.Left, new CodePropertySetValueReferenceExpression()),
+                (CodeExpression)new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(object)), "Equals", codeAssStmt.Left, new CodePropertySetValueReferenceExpression()),
               CodeBinaryOperatorType.IdentityInequality,
               new CodePrimitiveExpression(true)
             ),
@@ -512,10 +516,11 @@ namespace Calrerix.Forms.Silverlight.Controls.NDCode.Services
       {
         codemeth = member as CodeMemberMethod;
 
-        if (codemeth != null && codemeth.Name == methodTemplate.Name)
+        if (codemeth != null && codemeth.Name == methodTemplate.Name && codemeth.Parameters.Count == methodTemplate.Parameters.Count)
         {
           // Check parameters
           CodeParameterDeclarationExpression param1, param2;
+          bool match = true;
 
           for (int i = 0; i < codemeth.Parameters.Count; i++)
           {
@@ -524,8 +529,14 @@ namespace Calrerix.Forms.Silverlight.Controls.NDCode.Services
 
             if (param1.Direction != param2.Direction || param1.Type.BaseType != param2.Type.BaseType)
             {
-              return null; // CodeMethodReturnType not verified
+              match = false; // CodeMethodReturnType not verified
+              break;
             }
+          }
+
+          if (!match)
+          {
+            continue;
           }
 
           client.Members.Remove(codemeth);

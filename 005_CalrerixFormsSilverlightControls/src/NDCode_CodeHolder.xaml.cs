@@ -120,7 +120,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 		/// </summary>
 		public void AddMethod(string code)
 		{
-			StringBuilder src = new StringBuilder(_codeHolder.Code);
+			StringBuilder src = new StringBuilder(theEditor.Text);
 			Range range = CSharpCodeCreator.AddMethodToClass(src, ref code, true);
 
 			theEditor.Text = src.ToString();

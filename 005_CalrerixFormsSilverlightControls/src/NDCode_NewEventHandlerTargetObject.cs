@@ -12,7 +12,7 @@ namespace Calrerix.Forms.Silverlight.Controls
             if (fObject is System.Windows.FrameworkElement)
                 return String.Format("{0} [{1}]", ((System.Windows.FrameworkElement)fObject).Name, fObject.GetType().Name);
 
-            return fObject.ToString();
+            return fObject == null ? "" : fObject.ToString();
         }
 
         public EventInfo[]  GetEvents()

@@ -252,6 +252,8 @@ namespace Calrerix.Forms.Silverlight.Controls
             VerifyColumn(column);
             row.EnableCell(column.SortMemberPath, enable);
             var cell = GetCellContainer(row, column);
+            if (cell != null)
+                cell.IsEnabled = enable;
             ApplyCellProps(cell, enable);
         }
 

@@ -187,7 +187,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 			FrameworkElementFactory txtblFac = new FrameworkElementFactory(typeof(TextBlock));
 			txtblFac.SetValue(TextBlock.VerticalAlignmentProperty, VerticalAlignment.Center);
 			txtblFac.SetValue(TextBlock.MarginProperty, new Thickness(2));
-			txtblFac.SetBinding(TextBlock.TextProperty, new Binding("SelectedItem.Text") { ElementName = "___GridComboCol_Hidden" });
+			txtblFac.SetBinding(TextBlock.TextProperty, new Binding(string.IsNullOrEmpty(DisplayMemberPath) ? "SelectedItem.Text" : "SelectedItem." + DisplayMemberPath) { ElementName = "___GridComboCol_Hidden" });
 			txtblFac.SetValue(TextBlock.FontFamilyProperty, FontFamily);
 			txtblFac.SetValue(TextBlock.FontSizeProperty, FontSize);
 			txtblFac.SetValue(TextBlock.FontStyleProperty, FontStyle);

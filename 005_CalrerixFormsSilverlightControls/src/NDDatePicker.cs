@@ -276,6 +276,7 @@ namespace Calrerix.Forms.Silverlight.Controls
             base.OnSelectedDateChanged(e);
             if (SelectedDate == null)
             {
+                SetDateText();
                 PropagateWatermark();
                 return;
             }

@@ -96,18 +96,18 @@ namespace Calrerix.Forms.Silverlight.Controls
 
         /// <summary>
         /// Each landscape entry swaps its portrait entry's sides, and each step up from A5 doubles
-        /// both sides (397x561 to 794x1122).
+        /// the shorter side, which becomes the longer one (561x794 to 794x1122).
         /// </summary>
         public static PageFormat[] PageFormats = new PageFormat[]
         {
-            new PageFormat("A5 portrait"){ Code = PageFormatCode.A5P, Width = 397, Height = 561},
+            new PageFormat("A5 portrait"){ Code = PageFormatCode.A5P, Width = 561, Height = 794},
             new PageFormat("A4 portrait"){ Code = PageFormatCode.A4P, Width = 794, Height = 1122},
-            new PageFormat("A3 portrait"){ Code = PageFormatCode.A3P, Width = 1588, Height = 2244},
-            new PageFormat("A2 portrait"){ Code = PageFormatCode.A2P, Width = 3176, Height = 4488},
-            new PageFormat("A5 landscape"){ Code = PageFormatCode.A5L, Width = 561, Height = 397},
+            new PageFormat("A3 portrait"){ Code = PageFormatCode.A3P, Width = 1122, Height = 1588},
+            new PageFormat("A2 portrait"){ Code = PageFormatCode.A2P, Width = 1588, Height = 2244},
+            new PageFormat("A5 landscape"){ Code = PageFormatCode.A5L, Width = 794, Height = 561},
             new PageFormat("A4 landscape"){ Code = PageFormatCode.A4L, Width = 1122, Height = 794},
-            new PageFormat("A3 landscape"){ Code = PageFormatCode.A3L, Width = 2244, Height = 1588},
-            new PageFormat("A2 landscape"){ Code = PageFormatCode.A2L, Width = 4488, Height = 3176},
+            new PageFormat("A3 landscape"){ Code = PageFormatCode.A3L, Width = 1588, Height = 1122},
+            new PageFormat("A2 landscape"){ Code = PageFormatCode.A2L, Width = 2244, Height = 1588},
             new PageFormat("Custom or Auto"){ Code = PageFormatCode.CustomOrAuto, Width = double.NaN, Height = double.NaN}
         };
 

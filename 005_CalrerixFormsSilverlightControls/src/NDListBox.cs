@@ -66,9 +66,10 @@ namespace Calrerix.Forms.Silverlight.Controls
 
 		private ListBoxItem FindItemByValue(string value)
 		{
-			foreach (ListBoxItem item in this.Items)
+			foreach (object obj in this.Items)
 			{
-				if (item.Content.ToString() == value) return item;
+				ListBoxItem item = obj as ListBoxItem ?? this.ItemContainerGenerator.ContainerFromItem(obj) as ListBoxItem;
+				if (item != null && Convert.ToString(item.Content) == value) return item;
 			}
 			return null;
 		}
@@ -104,10 +105,11 @@ namespace Calrerix.Forms.Silverlight.Controls
 				for (int i = 0; i < rows.Count(); i++)
 				{
 					Row newRow = new Row();
-					foreach (string key in Items)
+					foreach (object key in Items)
 					{
 						newRow[cMEMBER_PATH] = "";
 					}
+					newRow[cMEMBER_PATH] = (string)rows.ElementAt(i).Attribute(cMEMBER_PATH) ?? "";
 					newRow["Id"] = i;
 
 					if (i < _rows.Count)
@@ -118,6 +120,8 @@ namespace Calrerix.Forms.Silverlight.Controls
 					else
 						_rows.Add(newRow);
 				}
+				while (_rows.Count > rows.Count())
+					_rows.RemoveAt(_rows.Count - 1);
 			}
 			return _rows;
 		}

@@ -106,10 +106,10 @@ namespace Calrerix.Forms.Silverlight.Controls
 				Bullet.SetHeight(rb, BoxHeight);
 
 			BitmapImage img = GetResourceValue(CheckedBoxImageProperty);
-			if(img != null)
+			if(img != null && img.UriSource != null && _formContainer != null)
 				Bullet.SetCheckedImage(rb, _formContainer.CreateImageResKey(img.UriSource.OriginalString));
 			img = GetResourceValue(UncheckedBoxImageProperty);
-			if (img != null)
+			if (img != null && img.UriSource != null && _formContainer != null)
 				Bullet.SetUncheckedImage(rb, _formContainer.CreateImageResKey(img.UriSource.OriginalString));
 			//
 			var ctx = new ParserContext();

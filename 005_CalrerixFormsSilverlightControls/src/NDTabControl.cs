@@ -369,6 +369,7 @@ namespace Calrerix.Forms.Silverlight.Controls {
                 index = Items.Count;
                 Items.Add(tab);
             }
+            RenumberTabHeaders();
             SelectedIndex = index;
             if (_formDesigner != null) {
                 _formDesigner.ReportOutlineAdd(this, GetTabDesignPanel(tab), null, index); // report outline change

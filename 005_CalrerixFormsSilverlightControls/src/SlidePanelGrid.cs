@@ -159,7 +159,7 @@ namespace Calrerix.Forms.Silverlight.Controls
         {
             if (_panel == null) return;
 
-            double size = DEFAULT_PANEL_SIZE;
+            double size = DefaultPanelSize;
             var panelSize = new GridLength(0, GridUnitType.Auto);
             var middleSize = new GridLength(1, GridUnitType.Star);
 
@@ -217,7 +217,8 @@ namespace Calrerix.Forms.Silverlight.Controls
                     Grid.SetColumn(_splitter, 1);
                     Grid.SetRow(_splitter, 0);
                     Grid.SetRowSpan(_splitter, 3);
-                    Grid.SetColumnSpan(_splitter, 3);
+                    Grid.SetColumnSpan(_splitter, 1);
+                    _splitter.Height = double.NaN;
                     _splitter.Cursor = Cursors.SizeWE;
                     _splitter.BorderThickness = new Thickness(1, 0, 1, 0);
 
@@ -233,7 +234,8 @@ namespace Calrerix.Forms.Silverlight.Controls
                     Grid.SetColumn(_splitter, 1);
                     Grid.SetRow(_splitter, 0);
                     Grid.SetRowSpan(_splitter, 3);
-                    Grid.SetColumnSpan(_splitter, 3);
+                    Grid.SetColumnSpan(_splitter, 1);
+                    _splitter.Height = double.NaN;
                     _splitter.Cursor = Cursors.SizeWE;
                     _splitter.BorderThickness = new Thickness(1, 0, 1, 0);
 

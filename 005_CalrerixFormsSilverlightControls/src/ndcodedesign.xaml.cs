@@ -217,7 +217,8 @@ namespace Calrerix.Forms.Silverlight.Controls
                 {
                     Name = editor.CodeHolderName,
                     Code = editor.GetCode(),
-                    IsService = editor.CodeHolder?.IsService ?? false
+                    IsService = editor.CodeHolder?.IsService ?? false,
+                    EditorWindow = editor.CodeHolder?.EditorWindow ?? Window.GetWindow(editor)
                 };
 
                 //New Code Holder
@@ -228,7 +229,14 @@ namespace Calrerix.Forms.Silverlight.Controls
                 else
                 {
                     int prevCdIdx = lbCodeHolders.Items.IndexOf(editor.CodeHolder);
-                    lbCodeHolders.Items[prevCdIdx] = cd;
+                    if (prevCdIdx < 0)
+                    {
+                        lbCodeHolders.Items.Add(cd);
+                    }
+                    else
+                    {
+                        lbCodeHolders.Items[prevCdIdx] = cd;
+                    }
                     UpdateEventHandlers(editor.CodeHolder.Name, cd);
                 }
 

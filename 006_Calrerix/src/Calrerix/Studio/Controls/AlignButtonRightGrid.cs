@@ -15,6 +15,15 @@ namespace Calrerix.Studio.Controls
 		public AlignButtonRightGrid()
 		{
 			this.Loaded += AlignButtonRightGrid_Loaded;
+			this.Unloaded += AlignButtonRightGrid_Unloaded;
+		}
+
+		private void AlignButtonRightGrid_Unloaded(object sender, RoutedEventArgs e)
+		{
+			if (_scroll != null)
+				_scroll.ScrollChanged -= _scroll_ScrollChanged;
+			if (_tree != null)
+				_tree.SizeChanged -= _tree_SizeChanged;
 		}
 
 		private void AlignButtonRightGrid_Loaded(object sender, RoutedEventArgs e)

@@ -55,6 +55,7 @@ namespace Calrerix.Studio.Controls
             get { return _projectRoot; }
             set
             {
+                if (_projectRoot != null) _projectRoot.PropertyChanged -= projectRoot_PropertyChanged;
                 _projectRoot = value;
                 if (value != null)
                 {

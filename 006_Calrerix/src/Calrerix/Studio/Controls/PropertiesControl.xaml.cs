@@ -79,6 +79,11 @@ namespace Calrerix.Studio.Controls
 		{
 			if (propGrid.Instance != value)
 			{
+				if (_propName != null)
+				{
+					_propName.ValueChanged -= InstanceName_ValueChanged;
+					_propName = null;
+				}
 				txtName.IsReadOnly = true;
 				if (value == null)
 				{
@@ -98,8 +103,7 @@ namespace Calrerix.Studio.Controls
 					else
 					{
 						IToolboxPropertiesProxy p = value as IToolboxPropertiesProxy;
-						if (p != null)
-							SetTextName(p.ProxyName);
+						SetTextName(p != null ? p.ProxyName : null);
 					}
 				}
 				propGrid.Instance = value;
@@ -295,7 +299,10 @@ namespace Calrerix.Studio.Controls
 			if (!txtName.IsReadOnly)
 			{
 				InstanceName = txtName.Text;
-				SetTextName(txtName.Text);
+				bool nameError = borderName.BorderBrush == brushNameError;
+				SetTextName(InstanceName);
+				if (nameError)
+					borderName.BorderBrush = brushNameError;
 			}
 		}
 

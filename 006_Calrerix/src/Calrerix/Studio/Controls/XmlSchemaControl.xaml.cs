@@ -529,8 +529,18 @@ namespace Calrerix.Studio.Controls
                 }
                 XmlDocument schemaDoc = new XmlDocument();
                 schemaDoc.XmlResolver = null;
-                schemaDoc.Load(fileDialog.FileName);
+                try
+                {
+                    schemaDoc.Load(fileDialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(Window.GetWindow(this), ex.Message, Properties.Resources.CaptionImportSchema,
+                        MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 _schemaMap.Load(schemaDoc, _ownerTabDoc.QueryAllControls());
+                SetOwnerTabDocModified(true);
                 Settings.Default.LastSerializeSchemaPath = Path.GetDirectoryName(fileDialog.FileName);
                 Settings.Default.Save();
             }
@@ -680,7 +690,16 @@ namespace Calrerix.Studio.Controls
 
 				XmlDocument xmlDoc = new XmlDocument();
 				xmlDoc.XmlResolver = null;
-				xmlDoc.Load(fileDialog.FileName);
+				try
+				{
+					xmlDoc.Load(fileDialog.FileName);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(owner, ex.Message, Properties.Resources.CaptionImportXml,
+						MessageBoxButton.OK, MessageBoxImage.Error);
+					return;
+				}
 				XmlSchemaMap map = new XmlSchemaMap();
 				map.FromXML(xmlDoc);
 				_schemaMap.Load(map.GetXml(), null);

@@ -66,9 +66,10 @@ namespace Calrerix.Studio.Dockables {
         }
 
         private void FindPrev_Executed(object sender, ExecutedRoutedEventArgs e) {
-            if (base.IsActiveContent)
+            if (base.IsActiveContent) {
                 outlineCtrl.FindPrevText();
-            e.Handled = true;
+                e.Handled = true;
+            }
         }
 
 

@@ -84,7 +84,7 @@ namespace Calrerix.Studio.Editors {
         public static void ShowTools(Guid uidDocType, bool show) {
             if (_toolsTray == null)
                 throw new GeneralException(Resources.ErrToolsManagerNotInited);
-            var newVisibility = show ? Visibility.Visible : Visibility.Hidden;
+            var newVisibility = show ? Visibility.Visible : Visibility.Collapsed;
             if (_docTypeTools.ContainsKey(uidDocType))
                 foreach (ToolBar tools in _docTypeTools[uidDocType]) {
                     if (!_toolsTray.ToolBars.Contains(tools)) {

@@ -274,7 +274,7 @@ namespace Calrerix.Studio.Editors
                                 string colName = dgProps.CurrentCell.Column?.SortMemberPath ?? "Value";
                                 var propInfo = selCell.GetType().GetProperty(colName);
                                 if (propInfo != null)
-                                    Clipboard.SetText(propInfo.GetValue(selCell, null).ToString());
+                                    Clipboard.SetText(propInfo.GetValue(selCell, null)?.ToString() ?? String.Empty);
                             }
                             return;
                     }
@@ -574,6 +574,7 @@ namespace Calrerix.Studio.Editors
             {
                 prop = props[indx];
                 _propsSource.Insert(indx, prop);
+                _nameCache.Add(prop.Name);
                 dgProps.SelectedItems.Add(prop);
                 if (prop.IsCustomString)
                     _stringsCount++;
@@ -723,15 +724,22 @@ namespace Calrerix.Studio.Editors
             if (prop != null)
             {
                 if (fromUndo)
+                {
                     _propsSource.Remove(prop);
+                    _nameCache.Remove(prop.Name);
+                    _stringsCount--;
+                }
                 else
                 {
                     _propsSource.Add(prop);
+                    _nameCache.Add(prop.Name);
+                    _stringsCount++;
                     Dispatcher.Invoke(new Action(() =>
                     {
                         dgProps.SelectedItem = prop;  //makes sure it's always visible
                     }), System.Windows.Threading.DispatcherPriority.Input);
                 }
+                ShowStringsCount();
             }
 
             IsModified = data.IsModified;
@@ -1008,16 +1016,17 @@ namespace Calrerix.Studio.Editors
         private ProjectItemFile GetParentFileItem()
         {
             var parent = ProjectTreeItem.ParentItem;
-            while (true)
+            while (parent != null)
             {
                 var file = parent as ProjectItemFile;
                 if (file != null)
                     return file;
 
-                parent = parent.ParentItem;
                 if (parent is ProjectItemFolder)
                     return null;
+                parent = parent.ParentItem;
             }
+            return null;
         }
 
         #endregion
@@ -1105,14 +1114,18 @@ namespace Calrerix.Studio.Editors
                         }
 
                         //check for duplication by name - must always be unique
-                        if (_nameCache.Exists(val))
+                        if (!String.Equals(val, prop.Name, StringComparison.OrdinalIgnoreCase) && _nameCache.Exists(val))
                         {
                             _studioSandbox.ShowMessage("String already exists!", "String name", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                             e.Cancel = true;
                             return;
                         }
-                        else
+                        else if (val != prop.Name || prop.State == EPropertyState.New)
+                        {
+                            if (prop.State != EPropertyState.New)
+                                _nameCache.Remove(prop.Name);
                             _nameCache.Add(val);
+                        }
 
                         if (prop.State == EPropertyState.New)  //only register the Add string action
                         {

@@ -618,7 +618,8 @@ namespace Calrerix.Studio.Projects {
 
 					_fileName = projectRoot.FullPath;
 					this.Save();
-				} catch {
+				} catch (Exception ex) {
+					_mainWindow.ShowException(ex);
 				}
 			}
 		}
@@ -730,7 +731,8 @@ namespace Calrerix.Studio.Projects {
 
 					if (item.DocumentType.IsVirtual) {
 						this.OpenOrActivateFile(item.ParentItem as ProjectItemFile, false);
-						if (item.ParentItem.Editor.ProjectActivateItem(item)) {
+						var parentEditor = item.ParentItem.Editor;
+						if ((parentEditor == null) || parentEditor.ProjectActivateItem(item)) {
 							return;
 						}
 					}
@@ -796,7 +798,7 @@ namespace Calrerix.Studio.Projects {
 
 			var dlg = new SaveFileDialog();
 			if (!string.IsNullOrEmpty(initialFilePath)) {
-				dlg.InitialDirectory = System.IO.Path.GetFullPath(initialFilePath);
+				dlg.InitialDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(initialFilePath));
 			}
 			dlg.CheckPathExists = true;
 			dlg.OverwritePrompt = true;
@@ -822,6 +824,7 @@ namespace Calrerix.Studio.Projects {
 
 		private void InitNewItem(ProjectItemBase item, bool selectAndShow) {
 			if (item != null) {
+				item.NameChanged -= this.projectItem_NameChanged;
 				item.NameChanged += this.projectItem_NameChanged;
 
 				if (selectAndShow) {

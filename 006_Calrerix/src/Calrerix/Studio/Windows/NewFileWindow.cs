@@ -63,6 +63,8 @@ namespace Calrerix.Studio.Windows
 
 			if (lstFileType.Items.Count > 0)
 				lstFileType.SelectedIndex = 0;
+
+			lstFileType.EndInit();
 		}
 
 		private void AddDocumentType(DocumentType docType)
@@ -79,7 +81,7 @@ namespace Calrerix.Studio.Windows
 
 			validator.CheckIsNull(lstFileType.SelectedItem, Properties.Resources.ErrNoFileType);
 
-			if (!validator.CheckIsEmpty(txtName.Text, "File Name"))
+			if (!validator.CheckIsEmpty(txtName.Text, "File Name") && (SelectedFileType != null))
 			{
 				validator.CheckFileName("File Name", FileName);
 			}

@@ -66,6 +66,7 @@ namespace Calrerix.Studio.Windows
 			treeProjectType.BeginInit();
 			treeProjectType.Items.Clear();
 			treeProjectType.ItemsSource = ProjectTypeManager.ProjectTypes;
+			treeProjectType.EndInit();
 		}
 
 		private bool ValidateData()

@@ -470,6 +470,7 @@ namespace Calrerix.Studio.Windows
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
 			this.SchemaMap.Changed -= SchemaMap_SchemaMapChanged;
+			this.SchemaMap.PropertyChanged -= SchemaMap_PropertyChanged;
 			this.HilightSelectedSourceControl(false);
 
 			// Cache window new position & size

@@ -414,7 +414,7 @@ namespace Calrerix.Studio.Windows
             if ( enable &&
                  _parentRepeatingSource  != null &&
                  _nodeType               == ESchemaNodeType.Attribute &&
-                 _parentElement.Source.Element == this.cmbSource.SelectedValue )
+                 _parentRepeatingSource.Element == this.cmbSource.SelectedValue )
             {
                 this.chkAllRows.IsEnabled = true;
                 OnCheckAllRows(true);
@@ -475,6 +475,7 @@ namespace Calrerix.Studio.Windows
                 if (_node.Source != null)
                 {
                     this.cmbSource.SelectedValue = _node.Source.Element;
+                    this.cmbProperty.SelectedValue = _node.Source.Property;
                     if (_node.Source.ValueType == ESchemaValueType.Grid)
                     {
                         this.OnCheckAllRows(_node.Source.IsRepeating);
@@ -486,7 +487,6 @@ namespace Calrerix.Studio.Windows
                         }
                         this.cmbColumn.SelectedValue = _node.Source.Column;
                     }
-                    this.cmbProperty.SelectedValue = _node.Source.Property;
                     if (_node.Source.ValueType == ESchemaValueType.Property)
                     {
                         this.rbTypeProp.IsChecked = true;
@@ -566,7 +566,7 @@ namespace Calrerix.Studio.Windows
             // Asking question here because SourceMapping updates all parent elements with repeating property.
             if (_nodeType == ESchemaNodeType.Attribute && _parentElement != null && !IsParentRepeating) // only repeating attributes need mapping
             {
-                if (this.chkAllRows.IsChecked == true &&
+                if (this.chkAllRows.IsChecked == true && this.SourceMapping != null &&
                     MessageBox.Show(this, Properties.Resources.MsgSetParentSrc, Properties.Resources.CaptionParentSrc, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     // set only row as all rows

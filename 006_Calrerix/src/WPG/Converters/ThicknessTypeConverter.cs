@@ -143,10 +143,9 @@ namespace WPG.Converters
             if (value == null)
                 throw new ArgumentNullException("value");
 
-            // Commas and spaces are both separators, and adjacent separators leave empty items
-            // that still count. So "4, 4" splits into three items and the length check below
-            // rejects it.
-            string[] strarr = value.Split(new char[] { ',', ' ' });
+            // Commas and spaces are both separators, and the empty items that adjacent separators
+            // leave are dropped. So "4, 4" splits into two items.
+            string[] strarr = value.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             double[] doublearr = new double[strarr.Length];
 
             if (strarr.Length != 1 && strarr.Length != 2 && strarr.Length != 4)

@@ -66,6 +66,10 @@ namespace WPG.TypeEditors
 				{
 					editor.SetSourcePath( bmpImg.UriSource?.AbsoluteUri );
 				}
+				else
+				{
+					editor.SetSourcePath( null );
+				}
 			}
 		}
 
@@ -108,7 +112,7 @@ namespace WPG.TypeEditors
 				return img.OriginalUri;
 			}
 
-			var src = prop.OwnerInstance as BitmapImage;
+			var src = prop.Value as BitmapImage;
 			if (src != null)
 			{          
 				return src.UriSource;

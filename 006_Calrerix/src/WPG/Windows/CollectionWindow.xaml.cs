@@ -369,7 +369,7 @@ namespace WPG.Windows
         {
             var type = item.GetType();
             var name = GetCaptionPropertyName(type);
-            PropertyInfo pi = type.GetProperty(name);
+            PropertyInfo pi = (name != null) ? type.GetProperty(name) : null;
             if (pi != null)
                 return Convert.ToString(pi.GetValue(item));
             return null;
@@ -399,7 +399,7 @@ namespace WPG.Windows
             // set default caption and value
             var type = newItem.GetType();
 
-            var propName = GetNamePropertyName(type);
+            var propName = (GetCaptionPropertyName(type) != null) ? GetNamePropertyName(type) : null;
             if (propName != null)
             {
                 var pi = type.GetProperty(propName);
@@ -527,13 +527,17 @@ namespace WPG.Windows
                     if (containsDGColumns)
                         newitems.Sort((col1, col2) => Comparer<int>.Default.Compare(((DataGridColumn)col1).DisplayIndex, ((DataGridColumn)col2).DisplayIndex));
 
-                    _items.Clear();
-                    MethodInfo method = _items.GetType().GetMethod("AddRange", BindingFlags.Instance | BindingFlags.Public);
-                    if (method != null)
-                        method.Invoke(_items, new object[] { newitems });
-                    else
-                        foreach (var newitem in newitems)
-                            _items.Add(newitem);
+                    if (!errorHandler.HasErrors)
+                    {
+                        _items.Clear();
+                        MethodInfo method = _items.GetType().GetMethod("AddRange", BindingFlags.Instance | BindingFlags.Public);
+                        if (method != null && method.GetParameters().Length == 1
+                            && method.GetParameters()[0].ParameterType.IsAssignableFrom(newitems.GetType()))
+                            method.Invoke(_items, new object[] { newitems });
+                        else
+                            foreach (var newitem in newitems)
+                                _items.Add(newitem);
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -30,7 +30,7 @@ namespace Calrerix.Forms.Render.FormServer.Data
             get => _language;
             set
             {
-                if (!ReferenceEquals(_language, value))
+                if (!Equals(_language, value))
                 {
                     _language = value;
                     RaisePropertyChanged(nameof(Language));

@@ -103,7 +103,7 @@ namespace Calrerix.Forms.Render.FormServer.Data
             return new Silverlight.Render.FSDesignService.TemplateResource
             {
                 ContentType = ContentType,
-                Data = Convert.ToBase64String(Data),
+                Data = Data == null ? null : Convert.ToBase64String(Data),
                 FileName = FileName,
                 LanguageCode = Language,
                 TemplateId = templateId,
@@ -119,7 +119,7 @@ namespace Calrerix.Forms.Render.FormServer.Data
             return new TemplateResource
             {
                 _contentType = wcfRes.ContentType,
-                _data = Convert.FromBase64String(wcfRes.Data),
+                _data = wcfRes.Data == null ? null : Convert.FromBase64String(wcfRes.Data),
                 _fileName = wcfRes.FileName,
                 _language = wcfRes.LanguageCode,
                 _timeStamp = wcfRes.TimeStamp,

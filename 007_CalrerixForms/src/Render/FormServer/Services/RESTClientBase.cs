@@ -176,7 +176,7 @@ namespace Calrerix.Forms.Render.FormServer.Services
                 foreach (object arg in pathArgs)
                 {
                     builder.Append('/');
-                    builder.Append(arg);                    
+                    builder.Append(Uri.EscapeDataString(Convert.ToString(arg)));
                 }
             }
             
@@ -198,7 +198,7 @@ namespace Calrerix.Forms.Render.FormServer.Services
                         {
                             builder.Append('&');
                         }
-                        builder.Append(string.Format("{0}={1}", arg.Name, arg.Value));
+                        builder.Append(string.Format("{0}={1}", arg.Name, Uri.EscapeDataString(Convert.ToString(arg.Value))));
                         first = true;
                     }
                 }

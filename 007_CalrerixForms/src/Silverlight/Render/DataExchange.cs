@@ -120,7 +120,7 @@ namespace Calrerix.Forms.Silverlight.Render
         {
             if (FormTemplateCompleted != null)
             {
-                FormTemplateCompleted(this, e.Result);
+                FormTemplateCompleted(this, e.Error == null && !e.Cancelled ? e.Result : null);
             }
         }
 
@@ -128,7 +128,7 @@ namespace Calrerix.Forms.Silverlight.Render
         {
             if (FormTemplateCompleted != null)
             {
-                FormTemplateCompleted(this, e.Result);
+                FormTemplateCompleted(this, e.Error == null && !e.Cancelled ? e.Result : null);
             }
         }
     }

@@ -499,7 +499,7 @@ namespace Calrerix.XAML.Designer.Editors
             var sourceValue = source.GetValue(dp);
             var defValue = dp.GetDefaultValue(target);
 
-            if (sourceValue == defValue)
+            if (object.Equals(sourceValue, defValue))
                 target.ClearValue(dp);
             else
                 target.SetValue(dp, sourceValue);
@@ -749,7 +749,7 @@ namespace Calrerix.XAML.Designer.Editors
                 }
                 else
                 {
-                    foreach (XmlNode xn in xRoot.ChildNodes)
+                    foreach (XmlNode xn in xRoot.ChildNodes.Cast<XmlNode>().ToArray())
                         XamlRemoveElements(xn as XmlElement, elementName);
                 }
             }

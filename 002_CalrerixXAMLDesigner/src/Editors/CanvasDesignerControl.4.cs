@@ -230,6 +230,7 @@ namespace Calrerix.XAML.Designer.Editors
             BeginPropsUpdate();
             SetPagesSize(format);
             EndPropsUpdate();
+            IsModified = data.IsModified;
         }
 
         private void OnUndoSetPagesSize(UndoRedoData data)

@@ -311,9 +311,9 @@ namespace Calrerix.XAML.Designer.Editors {
             if (doc != null) {
                 doc.Save(_itemLink.FullPath);
                 this.IsModified = false;
-                return false;
+                return true;
             }
-            else return true;
+            else return false;
 		}
 
         /// <summary>The method is called when the PublishSaveWindow is closing and when OK was pressed.</summary>

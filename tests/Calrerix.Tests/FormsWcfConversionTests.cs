@@ -70,6 +70,17 @@ namespace Calrerix.Tests
         }
 
         [Fact]
+        public void ResourceWithoutDataGoesToTheServiceContractAndBack()
+        {
+            var wcf = new TemplateResource { ContentType = "image/png", FileName = "a.png", Language = "de-DE", Uid = TargetUid }.ToWcf(5);
+
+            Assert.Null(wcf.Data);
+            var back = TemplateResource.FromWcf(wcf);
+            Assert.Null(back.Data);
+            Assert.Equal("a.png", back.FileName);
+        }
+
+        [Fact]
         public void ServiceTemplateTravelsAsItsDataContract()
         {
             var serializer = new DataContractSerializer(typeof(Wcf.Template));

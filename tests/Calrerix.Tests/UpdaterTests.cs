@@ -93,6 +93,37 @@ namespace Calrerix.Tests
         }
 
         [Fact]
+        public void ConsoleInstallOfAVersionTheFeedLacksReportsTheFailure()
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                new Updater.CMD.InstallCmd().RunInstall(new[] { "-c", _feed.Feed, "Demo.App", "9.9.9", _feed.NewTarget(), "False", "False", "False" });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("Instalation failed", output.ToString());
+            Assert.DoesNotContain("Instalation finished", output.ToString());
+        }
+
+        [Fact]
+        public void ForcedInstallIntoATargetFolderNotYetMadeSucceeds()
+        {
+            var target = Path.Combine(_feed.NewTarget(), "new");
+            var settings = _feed.Settings("1.0.0", target);
+            settings.ForceRewrite = true;
+            var updater = UpdaterFactory.Create(settings);
+
+            Assert.True(updater.Install(settings), string.Join("\n", updater.Logger.Logs));
+            Assert.True(File.Exists(Path.Combine(target, "Demo.App.1.0.0", "readme.txt")));
+        }
+
+        [Fact]
         public void VersionsAndLastVersionFollowThePrereleaseSwitch()
         {
             var settings = _feed.Settings(null, null);

@@ -92,6 +92,38 @@ namespace Calrerix.Tests
                 new[] { SyntaxType.FromType(typeof(int)), SyntaxType.FromType(typeof(string)) }));
         }
 
+        [Fact]
+        public void ConstructorsOfAllClassesComeOnceBeforeTheSortedMethods()
+        {
+            string code = Lines(
+                "class A",
+                "{",
+                "\tpublic A() { }",
+                "\tvoid b() { }",
+                "}",
+                "class Z",
+                "{",
+                "\tZ(int i) { }",
+                "\tvoid a() { }",
+                "}");
+            var types = EMethodType.Instance | EMethodType.Constructor;
+
+            Assert.Equal(new[] { "Z", "A", "a", "b" }, CSharpAnalyzer.FindMethods(ref code, types, new SyntaxType[0]));
+            Assert.Equal(new[] { "Z", "A", "a", "b" },
+                new CSharpCodeModel(code, ECodeFramework.WPF).FindMethods(types, new SyntaxType[0]));
+        }
+
+        [Fact]
+        public void EventHandlerReturnsWhatTheDelegateReturns()
+        {
+            var assemblyResolve = typeof(AppDomain).GetEvent("AssemblyResolve");
+
+            HandlerCodeResult handler = CSharpCodeCreator.CreateEventHandler("domain", assemblyResolve, null, CodeGenOptions.Static);
+
+            Assert.StartsWith("public static System.Reflection.Assembly domain_AssemblyResolve(object sender, System.ResolveEventArgs args)",
+                handler.Code);
+        }
+
         [Theory]
         [InlineData("class A { }", true, "No appropriate static class found in code!")]
         [InlineData("static class A { }", false, "No appropriate non-static class found in code!")]
@@ -121,6 +153,19 @@ namespace Calrerix.Tests
                 var field = cls.Members.OfType<FieldDeclarationSyntax>().First();
                 Assert.Equal("private static System.String name;", field.ToString().Trim());
             }
+        }
+
+        [Fact]
+        public void FieldIsAddedAsFirstMemberOfClassesWithAttributesBaseTypesOrConstraints()
+        {
+            var code = new StringBuilder(Lines("[Serializable]", "class A : System.Object { int y; }", "class G<T> where T : class { }"));
+
+            CSharpCodeCreator.AddFieldToClasses(code, typeof(string), "name", CodeGenOptions.Private);
+
+            var root = CSharpSyntaxTree.ParseText(code.ToString()).GetRoot();
+            Assert.False(root.ContainsDiagnostics);
+            Assert.All(root.DescendantNodes().OfType<ClassDeclarationSyntax>(),
+                cls => Assert.Equal("private System.String name;", cls.Members.First().ToString().Trim()));
         }
 
         [Fact]

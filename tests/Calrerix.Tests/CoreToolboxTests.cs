@@ -143,6 +143,13 @@ namespace Calrerix.Tests
         }
 
         [Fact]
+        public void TypeHelper_GetType_PartialNameNotFound_GivesNull()
+        {
+            // every loaded assembly is searched, also those with types that cannot be loaded
+            Assert.Null(Calrerix.Studio.Core.TypeHelper.GetType("NoSuchControlType", null, true));
+        }
+
+        [Fact]
         public void EditablePropertyList_ContainsNameAndRemoveName()
         {
             var def = new ToolboxDefinition();

@@ -223,19 +223,19 @@ namespace Calrerix.Forms.Silverlight.Controls
 
 			var container = _formContainer as NDFormPagesContainer;
 			BitmapImage resImg = GetResourceValue( UncheckedBoxImageProperty);
-			if( resImg != null)
+			if( resImg != null && resImg.UriSource != null && container != null)
 			{
 				var key = container.CreateImageResKey( resImg.UriSource.OriginalString);
 				Bullet.SetUncheckedImage( obj, key);
 			}
 			resImg = GetResourceValue( CheckedBoxImageProperty);
-			if( resImg != null)
+			if( resImg != null && resImg.UriSource != null && container != null)
 			{
 				var key = container.CreateImageResKey( resImg.UriSource.OriginalString);
 				Bullet.SetCheckedImage( obj, key);
 			}
 			resImg = GetResourceValue( IndeterminateBoxImageProperty);
-			if( resImg != null)
+			if( resImg != null && resImg.UriSource != null && container != null)
 			{
 				var key = container.CreateImageResKey( resImg.UriSource.OriginalString);
 				Bullet.SetIndeterminateImage( obj, key);

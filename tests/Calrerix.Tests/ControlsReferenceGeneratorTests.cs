@@ -216,6 +216,18 @@ namespace Calrerix.Tests
         }
 
         [Fact]
+        public void WcfClientFromAnAddressThatAlreadyAsksForTheWsdl()
+        {
+            using (var server = new WsdlServer(Wsdl))
+            {
+                // the address as a browser shows it: the query is not asked for a second time
+                string code = new ReferenceGenerator().Generate(server.Url + "?wsdl", "Demo.Services", false);
+
+                Assert.NotNull(new CSharpCodeModel(code, ECodeFramework.WPF).FindClass("CalculatorSoapClient", "Demo.Services"));
+            }
+        }
+
+        [Fact]
         public void WebReferenceFromAnAddressWithoutServiceDescriptionFails()
         {
             using (var server = new WsdlServer("<definitions/>"))

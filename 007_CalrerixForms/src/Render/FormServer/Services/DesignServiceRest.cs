@@ -196,9 +196,9 @@ namespace Calrerix.Forms.Render.FormServer.Services
         /// <returns></returns>
         public async Task<UploadReferenceResult> UploadRuntimeLibraryAsync(string fileName, Stream data, CancellationToken cancellationToken = default)
         {
-            object[] a1 = { fileName };
+            object[] args = { fileName };
             var cc = ToStreamContent(data);
-            return await this.PostJsonAsync<UploadReferenceResult>("UploadLibrary", pathArgs : a1, content : cc, ct:cancellationToken);
+            return await this.PostJsonAsync<UploadReferenceResult>("UploadLibrary", pathArgs : args, content : cc, ct:cancellationToken);
         }
 
         /// <summary>

@@ -74,14 +74,14 @@ namespace Calrerix.Forms.Render.FormServer.Data
             };
         }
 
-        internal static TemplateLocalization FromRest(Calrerix.Forms.Render.FormServer.Services.REST.Models.LocalizationStructure grpcLoc)
+        internal static TemplateLocalization FromRest(Calrerix.Forms.Render.FormServer.Services.REST.Models.LocalizationStructure restLoc)
         {
-            if (grpcLoc == null) return null;
+            if (restLoc == null) return null;
 
             return new TemplateLocalization
             {
-                _language = grpcLoc?.Language.Culture,
-                _xmlData = grpcLoc.XmlData
+                _language = restLoc?.Language.Culture,
+                _xmlData = restLoc.XmlData
             };
         }
 

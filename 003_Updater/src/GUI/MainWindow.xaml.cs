@@ -113,11 +113,11 @@ namespace Updater.GUI
     {
       try
       {
-        UpdateInstallStateImg(e.WaitForOnParentExit, iwpe);
-        UpdateInstallStateImg(e.ForceReWrite, ifrw);
-        UpdateInstallStateImg(e.CleanTargetFolder, ictf);
-        UpdateInstallStateImg(e.InstallingNuget, iinp);
-        UpdateInstallStateImg(e.ExecuteFileAfterInstall, iefai);
+        UpdateInstallStateImg(e.WaitForOnParentExit, imgWaitParentExit);
+        UpdateInstallStateImg(e.ForceReWrite, imgForceRewrite);
+        UpdateInstallStateImg(e.CleanTargetFolder, imgCleanTarget);
+        UpdateInstallStateImg(e.InstallingNuget, imgInstallPackage);
+        UpdateInstallStateImg(e.ExecuteFileAfterInstall, imgExecuteAfterInstall);
       }
       catch (Exception ex)
       {

@@ -25,7 +25,7 @@ namespace Calrerix.Studio.Core.Project
         /// <summary>
         /// A folder icon to be displayed in a project tree.
         /// </summary>
-        private ImageSource _iconCollpsd;
+        private ImageSource _iconAlt;
 
         /// <summary>
         /// Runs before the first folder is created, so the ImageCache.Get calls in the instance
@@ -54,7 +54,7 @@ namespace Calrerix.Studio.Core.Project
         {
             // The closed image is kept as the alternate icon and the open image as the normal
             // icon. IsIconAlt set to true shows the closed image.
-            _iconCollpsd = ImageCache.Get("prjFolder");
+            _iconAlt = ImageCache.Get("prjFolder");
             Icon = ImageCache.Get("prjFolderOpen");
         }
         
@@ -121,7 +121,7 @@ namespace Calrerix.Studio.Core.Project
         {
             // The base Icon setter is still used for the open image, while the getter substitutes
             // the closed image whenever IsIconAlt is true.
-            get { return IsIconAlt ? _iconCollpsd : base.Icon; }
+            get { return IsIconAlt ? _iconAlt : base.Icon; }
             set { base.Icon = value; }
         }
         /// <summary>
@@ -129,8 +129,8 @@ namespace Calrerix.Studio.Core.Project
         /// </summary>
         protected virtual ImageSource IconAlt
         {
-            get { return _iconCollpsd; }
-            set { _iconCollpsd = value; }
+            get { return _iconAlt; }
+            set { _iconAlt = value; }
         }
         #endregion
 

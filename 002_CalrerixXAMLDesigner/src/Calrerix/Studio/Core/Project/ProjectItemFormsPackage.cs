@@ -8,7 +8,7 @@ namespace Calrerix.Studio.Core.Project
     /// </summary>
     public class ProjectItemFormsPackage : ProjectItemBase, IProjectTreeItem
     {
-        private ImageSource _iconCollpsd; // значок если папка свернута
+        private ImageSource _iconAlt; // значок если папка свернута
 
         internal const string ELEMENTNAME_PACKAGE = "FormsPackage";
 
@@ -27,7 +27,7 @@ namespace Calrerix.Studio.Core.Project
         public ProjectItemFormsPackage(ProjectType projectType, ProjectItemBase parent, DocumentType docType, string text)
             : base(projectType, docType, parent)
         {
-            _iconCollpsd = ImageCache.Get("xprjPkgOpen");
+            _iconAlt = ImageCache.Get("xprjPkgOpen");
             Icon = ImageCache.Get("xprjPkg");
             _Text = text;
             EvaluateItemName();
@@ -75,7 +75,7 @@ namespace Calrerix.Studio.Core.Project
             {
                 if (IsIconAlt)
                 {
-                    return _iconCollpsd;
+                    return _iconAlt;
                 }
                 else
                 {
@@ -90,8 +90,8 @@ namespace Calrerix.Studio.Core.Project
         /// </summary>
         protected virtual ImageSource IconAlt
         {
-            get { return _iconCollpsd; }
-            set { _iconCollpsd = value; }
+            get { return _iconAlt; }
+            set { _iconAlt = value; }
         }
 
         /// <summary>

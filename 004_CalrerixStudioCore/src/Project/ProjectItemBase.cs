@@ -400,7 +400,7 @@ namespace Calrerix.Studio.Core.Project
                         item = new ProjectItemFolder(_projectType, this);
                             break;
                     case "File":
-                        item = new ProjectItemFile(_projectType, (DocumentType)null, this);
+                        item = new ProjectItemFile(_projectType, null, this);
                             break;
                     case "LinkedFile":
                         item = new ProjectItemLinked(this);

@@ -193,7 +193,7 @@ namespace Calrerix.Studio.Core.Project
             // The version is read from the attribute named Version. The label is read from
             // VersionLabel, the same attribute name that Write uses for it.
             _version = XUtil.GetAttrAsInt(xNode, VersionPropertyName);
-            _lastLabel = XUtil.GetAttr(xNode, "VersionLabel", (string)null);
+            _lastLabel = XUtil.GetAttr(xNode, "VersionLabel", null);
         }
 
         /// <summary>

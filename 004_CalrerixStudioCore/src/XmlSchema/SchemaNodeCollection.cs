@@ -311,7 +311,7 @@ namespace Calrerix.Studio.Core.XmlSchema
 		/// <returns></returns>
 		public IEnumerator<SchemaNode> GetEnumerator()
 		{
-			return (IEnumerator<SchemaNode>)_nodeList.GetEnumerator();
+			return _nodeList.GetEnumerator();
 		}
 
 		/// <summary>
@@ -320,7 +320,7 @@ namespace Calrerix.Studio.Core.XmlSchema
 		/// <returns></returns>
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return (IEnumerator)_nodeList.GetEnumerator();
+			return _nodeList.GetEnumerator();
 		}
 
 		#region Aditional methods

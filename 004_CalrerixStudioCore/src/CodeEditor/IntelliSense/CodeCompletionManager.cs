@@ -28,18 +28,18 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
                     t = symbol as ITypeSymbol;
                     break;
                 case SymbolKind.Local:
-                    t = ((ILocalSymbol)symbol).Type as ITypeSymbol;
+                    t = ((ILocalSymbol)symbol).Type;
                     break;
                 case SymbolKind.Field:
-                    t = ((IFieldSymbol)symbol).Type as ITypeSymbol;
+                    t = ((IFieldSymbol)symbol).Type;
                     break;
                 case SymbolKind.Namespace:
                     return null;
                 case SymbolKind.Property:
-                    t = ((IPropertySymbol)symbol).Type as ITypeSymbol;
+                    t = ((IPropertySymbol)symbol).Type;
                     break;
                 case SymbolKind.Parameter:
-                    t = ((IParameterSymbol)symbol).Type as ITypeSymbol;
+                    t = ((IParameterSymbol)symbol).Type;
                     break;
                 case SymbolKind.TypeParameter:
                     t = ((ITypeParameterSymbol)symbol).DeclaringType;

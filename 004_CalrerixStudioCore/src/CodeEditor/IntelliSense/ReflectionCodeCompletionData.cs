@@ -83,7 +83,7 @@ namespace Calrerix.Studio.Core.CodeEditor.IntelliSense
                 BuildTooltipAddType(tb, prop.PropertyType, true);
                 BuildTooltipAddType(tb, prop.DeclaringType, false);
                 BuildTooltipAddRun(tb, ".");
-                BuildTooltipAddRun(tb, (prop as PropertyInfo).Name);
+                BuildTooltipAddRun(tb, prop.Name);
                 BuildTooltipAddRun(tb, " { ");
                 foreach (var accessor in prop.GetAccessors())
                 {

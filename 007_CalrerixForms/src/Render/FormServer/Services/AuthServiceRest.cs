@@ -27,7 +27,7 @@ namespace Calrerix.Forms.Render.FormServer.Services
 
         protected override async Task<string> GetEncodedToken()
         {
-            return await Task.FromResult<string>((string)null);
+            return await Task.FromResult<string>(null);
         }
     }
 }

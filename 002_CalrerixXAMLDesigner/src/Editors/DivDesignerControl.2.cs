@@ -610,7 +610,7 @@ namespace Calrerix.XAML.Designer.Editors
         //handlers
         private void ToolBorder_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ToolBorderToTextBlocks(false);
+            ToolTextBlocksToBorders(false);
             e.Handled = true;
         }
         #endregion
@@ -625,7 +625,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region private void ToolBordersAll_Executed(object sender, ExecutedRoutedEventArgs e)
         private void ToolBordersAll_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ToolBorderToTextBlocks(true);
+            ToolTextBlocksToBorders(true);
             e.Handled = true;
         }
         #endregion

@@ -696,7 +696,7 @@ namespace Calrerix.XAML.Designer.Editors
 		/// Method converts border + content to "Text Block" like control
 		/// </summary>
 		/// <param name="allTextBlocks">False means all "border-labels" are changed to textboxes, else only selected ones are - in task e.g.: convert text blocks -> textboxes</param>
-		private void ToolBorderToTextBlocks(Boolean allTextBlocks)
+		private void ToolTextBlocksToBorders(Boolean allTextBlocks)
 		{
 			IEnumerable<FrameworkElement> controls = null;
 			if (allTextBlocks)

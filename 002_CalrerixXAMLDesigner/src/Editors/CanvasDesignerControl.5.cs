@@ -27,7 +27,7 @@ public partial class CanvasDesignerControl : DocumentContent, ITabDocument, IFor
 		var doc = PrepareSave(ndPagesContainer, true, true);
 		if (doc != null)
 		{
-			bool isFormDescrDefinedPossively = String.IsNullOrEmpty(_itemLink.DisplayName);
+			bool noDisplayName = String.IsNullOrEmpty(_itemLink.DisplayName);
 			var wnd = new Windows.PublishSaveWindow
 			{
 				FormUid = _itemLink.DocumentGuid,
@@ -35,7 +35,7 @@ public partial class CanvasDesignerControl : DocumentContent, ITabDocument, IFor
 				FormXaml = doc.OuterXml,
 				FormSchema = _xmlSchema
 			};
-			wnd.FormName = isFormDescrDefinedPossively
+			wnd.FormName = noDisplayName
 				? Path.GetFileNameWithoutExtension(_itemLink.Name)
 				: _itemLink.DisplayName;
 			wnd.FormDescription = _itemLink.Description;
@@ -43,7 +43,7 @@ public partial class CanvasDesignerControl : DocumentContent, ITabDocument, IFor
 			wnd.Localizations = _studioSandbox.GetLocalizations(this);
 			wnd.IsPublishMode = publish;
 
-			if (publish || wnd.FormUid == Guid.Empty || isFormDescrDefinedPossively)
+			if (publish || wnd.FormUid == Guid.Empty || noDisplayName)
 			{
 				bool? dialogResult = _studioSandbox.ShowWindow(wnd);
 				if (dialogResult == true)

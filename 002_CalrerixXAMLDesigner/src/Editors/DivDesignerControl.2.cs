@@ -561,7 +561,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region private void Publish_Executed(object sender, ExecutedRoutedEventArgs e)
         private void Publish_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            PublishCompleteAsync(true);
+            PublishSaveAsync(true);
             e.Handled = true;
         }
         #endregion
@@ -576,7 +576,7 @@ namespace Calrerix.XAML.Designer.Editors
         #region private void SaveToServer_Executed(object sender, ExecutedRoutedEventArgs e)
         private void SaveToServer_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            PublishCompleteAsync(false);
+            PublishSaveAsync(false);
             e.Handled = true;
         }
         #endregion

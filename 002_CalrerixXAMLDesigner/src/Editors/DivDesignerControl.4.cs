@@ -10,7 +10,7 @@ namespace Calrerix.XAML.Designer.Editors
 {
     public partial class DivDesignerControl
     {
-        private async void PublishCompleteAsync(bool publish)
+        private async void PublishSaveAsync(bool publish)
         {
             if (!DesignerValidator.ValidateNDCodes(componentPanel, ndPagesContainer))
             {

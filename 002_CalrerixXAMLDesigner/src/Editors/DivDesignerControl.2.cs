@@ -597,7 +597,7 @@ namespace Calrerix.XAML.Designer.Editors
             _services.UploadAssemblies(this);
             e.Handled = true;
         }
-        private void Upload_CanExecute(object swender, CanExecuteRoutedEventArgs e)
+        private void Upload_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
             e.Handled = true;
@@ -614,8 +614,8 @@ namespace Calrerix.XAML.Designer.Editors
             e.Handled = true;
         }
         #endregion
-        #region private void ToolBorder_CanExecute(object swender, CanExecuteRoutedEventArgs e)
-        private void ToolBorder_CanExecute(object swender, CanExecuteRoutedEventArgs e)
+        #region private void ToolBorder_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        private void ToolBorder_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = _services.SelectedControls.Any(c => c is TextBlock);
             e.Handled = true;
@@ -629,8 +629,8 @@ namespace Calrerix.XAML.Designer.Editors
             e.Handled = true;
         }
         #endregion
-        #region private void ToolBordersAll_CanExecute(object swender, CanExecuteRoutedEventArgs e)
-        private void ToolBordersAll_CanExecute(object swender, CanExecuteRoutedEventArgs e)
+        #region private void ToolBordersAll_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        private void ToolBordersAll_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
             e.Handled = true;

@@ -143,7 +143,7 @@ namespace Calrerix.XAML.Designer.Editors
             Point ptStart = (Point)parameters[1];
             DropDirection direction = (DropDirection)parameters[2];
             LabelPlacement placement = (LabelPlacement)parameters[3];
-            Size vrtz = ((Panel)parameters[4]).RenderSize;
+            Size panelSize = ((Panel)parameters[4]).RenderSize;
 
             double doubleX, tempX;
             tempX = doubleX = ptStart.X = CanvasDesignerServices.Round(ptStart.X);
@@ -219,13 +219,13 @@ namespace Calrerix.XAML.Designer.Editors
                         break;
                 }
 
-                if (tempX > vrtz.Width)
+                if (tempX > panelSize.Width)
                 {
                     tempX = 0;
                     tempY += incY + spcControls;
                 }
 
-                if (tempY > vrtz.Height)
+                if (tempY > panelSize.Height)
                 {
                     tempY = 0;
                     tempX += incX + spcControls;

@@ -510,10 +510,10 @@ namespace Calrerix.XAML.Designer.Editors
 
         public void MoveAndResizeControl(FrameworkElement control, Point? ptNew, Size? szNew)
         {
-            var s1 = string.Format(Calrerix.XAML.Designer.Properties.Resources.UndoMoveResizeControl, control.Name);
+            var actionName = string.Format(Calrerix.XAML.Designer.Properties.Resources.UndoMoveResizeControl, control.Name);
             var rcSource = CanvasDesignerServices.GetElementRect(control);
 
-            RegisterUndo(s1, OnDoUndoRedoMoveResizeControl,
+            RegisterUndo(actionName, OnDoUndoRedoMoveResizeControl,
                 new UndoRedoData(control, ptNew, szNew),
                 OnDoUndoRedoMoveResizeControl,
                 new UndoRedoData(control, rcSource.TopLeft, rcSource.Size));

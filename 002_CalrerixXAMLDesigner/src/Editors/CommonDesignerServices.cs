@@ -402,7 +402,7 @@ namespace Calrerix.XAML.Designer.Editors
 		/// </summary>
 		internal void UploadAssemblies(FrameworkElement parent)
 		{
-			string time = StudioConfig.GetString("Calrerix.Forms.Designer.Settings", "LastUploadLibsPath");
+			string lastUploadPath = StudioConfig.GetString("Calrerix.Forms.Designer.Settings", "LastUploadLibsPath");
 			OpenFileDialog dlg = new OpenFileDialog();
 			Window window = Window.GetWindow(parent);
 			dlg.Filter = Calrerix.XAML.Designer.Properties.Resources.FilterAssembly;
@@ -410,17 +410,17 @@ namespace Calrerix.XAML.Designer.Editors
 			dlg.CheckFileExists = true;
 			dlg.CheckPathExists = true;
 			dlg.Title = Calrerix.XAML.Designer.Properties.Resources.CaptionAssembly;
-			if (!string.IsNullOrWhiteSpace(time))
+			if (!string.IsNullOrWhiteSpace(lastUploadPath))
 			{
-				dlg.InitialDirectory = (Directory.Exists(time) ? time : string.Empty);
+				dlg.InitialDirectory = (Directory.Exists(lastUploadPath) ? lastUploadPath : string.Empty);
 			}
-			bool? flag = dlg.ShowDialog(window);
-			if (flag != true || true != flag)
+			bool? dialogResult = dlg.ShowDialog(window);
+			if (dialogResult != true || true != dialogResult)
 			{
 				return;
 			}
-			IList<AssemblyItem> list = null;
-			IList<AssemblyItem> list2 = null;
+			IList<AssemblyItem> satelliteLibs = null;
+			IList<AssemblyItem> referencesToUpload = null;
 			string[] fileNames = dlg.FileNames;
 			foreach (string name in fileNames)
 			{
@@ -430,48 +430,48 @@ namespace Calrerix.XAML.Designer.Editors
 					MessageBox.Show(window, string.Format(Calrerix.XAML.Designer.Properties.Resources.ErrReferenceNotAssembly, name), Calrerix.XAML.Designer.Properties.Resources.CaptionWarning, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					continue;
 				}
-				list = assemblyItem.FindSatteliteLibs();
-				if (list.Count > 0)
+				satelliteLibs = assemblyItem.FindSatteliteLibs();
+				if (satelliteLibs.Count > 0)
 				{
-					Dictionary<AssemblyItem, IList<AssemblyItem>> data = new Dictionary<AssemblyItem, IList<AssemblyItem>> { [assemblyItem] = list };
+					Dictionary<AssemblyItem, IList<AssemblyItem>> data = new Dictionary<AssemblyItem, IList<AssemblyItem>> { [assemblyItem] = satelliteLibs };
 					RefsConfirmUploadWindow refsConfirmUploadWindow = new RefsConfirmUploadWindow(data)
 					{
 						Owner = window
 					};
 					RefsConfirmUploadWindow refsConfirmUploadWindow2 = refsConfirmUploadWindow;
-					flag = refsConfirmUploadWindow2.ShowDialog();
-					if (flag == false)
+					dialogResult = refsConfirmUploadWindow2.ShowDialog();
+					if (dialogResult == false)
 					{
 						return;
 					}
 					IList<AssemblyItem> selectedItems = refsConfirmUploadWindow2.GetSelectedItems();
 					if (selectedItems != null && selectedItems.Count > 0)
 					{
-						if (list2 == null)
+						if (referencesToUpload == null)
 						{
-							list2 = new List<AssemblyItem>();
+							referencesToUpload = new List<AssemblyItem>();
 						}
 						foreach (AssemblyItem item in selectedItems)
 						{
-							list2.Add(item);
+							referencesToUpload.Add(item);
 						}
 					}
 				}
 				else
 				{
-					if (list2 == null)
+					if (referencesToUpload == null)
 					{
-						list2 = new List<AssemblyItem>();
+						referencesToUpload = new List<AssemblyItem>();
 					}
-					list2.Add(assemblyItem);
+					referencesToUpload.Add(assemblyItem);
 				}
 			}
-			if (list2 != null && list2.Count != 0)
+			if (referencesToUpload != null && referencesToUpload.Count != 0)
 			{
 				RefsUploadWindow refsUploadWindow = new RefsUploadWindow
 				{
 					Owner = window,
-					References = list2
+					References = referencesToUpload
 				};
 				refsUploadWindow.ShowDialog();
 				StudioConfig.Set("Calrerix.Forms.Designer.Settings", "LastUploadLibsPath", Path.GetDirectoryName(dlg.FileName));

@@ -438,13 +438,12 @@ namespace Calrerix.XAML.Designer.Editors
 					{
 						Owner = window
 					};
-					RefsConfirmUploadWindow refsConfirmUploadWindow2 = refsConfirmUploadWindow;
-					dialogResult = refsConfirmUploadWindow2.ShowDialog();
+					dialogResult = refsConfirmUploadWindow.ShowDialog();
 					if (dialogResult == false)
 					{
 						return;
 					}
-					IList<AssemblyItem> selectedItems = refsConfirmUploadWindow2.GetSelectedItems();
+					IList<AssemblyItem> selectedItems = refsConfirmUploadWindow.GetSelectedItems();
 					if (selectedItems != null && selectedItems.Count > 0)
 					{
 						if (referencesToUpload == null)

@@ -708,8 +708,7 @@ namespace Calrerix.XAML.Designer.Editors
 				controls = _services.SelectedControls.OfType<TextBlock>();
 			}
 
-			Dictionary<FrameworkElement, FrameworkElement> tbReplaceDictionary = null;
-			tbReplaceDictionary = new Dictionary<FrameworkElement, FrameworkElement>();
+			Dictionary<FrameworkElement, FrameworkElement> tbReplaceDictionary = new Dictionary<FrameworkElement, FrameworkElement>();
 			foreach (TextBlock tBlock in controls)
 			{
 				TextBlockBorder tbb = new TextBlockBorder();

@@ -42,13 +42,13 @@ namespace Calrerix.XAML.Designer.Controls
 
         private static void OnSelectedColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var q = d as ColorPicker;
-            q.CalculateValuesFromRGB((Color)e.NewValue);
-            q.UpdateFieldBackground();
-            q.UpdateSelectedColorSample();
+            var picker = d as ColorPicker;
+            picker.CalculateValuesFromRGB((Color)e.NewValue);
+            picker.UpdateFieldBackground();
+            picker.UpdateSelectedColorSample();
 
-            if (q != null && q.SelectedColorChanged != null)
-                q.SelectedColorChanged(q, EventArgs.Empty);
+            if (picker != null && picker.SelectedColorChanged != null)
+                picker.SelectedColorChanged(picker, EventArgs.Empty);
         }
         #endregion
 

@@ -213,7 +213,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateAlphaSelector()
         {
             Canvas.SetLeft(alphaSelector, (_posAlpha - (alphaSelector.ActualWidth / 2)));
-            double val = (((double)_posAlpha / AlphaFieldWidth) * 255);
+            double val = ((_posAlpha / AlphaFieldWidth) * 255);
             alphaValue.Text = ((int)(val + 0.5)).ToString();
         }
 
@@ -305,7 +305,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateRedSelector()
         {
             Canvas.SetLeft(redSelector, (_posRed - (redSelector.ActualWidth / 2)));
-            double val = (((double)_posRed / RedFieldWidth) * 255);
+            double val = ((_posRed / RedFieldWidth) * 255);
             redValue.Text = ((int)(val + 0.5)).ToString();
             UpdateGreenGradient();
             UpdateBlueGradient();
@@ -316,7 +316,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateGreenSelector()
         {
             Canvas.SetLeft(greenSelector, (_posGreen - (greenSelector.ActualWidth / 2)));
-            double val = (((double)_posGreen / GreenFieldWidth) * 255);
+            double val = ((_posGreen / GreenFieldWidth) * 255);
             greenValue.Text = ((int)(val + 0.5)).ToString();
             UpdateRedGradient();
             UpdateBlueGradient();
@@ -327,7 +327,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateBlueSelector()
         {
             Canvas.SetLeft(blueSelector, (_posBlue - (blueSelector.ActualWidth / 2)));
-            double val = (((double)_posBlue / BlueFieldWidth) * 255);
+            double val = ((_posBlue / BlueFieldWidth) * 255);
             blueValue.Text = ((int)(val + 0.5)).ToString();
             UpdateRedGradient();
             UpdateGreenGradient();

@@ -47,7 +47,7 @@ namespace Calrerix.XAML.Designer.Editors
             NDFormPage formPage = this.ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
             this.RegisterUndo(Properties.Resources.UndoBringToFront, new UndoRedoActionHandler(this.OnDoRedoBringToFront), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
-              new UndoRedoData(new object[4] { (object)formPage, selectedItems, indexes, focusedItem }), new UndoRedoActionHandler(this.OnDoRedoBringToFront), new UndoRedoData(new object[3] { (object)formPage, selectedItems, focusedItem }));
+              new UndoRedoData(new object[4] { formPage, selectedItems, indexes, focusedItem }), new UndoRedoActionHandler(this.OnDoRedoBringToFront), new UndoRedoData(new object[3] { formPage, selectedItems, focusedItem }));
             this.IsModified = true;
         }
 
@@ -115,8 +115,8 @@ namespace Calrerix.XAML.Designer.Editors
             FrameworkElement focusedItem = _services.FocusedItem;
 
             this.RegisterUndo(Properties.Resources.UndoSendToBack, new UndoRedoActionHandler(this.OnDoRedoSendToBack), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
-              new UndoRedoData(new object[4] { (object)formPage, selectedItems, indexes, focusedItem }),
-              new UndoRedoActionHandler(this.OnDoRedoSendToBack), new UndoRedoData(new object[3] { (object)formPage, selectedItems, focusedItem }));
+              new UndoRedoData(new object[4] { formPage, selectedItems, indexes, focusedItem }),
+              new UndoRedoActionHandler(this.OnDoRedoSendToBack), new UndoRedoData(new object[3] { formPage, selectedItems, focusedItem }));
             this.IsModified = true;
         }
 

@@ -299,7 +299,7 @@ namespace Calrerix.XAML.Designer.Editors {
             var dest = _services.FocusedItem;
             var destContainer = dest as IDesignControlsContainer; 
             if (destContainer == null && dest != null && !(dest is ComponentItem))
-                destContainer = this.FindParentContainer<IDesignControlsContainer>(dest, (FrameworkElement)this.CurrentDesignPanel);
+                destContainer = this.FindParentContainer<IDesignControlsContainer>(dest, this.CurrentDesignPanel);
 
             this.RegisterUndoPasteControls(true, _services.SelectedItems.ToArray(), dest, destContainer);
 		}

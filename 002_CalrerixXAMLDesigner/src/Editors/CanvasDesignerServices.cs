@@ -693,7 +693,7 @@ namespace Calrerix.XAML.Designer.Editors
 							else
 								newIndex = designPanel.Children.Add(selected.Key);
 
-							_client.ReportOutline(parent, oldIndex, (Panel)newParent ?? designPanel, newIndex);
+							_client.ReportOutline(parent, oldIndex, newParent ?? designPanel, newIndex);
 						}
 
 						Canvas.SetLeft(selected.Key, pt.X);
@@ -1978,7 +1978,7 @@ namespace Calrerix.XAML.Designer.Editors
 
 				foreach (ComponentItem comp in _client.componentPanel.SelectedItems)
 				{
-					xmls.Add(CopyElement((FrameworkElement)comp.Element, false));
+					xmls.Add(CopyElement(comp.Element, false));
 				}
 
 				Clipboard.SetData(CLIPBOARD_ELEMENT_LIST, xmls.ToArray());
@@ -2015,7 +2015,7 @@ namespace Calrerix.XAML.Designer.Editors
 
 				foreach (ComponentItem comp in _client.componentPanel.SelectedItems)
 				{
-					xmls.Add(CopyElement((FrameworkElement)comp.Element, false));
+					xmls.Add(CopyElement(comp.Element, false));
 				}
 
 				Clipboard.SetData(CLIPBOARD_ELEMENT_LIST, xmls.ToArray());

@@ -131,7 +131,7 @@ namespace Calrerix.XAML.Designer.Editors
                         {
                             Panel parent = ad?.Parent as Panel;
                             if (parent != null) {
-                                Panel parentPanel = (Panel)parent;
+                                Panel parentPanel = parent;
                                 index = parentPanel.Children.IndexOf(ad);
 
                                 List<object[]> decorList;
@@ -208,7 +208,7 @@ namespace Calrerix.XAML.Designer.Editors
             if (storeComponents)
             {
                 //Store components to the first page
-                var formPC = GetPageDesignPanel((((Panel)formCopy).Children[0]) as NDFormPage);
+                var formPC = GetPageDesignPanel((formCopy.Children[0]) as NDFormPage);
 
                 foreach (ComponentItem item in componentPanel.Items)
                 {
@@ -265,7 +265,7 @@ namespace Calrerix.XAML.Designer.Editors
             form.ClearValue(FrameworkElement.FocusableProperty);
             form.ClearValue(UIElement.VisibilityProperty);
 
-            foreach (NDFormPage page in ((Panel)form).Children)
+            foreach (NDFormPage page in form.Children)
             {
                 if (page == null)
                     continue;
@@ -279,10 +279,10 @@ namespace Calrerix.XAML.Designer.Editors
                 {
                     UIElement child = dec.Child;
                     //Replace Decorator with its Child
-                    ((Panel)page).Children.Remove(dec);    //Remove Decorator
+                    page.Children.Remove(dec);    //Remove Decorator
                     dec.Child = null;      //Be sure remove child from decorator, otherwise XmlSerialization throw error
 
-                    ((Panel)page).Children.Add(child);  //Return child element
+                    page.Children.Add(child);  //Return child element
                 }
                 
                 foreach (Panel panel in page.Children)

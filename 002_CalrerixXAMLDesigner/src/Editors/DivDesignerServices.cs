@@ -350,7 +350,7 @@ namespace Calrerix.XAML.Designer.Editors
                     var container = item as IDesignControlsContainer;
                     if (container != null)
                     {
-                        DebugWindow.WriteLine("Registering children of Container '" + ((FrameworkElement)item).Name + "'");
+                        DebugWindow.WriteLine("Registering children of Container '" + item.Name + "'");
                         foreach (var innerItem in container.EnumerateElements())
                         {
                             DebugWindow.WriteLine("\tRegistering child of Container '" + innerItem.Name + "'");
@@ -2306,7 +2306,7 @@ namespace Calrerix.XAML.Designer.Editors
         {
             FrameworkElement decoratedElement = cpi?.Panel == _client.CurrentDesignPanel
                 ? null
-                : cpi?.ContainerElement ?? cpi?.Panel as FrameworkElement;
+                : cpi?.ContainerElement ?? cpi?.Panel;
 
             if (_drag.Target != null)
             {

@@ -157,7 +157,7 @@ namespace Calrerix.XAML.Designer.Options
         /// </summary>
         public static int XmlSchemaDropLabelSpace
         {
-            get { try { return (int?)StudioConfig.GetInt(SettingsSection, "XSchemaDropLabelSpace") ?? Settings.Default.XSchemaDropLabelSpace; } catch { return Settings.Default.XSchemaDropLabelSpace; } }
+            get { try { return StudioConfig.GetInt(SettingsSection, "XSchemaDropLabelSpace") ?? Settings.Default.XSchemaDropLabelSpace; } catch { return Settings.Default.XSchemaDropLabelSpace; } }
             set { StudioConfig.Set(SettingsSection, "XSchemaDropLabelSpace", value); }
         }
 
@@ -167,7 +167,7 @@ namespace Calrerix.XAML.Designer.Options
         /// </summary>
         public static int XmlSchemaDropControlSpace
         {
-            get { try { return (int?)StudioConfig.GetInt(SettingsSection, "XSchemaDropControlSpace") ?? Settings.Default.XSchemaDropControlSpace; } catch { return Settings.Default.XSchemaDropControlSpace; } }
+            get { try { return StudioConfig.GetInt(SettingsSection, "XSchemaDropControlSpace") ?? Settings.Default.XSchemaDropControlSpace; } catch { return Settings.Default.XSchemaDropControlSpace; } }
             set { StudioConfig.Set(SettingsSection, "XSchemaDropControlSpace", value); }
         }
 

@@ -223,7 +223,7 @@ namespace Calrerix.XAML.Designer.Windows
             this.EnableNumericControls(false);
 
             // по шаблону
-            if (sender == (object)this.radRegExp)
+            if (sender == this.radRegExp)
             {
                 this.PrepareRegExpCustom();
             }

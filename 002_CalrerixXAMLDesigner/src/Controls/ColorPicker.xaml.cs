@@ -132,10 +132,10 @@ namespace Calrerix.XAML.Designer.Controls
         private Color GetColor()
         {
             return Color.FromArgb(
-                (byte)((_posAlpha / AlphaFieldWidth) * 255 + 0.5),
-                (byte)((_posRed / RedFieldWidth) * 255 + 0.5),
-                (byte)((_posGreen / GreenFieldWidth) * 255 + 0.5),
-                (byte)((_posBlue / BlueFieldWidth) * 255 + 0.5));
+                (byte)((_posAlpha / AlphaFieldWidth) * CMAX + 0.5),
+                (byte)((_posRed / RedFieldWidth) * CMAX + 0.5),
+                (byte)((_posGreen / GreenFieldWidth) * CMAX + 0.5),
+                (byte)((_posBlue / BlueFieldWidth) * CMAX + 0.5));
         }
 
         private Color GetColorFromHSV()
@@ -144,7 +144,7 @@ namespace Calrerix.XAML.Designer.Controls
             double saturation = _posField.X / ColorFieldWidth;
 
             var res = ColorConvert.ToRgb((_posHue / RainbowHeight) * 360d, saturation, value);
-            res.A = (byte)((_posAlpha / AlphaFieldWidth) * 255);
+            res.A = (byte)((_posAlpha / AlphaFieldWidth) * CMAX);
 
             return res;
         }
@@ -152,15 +152,15 @@ namespace Calrerix.XAML.Designer.Controls
         private Color GetColorFromRGB()
         {
             return Color.FromArgb(
-                (byte)255,
-                (byte)((_posRed / RedFieldWidth) * 255),
-                (byte)((_posGreen / GreenFieldWidth) * 255),
-                (byte)((_posBlue / BlueFieldWidth) * 255));
+                CMAX,
+                (byte)((_posRed / RedFieldWidth) * CMAX),
+                (byte)((_posGreen / GreenFieldWidth) * CMAX),
+                (byte)((_posBlue / BlueFieldWidth) * CMAX));
         }
 
         private Color GetColorFromHue()
         {
-            return GetColorFromPosition((_posHue / RainbowHeight) * 255);
+            return GetColorFromPosition((_posHue / RainbowHeight) * CMAX);
         }
 
 
@@ -168,9 +168,9 @@ namespace Calrerix.XAML.Designer.Controls
         {
             var color = GetColorFromHSV();
 
-            _posRed = ((double)color.R / 255) * RedFieldWidth;
-            _posGreen = ((double)color.G / 255) * GreenFieldWidth;
-            _posBlue = ((double)color.B / 255) * BlueFieldWidth;
+            _posRed = ((double)color.R / CMAX) * RedFieldWidth;
+            _posGreen = ((double)color.G / CMAX) * GreenFieldWidth;
+            _posBlue = ((double)color.B / CMAX) * BlueFieldWidth;
 
             UpdateRedSelector();
             UpdateGreenSelector();
@@ -187,10 +187,10 @@ namespace Calrerix.XAML.Designer.Controls
                 _posHue = (hsv.Hue / 360) * RainbowHeight;
             _posField.Y = (1d - hsv.Value) * ColorFieldHeight;
             _posField.X = hsv.Saturation * ColorFieldWidth;
-            _posAlpha = ((double)value.A / 255) * AlphaFieldWidth;
-            _posRed = ((double)value.R / 255) * RedFieldWidth;
-            _posGreen = ((double)value.G / 255) * GreenFieldWidth;
-            _posBlue = ((double)value.B / 255) * BlueFieldWidth;
+            _posAlpha = ((double)value.A / CMAX) * AlphaFieldWidth;
+            _posRed = ((double)value.R / CMAX) * RedFieldWidth;
+            _posGreen = ((double)value.G / CMAX) * GreenFieldWidth;
+            _posBlue = ((double)value.B / CMAX) * BlueFieldWidth;
 
             UpdateFieldBackground();
             UpdateFieldSelector();
@@ -213,7 +213,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateAlphaSelector()
         {
             Canvas.SetLeft(alphaSelector, (_posAlpha - (alphaSelector.ActualWidth / 2)));
-            double val = ((_posAlpha / AlphaFieldWidth) * 255);
+            double val = ((_posAlpha / AlphaFieldWidth) * CMAX);
             alphaValue.Text = ((int)(val + 0.5)).ToString();
         }
 
@@ -305,7 +305,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateRedSelector()
         {
             Canvas.SetLeft(redSelector, (_posRed - (redSelector.ActualWidth / 2)));
-            double val = ((_posRed / RedFieldWidth) * 255);
+            double val = ((_posRed / RedFieldWidth) * CMAX);
             redValue.Text = ((int)(val + 0.5)).ToString();
             UpdateGreenGradient();
             UpdateBlueGradient();
@@ -316,7 +316,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateGreenSelector()
         {
             Canvas.SetLeft(greenSelector, (_posGreen - (greenSelector.ActualWidth / 2)));
-            double val = ((_posGreen / GreenFieldWidth) * 255);
+            double val = ((_posGreen / GreenFieldWidth) * CMAX);
             greenValue.Text = ((int)(val + 0.5)).ToString();
             UpdateRedGradient();
             UpdateBlueGradient();
@@ -327,7 +327,7 @@ namespace Calrerix.XAML.Designer.Controls
         private void UpdateBlueSelector()
         {
             Canvas.SetLeft(blueSelector, (_posBlue - (blueSelector.ActualWidth / 2)));
-            double val = ((_posBlue / BlueFieldWidth) * 255);
+            double val = ((_posBlue / BlueFieldWidth) * CMAX);
             blueValue.Text = ((int)(val + 0.5)).ToString();
             UpdateRedGradient();
             UpdateGreenGradient();
@@ -339,7 +339,7 @@ namespace Calrerix.XAML.Designer.Controls
         {
             Color color2 = GetColor();
             Color color1 = color2;
-            color2.A = 255;
+            color2.A = CMAX;
             color1.A = 0;
 
             alphaGradient.Fill = new LinearGradientBrush
@@ -357,7 +357,7 @@ namespace Calrerix.XAML.Designer.Controls
             Color color1 = GetColorFromRGB();
             Color color2 = color1;
             color1.R = 0;
-            color2.R = 255;
+            color2.R = CMAX;
 
             redGradient.Fill = new LinearGradientBrush
             {
@@ -373,7 +373,7 @@ namespace Calrerix.XAML.Designer.Controls
             Color color1 = GetColorFromRGB();
             Color color2 = color1;
             color1.G = 0;
-            color2.G = 255;
+            color2.G = CMAX;
 
             greenGradient.Fill = new LinearGradientBrush
             {
@@ -389,7 +389,7 @@ namespace Calrerix.XAML.Designer.Controls
             Color color1 = GetColorFromRGB();
             Color color2 = color1;
             color1.B = 0;
-            color2.B = 255;
+            color2.B = CMAX;
 
             blueGradient.Fill = new LinearGradientBrush
             {
@@ -429,8 +429,8 @@ namespace Calrerix.XAML.Designer.Controls
                 if (value < 0)
                     value = 0;
 
-                if (value > 255)
-                    value = 255;
+                if (value > CMAX)
+                    value = CMAX;
 
                 return (byte)value;
             }

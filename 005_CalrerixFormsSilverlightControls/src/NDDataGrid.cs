@@ -532,7 +532,7 @@ namespace Calrerix.Forms.Silverlight.Controls
                     XElement xColumn = new XElement("column");
                     var columnName = col.SortMemberPath;
                     xColumn.Add(new XAttribute("name", columnName));
-                    var value = (row as Row).Values(columnName) as string;
+                    var value = row.Values(columnName);
                     if (string.IsNullOrEmpty(value) && col is DataGridCheckBoxColumn)
                         value = "false";
                     xColumn.Add(new XAttribute("value", value ?? string.Empty));

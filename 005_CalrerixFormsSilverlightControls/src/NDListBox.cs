@@ -39,7 +39,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 					XDocument xdoc = XDocument.Parse(value);
 					if (AllRowsData) // Мы должны перезаписать содержимое ИТЕМОВ
 					{
-						this.ItemsSource = (IEnumerable)GenerateData(xdoc);
+						this.ItemsSource = GenerateData(xdoc);
 					}
 					SetSelectedItems(xdoc);
 				}
@@ -77,7 +77,7 @@ namespace Calrerix.Forms.Silverlight.Controls
 		private XDocument GetXDataSource()
 		{
 			XDocument retVal = XDocument.Parse(cBLANK_DATASOURCE);
-			foreach (var item in AllRowsData ? (IList)this.Items : (IList)this.SelectedItems)
+			foreach (var item in AllRowsData ? this.Items : this.SelectedItems)
 			{
 				var el = new XElement(XName.Get("row"));
 				if (item is ListBoxItem)

@@ -316,8 +316,8 @@ namespace Calrerix.Forms.Silverlight.Controls {
             string tabHeader = header ?? string.Format("Tab #{0}", Items.Count + 1);
             return new TabItem() {
                 Content = grid, // Adding a grid as a sub-container insures the DesignLayer corresponds only to one tabpage.
-                Header = forSave ? (object)tabHeader
-                : (object)new TextBlock() {
+                Header = forSave ? tabHeader
+                : new TextBlock() {
                     Foreground = Brushes.Silver,
                     FontFamily = new FontFamily(),
                     FontSize = 12,

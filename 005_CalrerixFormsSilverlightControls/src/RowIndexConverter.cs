@@ -28,7 +28,7 @@ namespace Calrerix.Forms.Silverlight.Controls
                         int resInt;
                         if (rowValue is string && int.TryParse((string)rowValue, out resInt))
                         {
-                            rowValue = string.Format("{0}. ", ((int)resInt) + 1);
+                            rowValue = string.Format("{0}. ", resInt + 1);
                         }
                     }
                 }

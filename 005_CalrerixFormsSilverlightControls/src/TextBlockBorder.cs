@@ -432,7 +432,7 @@ namespace Calrerix.Forms.Silverlight.Controls
     		    // never shares the collection assigned here.
     		    if (td == null || td.Count == 0)
     		    {
-                    tb.TextDecorations = (TextDecorationCollection)null;
+                    tb.TextDecorations = null;
     		    }
                 else
                 {

@@ -329,8 +329,8 @@ namespace Calrerix.Forms.Silverlight.Controls.NDCode.Services
           CodeConditionStatement codeIfStmt = new CodeConditionStatement(
             new CodeBinaryOperatorExpression(
               IsTypePrimitive(codeprop.Type) ?
-                (CodeExpression)new CodeMethodInvokeExpression(codeAssStmt.Left, "Equals", new CodePropertySetValueReferenceExpression()) :
-                (CodeExpression)new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(object)), "Equals", codeAssStmt.Left, new CodePropertySetValueReferenceExpression()),
+                new CodeMethodInvokeExpression(codeAssStmt.Left, "Equals", new CodePropertySetValueReferenceExpression()) :
+                new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(object)), "Equals", codeAssStmt.Left, new CodePropertySetValueReferenceExpression()),
               CodeBinaryOperatorType.IdentityInequality,
               new CodePrimitiveExpression(true)
             ),

@@ -809,7 +809,7 @@ namespace Calrerix.Studio
 			if (item != null)
 				_project.CloseFile(item, false);
 			else
-				((DocumentContent)dockManager.ActiveDocument).Close();
+				dockManager.ActiveDocument.Close();
 		}
 
 		private void Undo_CanExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -380,7 +380,7 @@ namespace Calrerix.Studio.Controls
                 {
                     if (curElem.LastChildElement == null)
                     {
-                        return curElem.LastAttribute != null ? (SchemaNode)curElem.LastAttribute : (SchemaNode)curElem;
+                        return curElem.LastAttribute != null ? curElem.LastAttribute : curElem;
                     }
 
                     curElem = curElem.LastChildElement;

@@ -52,7 +52,7 @@ namespace Calrerix.Studio.Dockables
             this.IsActiveContentChanged += new EventHandler(projectPane_IsActiveContentChanged);
 
             //We add changed handler
-            ((TreeView)this.treeProject.theTree).SelectedItemChanged += new RoutedPropertyChangedEventHandler<object>(Tree_SelectedItemChanged);
+            this.treeProject.theTree.SelectedItemChanged += new RoutedPropertyChangedEventHandler<object>(Tree_SelectedItemChanged);
         }
 
         #endregion

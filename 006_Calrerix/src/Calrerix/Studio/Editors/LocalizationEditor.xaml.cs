@@ -504,7 +504,7 @@ namespace Calrerix.Studio.Editors
         private void OnDoRedoSetValues(UndoRedoData data)
         {
             var origValues = data[0] as UndoPropsDictionary;
-            string newValue = (string)(object)data[1];
+            string newValue = (string)data[1];
 
             foreach (var prop in origValues.Keys)
             {
@@ -515,7 +515,7 @@ namespace Calrerix.Studio.Editors
 
         public void OnUndoSetValues(UndoRedoData data)
         {
-            var origValues = (UndoPropsDictionary)(object)data[0];
+            var origValues = (UndoPropsDictionary)data[0];
             foreach (var item in origValues)
             {
                 item.Key.Value = item.Value;
@@ -594,13 +594,13 @@ namespace Calrerix.Studio.Editors
         private void OnUndoRedoEdit(UndoRedoData data)
         {
             var prop = data[0] as LocalizedProperty;
-            bool isName = (bool)(object)data[2];
+            bool isName = (bool)data[2];
             if (prop != null)
             {
                 if (isName)
-                    prop.Name = (string)(object)data[1];
+                    prop.Name = (string)data[1];
                 else
-                    prop.Value = (string)(object)data[1];
+                    prop.Value = (string)data[1];
             }
             IsModified = data.IsModified;
         }

@@ -24,7 +24,7 @@ namespace Calrerix.Studio.Editors {
         /// Sets resource's values
         /// </summary>
         public void SetValues(LocalizedProperty newProp) {
-            OriginalValue = ((LocalizableProperty)newProp).OriginalValue;
+            OriginalValue = newProp.OriginalValue;
             Value = newProp.Value;
         }
 

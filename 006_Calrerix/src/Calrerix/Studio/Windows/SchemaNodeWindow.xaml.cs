@@ -79,7 +79,7 @@ namespace Calrerix.Studio.Windows
             if (_ownerTabDoc != null)
             {
                 // prepare controls (render only)
-                PrepareElementSources(_ownerTabDoc.QueryAllControls((ProjectItemBase)null));
+                PrepareElementSources(_ownerTabDoc.QueryAllControls(null));
             }
 
             if (isNew)

@@ -139,13 +139,7 @@ namespace Calrerix.Studio.Core.Code
     
     public void AddNodesToRegion(RegionDirectiveTriviaSyntax region, FieldDeclarationSyntax[] fields)
     {
-      var token = region.ParentTrivia.Token;
-      int splitIndex = token.LeadingTrivia.IndexOf(region.ParentTrivia) + 1;
-      var classDeclaration = token.Parent.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First();
-      int index = classDeclaration.Members.Count(m => m.SpanStart < token.SpanStart);
-      var newClass = classDeclaration.ReplaceToken(token, token.WithLeadingTrivia(token.LeadingTrivia.Skip(splitIndex)));
-      var inserted = fields.Select((f, i) => i == 0 ? f.WithLeadingTrivia(token.LeadingTrivia.Take(splitIndex)) : f);
-      _root = this.SyntaxRoot.ReplaceNode(classDeclaration, newClass.WithMembers(newClass.Members.InsertRange(index, inserted))).NormalizeWhitespace();
+      _root = this.SyntaxRoot.InsertFieldsAfterRegion(region, fields).NormalizeWhitespace();
 		}
     
     public void AddUsings(params string[] namespaceNames)
@@ -588,9 +582,7 @@ namespace Calrerix.Studio.Core.Code
 
     private void ReplaceStaticTypeCore(string typeNameOld, string typeNameNew, SyntaxNode syntaxRoot)
     {
-      var nodes = syntaxRoot.DescendantNodes().Where(n => (n is NameSyntax || n is MemberAccessExpressionSyntax) && n.ToString() == typeNameOld).ToList();
-      _root = _root.ReplaceNodes(nodes, (original, rewritten) =>
-        (rewritten is NameSyntax ? SyntaxFactory.ParseName(typeNameNew) : SyntaxFactory.ParseExpression(typeNameNew)).WithTriviaFrom(rewritten));
+      _root = _root.ReplaceTypeName(syntaxRoot, typeNameOld, typeNameNew);
     }
 
     #endregion

@@ -258,16 +258,8 @@ namespace Calrerix.Studio.Core.Code {
         /// <param name="region">The region.</param>
         /// <param name="fields">The fields.</param>
         public void AddNodesToRegion(RegionDirectiveTriviaSyntax region, FieldDeclarationSyntax[] fields) {
-            // Split the trivia of the token holding the region, so the fields follow the region directive
-            var token = region.ParentTrivia.Token;
-            int splitIndex = token.LeadingTrivia.IndexOf(region.ParentTrivia) + 1;
-            var classDeclaration = token.Parent.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First(c => c.OpenBraceToken.Span.End <= token.SpanStart);
-            int index = classDeclaration.Members.Count(m => m.SpanStart < token.SpanStart);
-            var newClass = classDeclaration.ReplaceToken(token, token.WithLeadingTrivia(token.LeadingTrivia.Skip(splitIndex)));
-            var inserted = fields.Select((f, i) => i == 0 ? f.WithLeadingTrivia(token.LeadingTrivia.Take(splitIndex)) : f);
-
             // Add field declaration to field region
-            this._root = this._root.ReplaceNode(classDeclaration, newClass.WithMembers(newClass.Members.InsertRange(index, inserted)))
+            this._root = this._root.InsertFieldsAfterRegion(region, fields)
                             // Reformat code
                             .NormalizeWhitespace("    ", "\r\n");
         }
@@ -521,14 +513,7 @@ namespace Calrerix.Studio.Core.Code {
         /// <param name="typeNameNew">The type name new.</param>
         /// <param name="syntaxRoot">The syntax root.</param>
         private void ReplaceStaticTypeCore(string typeNameOld, string typeNameNew, SyntaxNode syntaxRoot) {
-            // Find type names and member access expressions that reference the old type
-            var nodes = syntaxRoot.DescendantNodes()
-                                  .Where(n => (n is NameSyntax || n is MemberAccessExpressionSyntax) && n.ToString() == typeNameOld)
-                                  .ToList();
-
-            this._root = this._root.ReplaceNodes(nodes, (original, rewritten) =>
-                (rewritten is NameSyntax ? SyntaxFactory.ParseName(typeNameNew) : SyntaxFactory.ParseExpression(typeNameNew))
-                    .WithTriviaFrom(rewritten));
+            this._root = this._root.ReplaceTypeName(syntaxRoot, typeNameOld, typeNameNew);
         }
 
         #endregion

@@ -9,6 +9,31 @@ namespace Calrerix.Studio.Core.Code
 {
 	internal static class CodeExtensions
 	{
+		/// <summary>
+		/// Inserts the fields as members right after the region directive, in the class that holds the region.
+		/// </summary>
+		public static TRoot InsertFieldsAfterRegion<TRoot>(this TRoot root, RegionDirectiveTriviaSyntax region, FieldDeclarationSyntax[] fields) where TRoot : SyntaxNode
+		{
+			// Split the trivia of the token holding the region, so the fields follow the region directive
+			var token = region.ParentTrivia.Token;
+			int splitIndex = token.LeadingTrivia.IndexOf(region.ParentTrivia) + 1;
+			var classDeclaration = token.Parent.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First(c => c.OpenBraceToken.Span.End <= token.SpanStart);
+			int index = classDeclaration.Members.Count(m => m.SpanStart < token.SpanStart);
+			var newClass = classDeclaration.ReplaceToken(token, token.WithLeadingTrivia(token.LeadingTrivia.Skip(splitIndex)));
+			var inserted = fields.Select((f, i) => i == 0 ? f.WithLeadingTrivia(token.LeadingTrivia.Take(splitIndex)) : f);
+			return root.ReplaceNode(classDeclaration, newClass.WithMembers(newClass.Members.InsertRange(index, inserted)));
+		}
+
+		/// <summary>
+		/// Replaces the type names and member access expressions under <paramref name="scope"/> that reference the old type.
+		/// </summary>
+		public static TRoot ReplaceTypeName<TRoot>(this TRoot root, SyntaxNode scope, string typeNameOld, string typeNameNew) where TRoot : SyntaxNode
+		{
+			var nodes = scope.DescendantNodes().Where(n => (n is NameSyntax || n is MemberAccessExpressionSyntax) && n.ToString() == typeNameOld).ToList();
+			return root.ReplaceNodes(nodes, (original, rewritten) =>
+				(rewritten is NameSyntax ? SyntaxFactory.ParseName(typeNameNew) : SyntaxFactory.ParseExpression(typeNameNew)).WithTriviaFrom(rewritten));
+		}
+
 		public static bool IsStatic(this MethodDeclarationSyntax methodSyntax)
 		{
 			SyntaxTokenList? modifiers = methodSyntax.Modifiers;

@@ -125,6 +125,11 @@ namespace Calrerix.Tests
             Assert.Equal(12, error.Line);
             Assert.Equal(5, error.Column);
             Assert.Equal("ThisForm.cs", result.ToWcf().Errors[0].FileName);
+
+            // a successful compile may come without an error list, or with no result at all
+            var clean = CompileResult.FromWcf(new WcfCompiler.CompileResult { AssemblyRawData = new byte[] { 77, 90 } });
+            Assert.Equal(new byte[] { 77, 90 }, clean.ToWcf().AssemblyRawData);
+            Assert.Null(CompileResult.FromWcf(null));
         }
 
         [Fact]

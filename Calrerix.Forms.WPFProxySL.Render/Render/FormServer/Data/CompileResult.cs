@@ -39,16 +39,17 @@ namespace Calrerix.Forms.Render.FormServer.Data
             return new Silverlight.Render.FSCompiler.CompileResult
             {
                 AssemblyRawData = AssemblyRawData,
-                Errors = Errors.Select(e => e.ToWcf()).ToArray()
+                Errors = Errors?.Select(e => e.ToWcf()).ToArray()
             };
         }
 
         internal static CompileResult FromWcf(Silverlight.Render.FSCompiler.CompileResult wcfCompileResult)
         {
+            if (wcfCompileResult == null) return null;
             return new CompileResult
             {
                 _assemblyRawData = wcfCompileResult.AssemblyRawData,
-                Errors = wcfCompileResult.Errors.Select(e => CompileErrorInfo.FromWcf(e)).ToArray()
+                Errors = wcfCompileResult.Errors?.Select(e => CompileErrorInfo.FromWcf(e)).ToArray()
             };
         }
 

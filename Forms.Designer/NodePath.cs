@@ -118,7 +118,7 @@ namespace Calrerix.Studio
 		/// Parses one segment in a single pass; last holds the most recent delimiter so the text
 		/// between delimiters can be cut out. For "{ns}name[2]", '}' stores Namespace "ns", '['
 		/// stores Name "name" and ']' parses Index 2. An @ sets IsAttribute, and the text after it
-		/// becomes Name at the end.
+		/// becomes Name at the end, as does the text after the namespace of a segment without index.
 		/// </summary>
 		public static bool TryParse(string s, out NodePathPart part)
 		{
@@ -205,7 +205,7 @@ namespace Calrerix.Studio
 				}
 			}
 
-			if (result.IsAttribute)
+			if (result.IsAttribute || result.Name == null)
 				result.Name = s.Substring(last + 1);
 
 			part = result;

@@ -48,6 +48,12 @@ namespace Calrerix.Tests
             Assert.False(parts[2].IsAttribute);
             Assert.Equal("id", parts[3].Name);
             Assert.True(parts[3].IsAttribute);
+
+            // a segment without index is the first of its name
+            var root = Assert.Single(NodePath.Parse("{urn:shop/v1}Order"));
+            Assert.Equal("Order", root.Name);
+            Assert.Equal("urn:shop/v1", root.Namespace);
+            Assert.Equal(0, root.Index);
         }
 
         [Theory]

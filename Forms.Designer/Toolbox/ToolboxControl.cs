@@ -13,7 +13,7 @@ namespace Calrerix.Studio.Toolbox
 			new FrameworkPropertyMetadata(new ObservableCollection<Data.ToolboxViewGroup>()));
 		//--------------------------
 
-		public ToolboxControl()
+		static ToolboxControl()
 		{
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(ToolboxControl), new FrameworkPropertyMetadata(typeof(ToolboxControl)));
 		}

@@ -9,6 +9,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Claims;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -51,12 +52,11 @@ namespace Calrerix.Forms.Render.FormServer.Security
             TokenResult tokenResult = null;
             System.Diagnostics.Stopwatch st = new System.Diagnostics.Stopwatch();
             st.Start();
-            while (_tokenLock != 0)
+            while (Interlocked.CompareExchange(ref _tokenLock, -1, 0) != 0)
             {
                 if (st.ElapsedMilliseconds > 2000)
                 {
                     st.Stop();
-                    _tokenLock = 0;
                     throw new Exception("Security synchronization error!");
                 }
             }

@@ -59,6 +59,7 @@ namespace Calrerix.Studio.Controls
 					}
 					else if (value is IOutlineSource outlineSource)
 					{
+						_source?.RegisterOutlineListener(null);
 						_source = outlineSource;
 						BuildTree();
 						_source.RegisterOutlineListener(this);
@@ -511,9 +512,13 @@ namespace Calrerix.Studio.Controls
 				StopActionQueuePump();
 
 				_pumpOp = Dispatcher.BeginInvoke(
-					(Action)(() =>
+					(Action)(async () =>
 					{
 						DebugWindow.WriteLine("Build Outline tree Start");
+						if (_source is FrameworkElement sourceElement)
+						{
+							await WaitForLoaded(sourceElement);
+						}
 						if (_source == null)
 						{
 							DebugWindow.WriteLine("Build Outline tree - Source has been reset!");
@@ -521,10 +526,6 @@ namespace Calrerix.Studio.Controls
 						}
 
 						OutlineItem root = null;
-						if (_source is FrameworkElement sourceElement)
-						{
-							WaitForLoaded(sourceElement);
-						}
 						try
 						{
 							if (!(_source is DispatcherObject dobj))
@@ -534,6 +535,10 @@ namespace Calrerix.Studio.Controls
 								return;
 							}
 
+							// The tree is built from the source as it is now, so the changes it reported
+							// while the build waited are in it already.
+							while (_actionQ.TryDequeue(out var _))
+								;
 							dobj.Dispatcher.Invoke(() =>
 							{
 								root = OutlineItem.CreateRoot(_source);
@@ -835,7 +840,7 @@ namespace Calrerix.Studio.Controls
 			/// Waits for the WPF element to be fully loaded.
 			/// </summary>
 			/// <param name="element">The element.</param>
-			private async void WaitForLoaded(FrameworkElement element)
+			private async Task WaitForLoaded(FrameworkElement element)
 			{
 				var isLoaded = false;
 				if (!isLoaded)

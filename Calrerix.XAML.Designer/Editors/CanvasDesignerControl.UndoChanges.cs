@@ -44,10 +44,14 @@ namespace Calrerix.XAML.Designer.Editors
             UIElementCollection children = this.CurrentDesignPanel.Children;
             for (int index = 0; index < indexes.Length; ++index)
                 indexes[index] = children.IndexOf(selectedItems[index]);
+            // The undo puts the items back one at a time in ascending order of their old indexes: the
+            // others still lie at the end, so no insert shifts an item already put back.
+            FrameworkElement[] undoItems = (FrameworkElement[])selectedItems.Clone();
+            Array.Sort(indexes, undoItems);
             NDFormPage formPage = this.ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
             this.RegisterUndo(Properties.Resources.UndoBringToFront, new UndoRedoActionHandler(this.OnDoRedoBringToFront), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
-              new UndoRedoData(new object[4] { formPage, selectedItems, indexes, focusedItem }), new UndoRedoActionHandler(this.OnDoRedoBringToFront), new UndoRedoData(new object[3] { formPage, selectedItems, focusedItem }));
+              new UndoRedoData(new object[4] { formPage, undoItems, indexes, focusedItem }), new UndoRedoActionHandler(this.OnDoRedoBringToFront), new UndoRedoData(new object[3] { formPage, selectedItems, focusedItem }));
             this.IsModified = true;
         }
 
@@ -110,12 +114,18 @@ namespace Calrerix.XAML.Designer.Editors
             UIElementCollection children = this.CurrentDesignPanel.Children;
             for (int index = 0; index < indexes.Length; ++index)
                 indexes[index] = children.IndexOf(selectedItems[index]);
+            // The undo puts the items back one at a time in descending order of their old indexes: the
+            // others still lie at the start, so no insert shifts an item already put back.
+            FrameworkElement[] undoItems = (FrameworkElement[])selectedItems.Clone();
+            Array.Sort(indexes, undoItems);
+            Array.Reverse(indexes);
+            Array.Reverse(undoItems);
 
             NDFormPage formPage = this.ndPagesContainer.FormPage;
             FrameworkElement focusedItem = _services.FocusedItem;
 
             this.RegisterUndo(Properties.Resources.UndoSendToBack, new UndoRedoActionHandler(this.OnDoRedoSendToBack), null, new UndoRedoActionHandler(this.OnUndoRedoSetZIndexes),
-              new UndoRedoData(new object[4] { formPage, selectedItems, indexes, focusedItem }),
+              new UndoRedoData(new object[4] { formPage, undoItems, indexes, focusedItem }),
               new UndoRedoActionHandler(this.OnDoRedoSendToBack), new UndoRedoData(new object[3] { formPage, selectedItems, focusedItem }));
             this.IsModified = true;
         }

@@ -90,7 +90,7 @@ namespace Calrerix.XAML.Designer.Editors
                 pagePanel.Children.RemoveAt(prevIndex);
                 pagePanel.Children.Insert(indexes[i], items[i]);
 
-                ReportOutline(pagePanel, prevIndex, null, indexes[i]);
+                ReportOutline(pagePanel, prevIndex, pagePanel, indexes[i]);
             }
 
             _services.SetSelected(items, false);

@@ -824,7 +824,7 @@ namespace Calrerix.XAML.Designer.Editors
 				int newIndex = parent.Children.Count - 1;
 				parent.Children.RemoveAt(oldIndex);
 				parent.Children.Add(alt.Key);
-				_client.ReportOutline(parent, oldIndex, null, newIndex);
+				_client.ReportOutline(parent, oldIndex, parent, newIndex);
 			}
 		}
 

@@ -62,7 +62,6 @@ namespace Calrerix.Forms.Render.FormServer.Security
             }
             try
             {
-                _tokenLock = -1;
                 if (_jwtFS == null)
                     LoadTokensFromProfile();
 
